@@ -336,7 +336,7 @@ namespace EllaRo
             if(status == BriteVik.ERROR_OK)
             {
                 // Work flash is only erased when the erase job is executed
-                if((SwdBriteroPsoc6Parameters.WorkFlashSize != 0) & (SwdBriteroPsoc6Parameters.JobProcess == (int)AlgoBriteroPsoc6JobProcess.CY_ERASE_CMD))
+                if((SwdBriteroPsoc6Parameters.WorkFlashSize != 0) & (SwdBriteroPsoc6Parameters.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.EraseFlash))
                 {
                     for(uint i = 0; i < secureDataAll0.Length; i++)
                     {

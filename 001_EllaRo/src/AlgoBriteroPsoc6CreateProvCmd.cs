@@ -260,7 +260,7 @@ namespace EllaRo
         /// </summary>
         private BriteVik AddOptionalChainOfTrustEntries(List<String> ChainOfTrust, SentriXScriptRpcFormatter sentriXScriptRpcFormatter)
         {
-            if (_BriteroPsoc6Data.BriteroPsoc6ProductProperties[(int)ProductProperties.OEM_CERT1_EN] == 1)
+            if (_BriteroPsoc6Data.BriteroPsoc6ProductProperties[(int)BriteroPsoc6ProductPropertiesIndex.OEM_CERT_ONE_AVAILABLE] == 1)
             {
                 if (_BriteroPsoc6Data.BriteroPsoc6OemChainOfTrustCertificateOneAsString == null)
                 {
@@ -282,7 +282,7 @@ namespace EllaRo
                     ChainOfTrust.Add(_BriteroPsoc6Helper.DerToPemCertificate(OemChainOfTrustCertificateOne));
                 }                                    
             }
-            if (_BriteroPsoc6Data.BriteroPsoc6ProductProperties[(int)ProductProperties.OEM_KEY1_EN] == 1)
+            if (_BriteroPsoc6Data.BriteroPsoc6ProductProperties[(int)BriteroPsoc6ProductPropertiesIndex.OEM_COFT_KEY_AVAILABLE] == 1)
             {
                 if (_BriteroPsoc6Data.BriteroPsoc6OemChainOfTrustKey == null)
                 {
@@ -294,7 +294,7 @@ namespace EllaRo
                 string PemBasedOemChainOfTrustKey = _BriteroPsoc6Helper.DerToPemPrivateKey(OemChainOfTrustKey);
                 ChainOfTrust.Add(PemBasedOemChainOfTrustKey);                                    
             }
-            if (_BriteroPsoc6Data.BriteroPsoc6ProductProperties[(int)ProductProperties.OEM_CERT2_EN] == 1)
+            if (_BriteroPsoc6Data.BriteroPsoc6ProductProperties[(int)BriteroPsoc6ProductPropertiesIndex.OEM_CERT_TWO_AVAILABLE] == 1)
             {
                 if (_BriteroPsoc6Data.BriteroPsoc6OemChainOfTrustCertificateTwoAsString == null)
                 {
@@ -313,7 +313,7 @@ namespace EllaRo
                 }                                    
             }
             // The HSM signing certificate is always the last optional entry.
-            if (_BriteroPsoc6Data.BriteroPsoc6ProductProperties[(int)ProductProperties.HSM1_EN] == 1)
+            if (_BriteroPsoc6Data.BriteroPsoc6ProductProperties[(int)BriteroPsoc6ProductPropertiesIndex.HSM_CERT_AVAILABLE] == 1)
             {
                 if (_BriteroPsoc6Data.BriteroPsoc6HsmSigningCertificateAsString == null)
                 {

@@ -15,6 +15,17 @@ namespace EllaRo
 
         public EllaRo Ref;
 
+        // The four level masks that split a BriteVik code, top level first.
+        public const uint MASK_TOP_LEVEL_RC = (uint)BriteViksThreshold.L1;
+        public const uint MASK_LEVEL_2_RC = (uint)BriteViksThreshold.L2;
+        public const uint MASK_LEVEL_3_RC = (uint)BriteViksThreshold.L3;
+        public const uint MASK_LEVEL_4_RC = (uint)BriteViksThreshold.L4;
+
+        // The "type" value that each JWT file carries in its payload.
+        public const string _FORMAT_TYPE_CY_AUTH = "CY_AUTH";
+        public const string _FORMAT_TYPE_OEM_ROT_AUTH = "OEM_ROT_AUTH";
+        public const string _FORMAT_TYPE_OEM_GRP_PRIV_KEY = "OEM_GRP_PRIV_KEY";
+
         /// <summary>
         /// The default Script deice context, which will be replaced with with dut specific
         /// device context once it's populated. This way we can insure dut specific get the 

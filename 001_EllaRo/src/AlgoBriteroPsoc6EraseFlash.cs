@@ -53,11 +53,13 @@ namespace EllaRo
                 uint debg = 0;
 
                 // The argument 3 is passed on to EraseFlash as given. debg receives the
-                // system-call status, which is shown in the error text.
+                // system-call status, which is shown in the error text. The drivers hand this
+                // step the work flash row count, so the work flash size in bytes comes from the
+                // parameters.
                 errorCode = _BriteroPsoc6Commands.EraseFlash(_params, _BriteroPsoc6Data, 
                                                         3, 
                                                         _MainFlashSize, _MainFlashRowSize, _MainFlashRowsPerSector,
-                                                        _WorkFlashSize, _WorkFlashRowSize,
+                                                        _params.WorkFlashSize, _WorkFlashRowSize,
                                                         out debg);
 
                 if (errorCode != BriteVik.ERROR_OK)

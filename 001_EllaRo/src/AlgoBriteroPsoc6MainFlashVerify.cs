@@ -104,7 +104,7 @@ namespace EllaRo
 
                 // Only jobs that programmed the device get it disabled; verify-only jobs leave the
                 // part as it was.
-                if (_params.JobProcess == (int)ProgrammingOperations.OperationFull || _params.JobProcess == (int)ProgrammingOperations.OperationProgramOnly)
+                if (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify || _params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify)
                 {
                     _BriteroPsoc6Commands.PutModuleInUnusableState(_params, _BriteroPsoc6Data, _MainFlashSize, _MainFlashRowSize, _MainFlashRowsPerSector, _WorkFlashSize, _WorkFlashRowSize);
                 }

@@ -83,7 +83,7 @@ namespace EllaRo
 
         public void BeginWrite(IMultiSlice slice)
         {
-            if (_params.JobProcess == (int)ProgrammingOperations.OperationFull || _params.JobProcess == (int)ProgrammingOperations.OperationProgramOnly)
+            if (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify || _params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify)
             {
                 BriteVik result = BriteVik.ERROR_OK;
                 uint startAddress = _startOffset;

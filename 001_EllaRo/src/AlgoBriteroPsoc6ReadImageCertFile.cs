@@ -121,7 +121,7 @@ namespace EllaRo
 
         public string Name
         {
-            get { return "Read CY_AUTH file"; }
+            get { return "Read IMAGE_CERT file"; }
         }
 
         public bool ModifiesDevice

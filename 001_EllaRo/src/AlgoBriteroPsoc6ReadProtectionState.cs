@@ -82,23 +82,23 @@ namespace EllaRo
                 {
                     // Any value outside the known states is stored as OUTOFBOUND, and it then
                     // fails the SECURE check below.
-                    case (uint)AlgoBriteroPsoc6.chip_state_t.CHIP_STATE_UNDEFINED:
+                    case (uint)BriteroPsoc6ProtectionState.UNKNOWN:
                         _BriteroPsoc6Data.BriteroPsoc6ChipProtectionState = "UNKNOWN";
                         break;
 
-                    case (uint)AlgoBriteroPsoc6.chip_state_t.CHIP_STATE_VIRGIN:
+                    case (uint)BriteroPsoc6ProtectionState.VIRGIN:
                         _BriteroPsoc6Data.BriteroPsoc6ChipProtectionState = "VIRGIN";
                         break;
 
-                    case (uint)AlgoBriteroPsoc6.chip_state_t.CHIP_STATE_NORMAL:
+                    case (uint)BriteroPsoc6ProtectionState.NORMAL:
                         _BriteroPsoc6Data.BriteroPsoc6ChipProtectionState = "NORMAL";
                         break;
 
-                    case (uint)AlgoBriteroPsoc6.chip_state_t.CHIP_STATE_SECURE:
+                    case (uint)BriteroPsoc6ProtectionState.SECURE:
                         _BriteroPsoc6Data.BriteroPsoc6ChipProtectionState = "SECURE";
                         break;
 
-                    case (uint)AlgoBriteroPsoc6.chip_state_t.CHIP_STATE_DEAD:
+                    case (uint)BriteroPsoc6ProtectionState.DEAD:
                         _BriteroPsoc6Data.BriteroPsoc6ChipProtectionState = "DEAD";
                         break;
 
@@ -107,7 +107,7 @@ namespace EllaRo
                         break;
                 }
                 // The device must be in SECURE mode
-                if (BriteroPsoc6ProtectionStateValue != (uint)AlgoBriteroPsoc6.chip_state_t.CHIP_STATE_SECURE)
+                if (BriteroPsoc6ProtectionStateValue != (uint)BriteroPsoc6ProtectionState.SECURE)
                     errorCode = BriteVik.ERROR_CPU_NOT_IN_SECURE_STATE;
                 else
                     errorCode = BriteVik.ERROR_OK;

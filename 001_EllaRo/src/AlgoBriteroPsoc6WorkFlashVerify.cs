@@ -151,9 +151,9 @@ namespace EllaRo
         /// <param name="startSliceIndex"> Index of the start slice. </param>
         public void BeginRange(IMemoryRegion region, long startSliceIndex)
         {
-            // Byte offset of the range start; for example slice index 4 with 512-byte slices gives
-            // 2048. The product is cast to uint, so offsets above 4 GiB wrap.
-            _startOffset = (uint)(startSliceIndex * region.SliceSizeBytes);
+            // Work flash address of the range start; for example slice index 4 with 512-byte
+            // slices gives 0x14000800. The sum is cast to uint, so addresses above 4 GiB wrap.
+            _startOffset = (uint)(_params.WorkFlashStartAddress + startSliceIndex * region.SliceSizeBytes);
         }
 
         /// <summary> Perform actions after the completion of a range of slices. This method is called after any read or write method.  </summary>

@@ -154,9 +154,9 @@ namespace EllaRo
         /// <param name="startSliceIndex"> Index of the start slice. </param>
         public void BeginRange(IMemoryRegion region, long startSliceIndex)
         {
-            // Byte offset of the first slice in the range, for example index 2 with 512-byte
-            // slices gives 1024.
-            _startOffset = (uint)(startSliceIndex * region.SliceSizeBytes);
+            // Work flash address of the first slice in the range, for example index 2 with
+            // 512-byte slices gives 0x14000400.
+            _startOffset = (uint)(_params.WorkFlashStartAddress + startSliceIndex * region.SliceSizeBytes);
         }
 
         /// <summary> Perform actions after the completion of a range of slices. This method is called after any read or write method.  </summary>

@@ -187,7 +187,7 @@ namespace EllaRo
             DefaultSramScratchAddr = 0x080EC000;
             InitTimeoutMs = 3000;
             BusyTimeoutMs = 500;
-            IoVoltageLevels = VoltageLevels.Voltage1p8;
+            IoVoltageLevels = VoltageLevels.V18;
             PinResourceFilter = new[] { "EX5", "EX6", "EX9", "EX17", "EX18" };
             #endregion Set specific values for the algo ( Do not change the order of the statements )
 

@@ -465,7 +465,7 @@ namespace EllaRo.CY8C6xx6_CY8C6007
             {
                 // On-board programming erases and then runs and resets region 0 only. The file
                 // reads and post operations are skipped.
-                if (job == (int)JobProcess.PROGRAM_ON_BOARD)
+                if (job == (int)JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify)
                 {
                     // OPERATION QUEUE
                     operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[0]));    // SETUP FRIENDLY BOARD
@@ -479,7 +479,7 @@ namespace EllaRo.CY8C6xx6_CY8C6007
                         operationQueue.Enqueue(new DriverOperation(DriverOperationType.ResetRegion, null, new int[] { 0 }));
                     }
                 }
-                else if (job == (int)JobProcess.PROGRAM_ON_PROV_REQ)
+                else if (job == (int)JobProgVerifyProcessBriteroPsoc6.VerifyOnly)
                 {
                     operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[0]));    // SETUP FRIENDLY BOARD
                     operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[1]));    // ENG JTAG TO SWD
@@ -490,7 +490,7 @@ namespace EllaRo.CY8C6xx6_CY8C6007
                         operationQueue.Enqueue(new DriverOperation(DriverOperationType.ResetRegion, null, new int[] { 0 }));
                     }
                 }
-                else if (job == (int)JobProcess.PROGRAM_ERASE)
+                else if (job == (int)JobProgVerifyProcessBriteroPsoc6.EraseFlash)
                 {
                     operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[0]));    // SETUP FRIENDLY BOARD
                     operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[1]));    // ENG JTAG TO SWD
