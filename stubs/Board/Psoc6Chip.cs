@@ -35,7 +35,8 @@ namespace BoardStandIn
         public byte[] DieId = new byte[7];
         /// <summary> The device key the chip makes when it first answers a rot_cmd. </summary>
         public byte[] DevicePrivateKey;
-        public string LastProvCmd;
+        /// <summary> The last rot_cmd and prov_cmd the chip was sent. </summary>
+        public string LastRotCmd, LastProvCmd;
         [NonSerialized] private Dictionary<uint, uint> _words = new Dictionary<uint, uint>();
 
         public static Psoc6Chip Create(uint familyId, uint chipId, int mainFlashBytes, int workFlashBytes)
@@ -195,6 +196,7 @@ namespace BoardStandIn
                 LastProvCmd = jwt;
                 return SromSuccess;
             }
+            LastRotCmd = jwt;
             JObject rotCmd = JwtPayload(jwt);
             JObject rotAuth = JwtPayload((string)rotCmd["rot_auth"]);
             var curve = ECNamedDomainParameters.LookupOid(SecObjectIdentifiers.SecP256r1);
