@@ -26,7 +26,6 @@ namespace DataIO.Viper.DriverInterface.Driver
     public interface IOperation
     {
         string Name { get; }
-        bool Enabled { get; set; }
         bool Validate(Collection<DriverValidationError> errors);
     }
 
