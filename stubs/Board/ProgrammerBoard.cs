@@ -12,7 +12,6 @@ namespace BoardStandIn
         private const uint StatusWord = 0x2FFC, CommandWord = 0x2FF8, JtagToSwdKey = 0x2FD4;
         private const uint ByteCodeStarted = 0x120055AA, HandshakeAnswered = 0x6700AA55, SwdFailure = 0x0A;
         private readonly Dictionary<uint, uint> _mailbox = new Dictionary<uint, uint>();
-        private readonly Dictionary<string, bool> _pins = new Dictionary<string, bool>();
         private bool _byteCodeRunning;
 
         public ProgrammerBoard(Psoc6Chip chip)
@@ -44,9 +43,9 @@ namespace BoardStandIn
             _mailbox[StatusWord] = ByteCodeStarted;
         }
 
+        /// <summary> The pins drive nothing that the chip stand-in answers to. </summary>
         public void SetPin(string pinName, bool high)
         {
-            _pins[pinName] = high;
         }
 
         public void MBControl(MBControlE control, bool active)

@@ -152,7 +152,7 @@ namespace EllaRo.Tests
             var codes = run.Output.Split('\n').Where(l => l.StartsWith("Validation error")).Select(l => int.Parse(l.Split(' ', ':')[2])).ToList();
             Assert.Equal(new[] { 1000, 1001, 1002, 1002, 1005, 1006, 1007, 1008, 1009, 1010 }, codes);
             Assert.Contains("Serial Number Digits must be smaller or equal to 20.", run.Output);
-            Assert.False(File.Exists(_files["chip.bin"]) && _files.Chip("chip.bin").MainFlash.Any(b => b != 0));
+            Assert.False(File.Exists(_files["chip.bin"]));
 
             EllaRo driver = QueueTests.Driver("EllaRo").With(d => d.JobProcessEnum = EllaRo.JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify).With(d => d.Init());
             var errors = new Collection<DriverValidationError>();
