@@ -178,8 +178,6 @@ namespace EllaRo
                 status = BriteVik.ERROR_OK;
             }
 
-            Console.WriteLine(" ----->>>>>>  CPU Protection DEBUG !!!! Set state to 3 <<<<<---------------- ");
-            data32 = 3;
             return status;
         }
 

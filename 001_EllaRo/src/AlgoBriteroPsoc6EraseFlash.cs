@@ -104,7 +104,7 @@ namespace EllaRo
 
         public bool ModifiesDevice
         {
-            get { return false; }
+            get { return true; }
         }
 
         public bool RunSerial

@@ -179,7 +179,7 @@ namespace EllaRo
                 Console.WriteLine(" Group Key: Type : {0} ", formatType);
                 if (!formatType.Equals(AlgoBriteroPsoc6Data._FORMAT_TYPE_OEM_GRP_PRIV_KEY, StringComparison.OrdinalIgnoreCase))
                 {
-                    retVal = BriteVik.ERROR_ROT_AUTH_PROCESSING_TYPE_INVALID;
+                    retVal = BriteVik.ERROR_GROUP_KEY_PROCESSING_TYPE_INVALID;
                 }
                 else
                 {

@@ -25,10 +25,9 @@ namespace EllaRo
         private AlgoBriteroPsoc6Commands _BriteroPsoc6Commands = default(AlgoBriteroPsoc6Commands);
         private AlgoBriteroPsoc6Data _BriteroPsoc6Data = default(AlgoBriteroPsoc6Data);
 
-        /// <summary>
-        /// Not marked as configurable, unlike the other keys. Validate still requires its checksum,
-        /// and Run copies only its handle, never the key bytes.
-        /// </summary>
+        [SecurityConfigurable("HSM Private Key", ConfigurationAccess.EndUser,
+            "This is the Private Key of the HSM Key Pair.",
+            ConfigurationPresentation.File)]
         public KeySpecialFeature HsmPrivateKey { get; set; }
 
         [SecurityConfigurable("Signing Private Key", ConfigurationAccess.EndUser,

@@ -73,9 +73,8 @@ namespace EllaRo
                 UInt32 ec3 = (UInt32)BriteroPsoc6ErrorPart & 0x000FF800;
                 UInt32 ec4 = (UInt32)BriteroPsoc6ErrorPart & 0x000007FF;
 
-                // Reports the row index that failed. Unlike the other steps, this one uses
-                // TestBuildFailed, and the SysCall part is always 0.
-                throw new ViperException(ErrorCodes.TestBuildFailed,
+                // Reports the row index that failed; the SysCall part is always 0.
+                throw new ViperException(ErrorCodes.FlashAlgoReadError,
                     string.Format(" DUT{0} - Read WFlash at Row #: {1}. SysCall error: 0x{2:X8}, Application level-1 error: {3}, Application level-2 error: {4}, Application level-3 error: {5}, Application level-4 error: {6}",
                         _params.DutId, row, ErrorCode, (BriteVik)ec1, (BriteVik)ec2, (BriteVik)ec3, (BriteVik)ec4
                      )

@@ -67,6 +67,8 @@ namespace EllaRo
             // Reads the whole slice in one DMA transfer starting at the absolute flash address
             // from BeginRange, filling slice.Data.
             rc = _BriteroPsoc6Commands.ReadFlashDma(_params, _startOffset, (uint)slice.Length, slice.Data);
+            // The next slice of the range follows this one.
+            _startOffset += mainSize;
             if (rc == BriteVik.ERROR_OK)
                 rc = BriteVik.ERROR_OK;
             // A failed read throws but never marks the part unusable, because reading leaves the

@@ -81,8 +81,8 @@ namespace EllaRo
             uint rowNo = 0;
             // Starts a DMA verify over the whole slice; its completion is awaited in EndWrite.
             rc = _BriteroPsoc6Commands.VerifyFlashDma(_params, sliceOffset, (uint)slice.Length);           
-            // The result is replaced with success, so the decoded-error branch below cannot run.
-            rc = BriteVik.ERROR_OK;
+            // The next slice of the range follows this one.
+            _startOffset += length;
             if (rc != BriteVik.ERROR_OK)
             {
                 uint rc_level_0 =

@@ -109,6 +109,8 @@ namespace EllaRo
                     _BriteroPsoc6Data.AddressIpcIntrStruct,                            // IPC interrupt structure address
                     _BriteroPsoc6Data.OffsetIpcStructLockStatus                            // IPC structure lock status register offset
                 ); 
+                // The next slice of the range follows this one.
+                _startOffset += length;
 
 
                 // A failed start throws straight away without putting the part into the unusable

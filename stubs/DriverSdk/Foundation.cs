@@ -19,7 +19,6 @@ namespace AlgoFoundation
         FlashAlgoReadError,
         FlashAlgoVerifyError,
         PSOC6ApplicationError,
-        TestBuildFailed,
         TestExecutionFailed,
         VERIFICATION_FAILED,
     }

@@ -112,17 +112,23 @@ namespace EllaRo.Tests
             Assert.Contains("ERROR_METADATA_MISMATCH", run.Output);
         }
 
-        [Fact]
-        public void ARangeCrcThatDiffersFromTheBoardsFailsTheWrite()
+        /// <summary> An EllaRo driver on a new board, powered up and past its setup steps, as a job's queue leaves it. </summary>
+        private static EllaRo SetUp(out ProgrammerBoard board)
         {
-            var board = new ProgrammerBoard(Psoc6Chip.Create(0x102, 0xE4A01200, 0x200000, 0x8000));
+            board = new ProgrammerBoard(Psoc6Chip.Create(0x102, 0xE4A01200, 0x200000, 0x8000));
             EllaRo driver = QueueTests.Driver("EllaRo");
             driver.FpgaApi = board;
             driver.JobProcessEnum = EllaRo.JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify;
             driver.Init();
             driver.PowerUp.Run();
             driver.PreRegionOperationsSet2.Take(3).ToList().ForEach(step => step.Run());
-            var region = (MemoryRegionV3)driver.MemoryRegions[0];
+            return driver;
+        }
+
+        [Fact]
+        public void ARangeCrcThatDiffersFromTheBoardsFailsTheWrite()
+        {
+            var region = (MemoryRegionV3)SetUp(out ProgrammerBoard board).MemoryRegions[0];
             var write = region.Operations.OfType<IConsumeDataV3>().First();
             var slice = new Slice { Data = Main.Take(1024).ToArray() };
             board.LoadRangeData(slice.Data);
@@ -131,6 +137,56 @@ namespace EllaRo.Tests
             write.EndWrite(slice);
             var error = Assert.Throws<ViperException>(() => write.EndRange(new[] { (int)ProgrammerBoard.Crc32(slice.Data, 0, 1024) + 1 }));
             Assert.Contains("CRC Error", error.Message);
+        }
+
+        [Fact]
+        public void ARangeHandedInTwoSlicesIsWrittenVerifiedAndReadSliceAfterSlice()
+        {
+            var region = (MemoryRegionV3)SetUp(out ProgrammerBoard board).MemoryRegions[0];
+            var slices = new[] { new Slice { Data = Main.Take(512).ToArray() }, new Slice { Data = Main.Skip(512).Take(512).ToArray() } };
+            foreach (var operation in region.Operations.OfType<IConsumeDataV3>().OrderBy(o => !o.ModifiesDevice))
+            {
+                operation.BeginRange(region, 2);
+                foreach (var slice in slices)
+                {
+                    board.LoadRangeData(slice.Data);
+                    operation.BeginWrite(slice);
+                    operation.EndWrite(slice);
+                }
+            }
+            Assert.Equal(Main.Take(1024), board.Chip.MainFlash.Skip(1024).Take(1024));
+
+            var read = region.Operations.OfType<IProduceDataV3>().First();
+            var readBack = new[] { new Slice { Data = new byte[512] }, new Slice { Data = new byte[512] } };
+            read.BeginRange(region, 2);
+            foreach (var slice in readBack)
+                read.Read(slice);
+            Assert.Equal(Main.Take(1024), readBack.SelectMany(s => s.Data));
+        }
+
+        [Fact]
+        public void AVerifyTheBoardCannotStartFailsAtOnce()
+        {
+            var region = (MemoryRegionV3)SetUp(out ProgrammerBoard board).MemoryRegions[0];
+            var verify = region.Operations.OfType<IConsumeDataV3>().First(o => !o.ModifiesDevice);
+            verify.BeginRange(region, 0);
+            var error = Assert.Throws<ViperException>(() => verify.BeginWrite(new Slice { Data = Main.Take(512).ToArray() }));
+            Assert.Contains("ERROR_VERIFY_FLASH", error.Message);
+        }
+
+        [Theory]
+        [InlineData(BriteroPsoc6ProtectionState.SECURE, null)]
+        [InlineData(BriteroPsoc6ProtectionState.NORMAL, "ERROR_CPU_NOT_IN_SECURE_STATE")]
+        public void TheProtectionStateIsTheChipsAndOnlySecurePasses(BriteroPsoc6ProtectionState state, string error)
+        {
+            EllaRo driver = SetUp(out ProgrammerBoard board);
+            board.Chip.WriteWord(0x402C082B, (uint)state);
+            var step = new AlgoBriteroPsoc6ReadProtectionState(board, driver.SwdBriteroPsoc6Parameters, driver.BriteroPsoc6Data, driver.BriteroPsoc6Commands);
+            if (error == null)
+                step.Run();
+            else
+                Assert.Contains(error, Assert.Throws<ViperException>(() => step.Run()).Message);
+            Assert.Equal(state.ToString(), driver.BriteroPsoc6Data.BriteroPsoc6ChipProtectionState);
         }
 
         [Fact]
@@ -153,6 +209,7 @@ namespace EllaRo.Tests
             Assert.Equal(new[] { 1000, 1001, 1002, 1002, 1005, 1006, 1007, 1008, 1009, 1010 }, codes);
             Assert.Contains("Serial Number Digits must be smaller or equal to 20.", run.Output);
             Assert.False(File.Exists(_files["chip.bin"]));
+            Assert.NotNull(typeof(AlgoBriteroPsoc6ReadProductProperties).GetProperty("HsmPrivateKey").GetCustomAttributes(typeof(SecurityConfigurableAttribute), false).SingleOrDefault());
 
             EllaRo driver = QueueTests.Driver("EllaRo").With(d => d.JobProcessEnum = EllaRo.JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify).With(d => d.Init());
             var errors = new Collection<DriverValidationError>();
