@@ -47,7 +47,7 @@ namespace AlgoSwdDesignJwtPsoc6
         {
             byte[] flash = Block(Psoc6Chip.MainFlashBase + offset, length, out int index);
             if (flash == null)
-                return _board.PendingBlock = Failed(Psoc6Chip.MainFlashBase + offset, "is no block of main flash with its range data");
+                return Failed(Psoc6Chip.MainFlashBase + offset, "is no block of main flash with its range data");
             Array.Copy(_board.RangeData, 0, flash, index, length);
             _board.Crc = ProgrammerBoard.Crc32(flash, index, (int)length);
             return _board.PendingBlock = new MbApiResponse();
@@ -58,7 +58,7 @@ namespace AlgoSwdDesignJwtPsoc6
         {
             byte[] flash = Block(Psoc6Chip.MainFlashBase + offset, length, out int index);
             if (flash == null)
-                return _board.PendingBlock = Failed(Psoc6Chip.MainFlashBase + offset, "is no block of main flash with its range data");
+                return Failed(Psoc6Chip.MainFlashBase + offset, "is no block of main flash with its range data");
             _board.Crc = ProgrammerBoard.Crc32(flash, index, (int)length);
             _board.PendingBlock = Compare(Psoc6Chip.MainFlashBase + offset, flash, index, _board.RangeData, 0, length);
             return new MbApiResponse();
