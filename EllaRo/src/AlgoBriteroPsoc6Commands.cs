@@ -12,7 +12,7 @@ namespace EllaRo
 {
     /// <summary>
     /// Wraps the SWD and SROM API sequences for the chip. Every method reports its result as a
-    /// BriteVik, and most of them also return the raw word of the last SROM call
+    /// BriteroPsoc6ErrorCode, and most of them also return the raw word of the last SROM call
     /// through data32.
     /// </summary>
     [Serializable]
@@ -32,43 +32,43 @@ namespace EllaRo
             _briteroPsoc6Data = briteroPsoc6Data;
         }
 
-        public BriteVik GetLevel1ErrorCode(uint swdErrorCode)
+        public BriteroPsoc6ErrorCode GetLevel1ErrorCode(uint swdErrorCode)
         {
             // Codes that are not listed, including success, leave L1_ERROR_UNKNOWN. Callers OR the
             // result into higher-level codes, so these values must not share bits with those
             // codes.
-            BriteVik l1ErrorCode = BriteVik.L1_ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode l1ErrorCode = BriteroPsoc6ErrorCode.L1_ERROR_UNKNOWN;
 
             if(swdErrorCode == 0x01)
-                l1ErrorCode = BriteVik.L1_ERROR_SWD_ACK_WAIT;
+                l1ErrorCode = BriteroPsoc6ErrorCode.L1_ERROR_SWD_ACK_WAIT;
             else if(swdErrorCode == 0x02)
-                l1ErrorCode = BriteVik.L1_ERROR_SWD_ACK_FAULT;
+                l1ErrorCode = BriteroPsoc6ErrorCode.L1_ERROR_SWD_ACK_FAULT;
             else if(swdErrorCode == 0x03)
-                l1ErrorCode = BriteVik.L1_ERROR_SWD_ACK_NONE;
+                l1ErrorCode = BriteroPsoc6ErrorCode.L1_ERROR_SWD_ACK_NONE;
             else if(swdErrorCode == 0x04)
-                l1ErrorCode = BriteVik.L1_ERROR_SWD_ACK_OTHER;
+                l1ErrorCode = BriteroPsoc6ErrorCode.L1_ERROR_SWD_ACK_OTHER;
             else if(swdErrorCode == 0x05)
-                l1ErrorCode = BriteVik.L1_ERROR_SWD_PARITY_BIT;
+                l1ErrorCode = BriteroPsoc6ErrorCode.L1_ERROR_SWD_PARITY_BIT;
             else if(swdErrorCode == 0x06)
-                l1ErrorCode = BriteVik.L1_ERROR_FPGA_INTERNAL_SWD_TIMEOUT;
+                l1ErrorCode = BriteroPsoc6ErrorCode.L1_ERROR_FPGA_INTERNAL_SWD_TIMEOUT;
             else if(swdErrorCode == 0x07)
-                l1ErrorCode = BriteVik.L1_ERROR_IPC_ACQUIRE_SWD_TIMEOUT;
+                l1ErrorCode = BriteroPsoc6ErrorCode.L1_ERROR_IPC_ACQUIRE_SWD_TIMEOUT;
             else if(swdErrorCode == 0x08)
-                l1ErrorCode = BriteVik.L1_ERROR_IPC_POLL_LOCK_STATUS_SWD_TIMEOUT;
+                l1ErrorCode = BriteroPsoc6ErrorCode.L1_ERROR_IPC_POLL_LOCK_STATUS_SWD_TIMEOUT;
             else if(swdErrorCode == 0x09)
-                l1ErrorCode = BriteVik.L1_ERROR_IPC_POLL_SROM_API_STATUS_SWD_TIMEOUT;
+                l1ErrorCode = BriteroPsoc6ErrorCode.L1_ERROR_IPC_POLL_SROM_API_STATUS_SWD_TIMEOUT;
             else if(swdErrorCode == 0x0A)
-                l1ErrorCode = BriteVik.L1_ERROR_JTAGTOSWD_SWD_FAILURE;
+                l1ErrorCode = BriteroPsoc6ErrorCode.L1_ERROR_JTAGTOSWD_SWD_FAILURE;
             else if(swdErrorCode == 0x0B)
-                l1ErrorCode = BriteVik.L1_ERROR_READ_COMPARE_FLASH_BLOCK_SWD_CMP_BLK;
+                l1ErrorCode = BriteroPsoc6ErrorCode.L1_ERROR_READ_COMPARE_FLASH_BLOCK_SWD_CMP_BLK;
             else if(swdErrorCode == 0x0C)
-                l1ErrorCode = BriteVik.L1_ERROR_IPC_POLL_LOCK_STATUS_SWD_RETRIES;
+                l1ErrorCode = BriteroPsoc6ErrorCode.L1_ERROR_IPC_POLL_LOCK_STATUS_SWD_RETRIES;
             else if(swdErrorCode == 0x0D)
-                l1ErrorCode = BriteVik.L1_ERROR_IPC_POLL_SROM_API_STATUS_SWD_RETRIES;
+                l1ErrorCode = BriteroPsoc6ErrorCode.L1_ERROR_IPC_POLL_SROM_API_STATUS_SWD_RETRIES;
             else if(swdErrorCode == 0xE000)
-                l1ErrorCode = BriteVik.L1_ERROR_SWD_UNPROCESSED;
+                l1ErrorCode = BriteroPsoc6ErrorCode.L1_ERROR_SWD_UNPROCESSED;
             else if(swdErrorCode == 0x0E)
-                l1ErrorCode = BriteVik.L1_ERROR_SWD_UNEXPECTED_ID;
+                l1ErrorCode = BriteroPsoc6ErrorCode.L1_ERROR_SWD_UNEXPECTED_ID;
 
             return l1ErrorCode;
         }
@@ -102,9 +102,9 @@ namespace EllaRo
         }
 
         // =======================================================================
-        public BriteVik CallSromApi(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, uint callIdAndParams, uint sramAddr, bool debug, out uint data32)
+        public BriteroPsoc6ErrorCode CallSromApi(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, uint callIdAndParams, uint sramAddr, bool debug, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             uint apAddr = 0;
             uint retStatus = 0;
@@ -126,11 +126,11 @@ namespace EllaRo
             // A parity error that survives all attempts is mapped directly. Other failures go
             // through GetLevel1ErrorCode, and the raw returned word is passed out in every case.
             if(retStatus == (uint)DataIO.Errors.SwdErrorCode.SWD_ACK_PARITY_BIT)
-                status = BriteVik.L1_ERROR_SWD_PARITY_BIT;
+                status = BriteroPsoc6ErrorCode.L1_ERROR_SWD_PARITY_BIT;
             else if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                 status = GetLevel1ErrorCode(retStatus);
             else
-                status = BriteVik.ERROR_OK;
+                status = BriteroPsoc6ErrorCode.ERROR_OK;
 
             data32 = apAddr;
             return status;
@@ -152,9 +152,9 @@ namespace EllaRo
         }
 
         // =======================================================================
-        public BriteVik ReadProtectionStage(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, out uint data32)
+        public BriteroPsoc6ErrorCode ReadProtectionStage(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             data32 = 0xDEADBEEF;
 
@@ -171,20 +171,20 @@ namespace EllaRo
 
             if(ReadIO(SwdBriteroPsoc6Parameters, 0x402C082B, out data32) != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
             {
-                status = BriteVik.ERROR_READING_CPUSS_PROTECTION;
+                status = BriteroPsoc6ErrorCode.ERROR_READING_CPUSS_PROTECTION;
             }
             else
             {
-                status = BriteVik.ERROR_OK;
+                status = BriteroPsoc6ErrorCode.ERROR_OK;
             }
 
             return status;
         }
 
         // =======================================================================
-        public BriteVik CheckSiliconID(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, byte[] HexID, AlgoBriteroPsoc6Data BriteroPsoc6Data, out uint data32)
+        public BriteroPsoc6ErrorCode CheckSiliconID(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, byte[] HexID, AlgoBriteroPsoc6Data BriteroPsoc6Data, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             uint retData32Type0 = 0;
             uint retData32Type1 = 0;
@@ -196,15 +196,15 @@ namespace EllaRo
 
             data32 = retData32Type0;
 
-            if(status != BriteVik.ERROR_OK)
+            if(status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 // The result is the stage code ORed with the low-level code, so both causes can be
                 // read back from one value.
-                status = BriteVik.ERROR_CHECK_SILICON_ID_TYPE0 | status;
+                status = BriteroPsoc6ErrorCode.ERROR_CHECK_SILICON_ID_TYPE0 | status;
             }
             else if(IsSystemCallStatusSuccess(SwdBriteroPsoc6Parameters, retData32Type0) != true)
             {
-                status = BriteVik.ERROR_CHECK_SILICON_ID_TYPE0_SYSCALL_FAILURE;
+                status = BriteroPsoc6ErrorCode.ERROR_CHECK_SILICON_ID_TYPE0_SYSCALL_FAILURE;
             }
             else
             {
@@ -216,13 +216,13 @@ namespace EllaRo
 
                 data32 = retData32Type1;
 
-                if(status != BriteVik.ERROR_OK)
+                if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
-                    status = BriteVik.ERROR_CHECK_SILICON_ID_TYPE1 | status;
+                    status = BriteroPsoc6ErrorCode.ERROR_CHECK_SILICON_ID_TYPE1 | status;
                 }
                 else if(IsSystemCallStatusSuccess(SwdBriteroPsoc6Parameters, retData32Type1) != true)
                 {
-                    status = BriteVik.ERROR_CHECK_SILICON_ID_TYPE1_SYSCALL_FAILURE;
+                    status = BriteroPsoc6ErrorCode.ERROR_CHECK_SILICON_ID_TYPE1_SYSCALL_FAILURE;
                 }
                 else
                 {
@@ -261,11 +261,11 @@ namespace EllaRo
                     // no part in the match.
                     if((idHiByte != HexID[0]) || (idLoByte != HexID[1]) || (slIdHi != HexID[2]) || (slIdLo != HexID[3]))
                     {
-                        status = BriteVik.ERROR_CHECK_SILICON_ID;
+                        status = BriteroPsoc6ErrorCode.ERROR_CHECK_SILICON_ID;
                     }
                     else
                     {
-                        status = BriteVik.ERROR_OK;
+                        status = BriteroPsoc6ErrorCode.ERROR_OK;
                     }
                 }
             }
@@ -274,47 +274,47 @@ namespace EllaRo
         }
 
         // ===============================================================================
-        public BriteVik ReadUniqueId(SwdBriteroPsoc6Parameters swdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data briteroPsoc6Data)
+        public BriteroPsoc6ErrorCode ReadUniqueId(SwdBriteroPsoc6Parameters swdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data briteroPsoc6Data)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
             uint flashStartAddr = 0x16000000;
             byte[] data = new byte[512];
 
             // Reads one 512-byte block at 0x16000000 and keeps its first chipUniqueID.Length
             // bytes, so that length must not exceed 512.
             status = ReadFlash(swdBriteroPsoc6Parameters, flashStartAddr, 0, data);
-            if(status != BriteVik.ERROR_OK)
+            if(status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
-                status = BriteVik.ERROR_READ_UNIQUE_ID;
+                status = BriteroPsoc6ErrorCode.ERROR_READ_UNIQUE_ID;
             }
             else
             {
                 Array.Copy(data, briteroPsoc6Data.chipUniqueID, briteroPsoc6Data.chipUniqueID.Length);
-                status = BriteVik.ERROR_OK;
+                status = BriteroPsoc6ErrorCode.ERROR_OK;
             }
 
             return status;
         }
 
         // =======================================================================
-        public BriteVik CheckFactoryHash(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out uint data32)
+        public BriteroPsoc6ErrorCode CheckFactoryHash(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             uint sromApiVerifyFactoryHash = 0x27000001;
             status = CallSromApi(SwdBriteroPsoc6Parameters, sromApiVerifyFactoryHash, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out data32);
 
-            if(status != BriteVik.ERROR_OK)
+            if(status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
-                status = BriteVik.ERROR_CHECK_FACTORY_HASH | status;
+                status = BriteroPsoc6ErrorCode.ERROR_CHECK_FACTORY_HASH | status;
             }
             else if(IsSystemCallStatusSuccess(SwdBriteroPsoc6Parameters, data32) != true)
             {
-                status = BriteVik.ERROR_CHECK_FACTORY_HASH_SYSCALL_FAILURE;
+                status = BriteroPsoc6ErrorCode.ERROR_CHECK_FACTORY_HASH_SYSCALL_FAILURE;
             }
             else
             {
-                status = BriteVik.ERROR_OK;
+                status = BriteroPsoc6ErrorCode.ERROR_OK;
             }
 
 
@@ -322,16 +322,16 @@ namespace EllaRo
         }
 
         // ====================================================================================================
-        public BriteVik EraseFlash(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, byte protectionState, uint mainFlashSize, uint mainFlashRowSize, uint mainFlashRowsPerSector, uint workFlashSize, uint workFlashRowSize, out uint data32)
+        public BriteroPsoc6ErrorCode EraseFlash(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, byte protectionState, uint mainFlashSize, uint mainFlashRowSize, uint mainFlashRowsPerSector, uint workFlashSize, uint workFlashRowSize, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
             uint numFlashSlice = workFlashSize / workFlashRowSize;
             byte[] secureDataAll0 = new byte[workFlashSize];
 
             Console.WriteLine(" Starting Erase MAIN Flash...");
             status = EraseFlashBySector(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, mainFlashSize, mainFlashRowSize, mainFlashRowsPerSector, out data32);
 
-            if(status == BriteVik.ERROR_OK)
+            if(status == BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 // Work flash is only erased when the erase job is executed
                 if((SwdBriteroPsoc6Parameters.WorkFlashSize != 0) & (SwdBriteroPsoc6Parameters.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.EraseFlash))
@@ -352,24 +352,24 @@ namespace EllaRo
                         // covering 0x14000000 to 0x14007FFF. The first failing slice returns at
                         // once, and the slices already written stay written.
                         status = ProgramFlash(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (uint)(secureFlashStartAddr + (512 * sliceNumber)), sliceNumber, secureDataAll0, 0x05000100, out data32);
-                        if(status != BriteVik.ERROR_OK)
+                        if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                         {
-                            status = BriteVik.ERROR_ERASE_WFLASH | status;
+                            status = BriteroPsoc6ErrorCode.ERROR_ERASE_WFLASH | status;
                             return status;
                         }
                     }
                 }
 
-                status = BriteVik.ERROR_OK;
+                status = BriteroPsoc6ErrorCode.ERROR_OK;
             }
 
             return status;
         }
 
         // =======================================================================
-        public BriteVik EraseFlashBySector(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, uint flashSize, uint mainFlashRowSize, uint mainFlashRowsPerSector, out uint data32)
+        public BriteroPsoc6ErrorCode EraseFlashBySector(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, uint flashSize, uint mainFlashRowSize, uint mainFlashRowsPerSector, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             uint retStatus = 0;
             uint sectorEraseFlashSromApi = 0;
@@ -392,7 +392,7 @@ namespace EllaRo
                 retStatus = WriteIO(SwdBriteroPsoc6Parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, 0x14000100, false);
                 if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                 {
-                    status = BriteVik.L3_ERROR_ERASE_SECTOR_FLASH_SROM_API | GetLevel1ErrorCode(retStatus);
+                    status = BriteroPsoc6ErrorCode.L3_ERROR_ERASE_SECTOR_FLASH_SROM_API | GetLevel1ErrorCode(retStatus);
                     return status;
                 }
 
@@ -400,7 +400,7 @@ namespace EllaRo
                 retStatus = WriteIO(SwdBriteroPsoc6Parameters, (BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 0x04), sectorAddress, false);
                 if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                 {
-                    status = BriteVik.L3_ERROR_ERASE_SECTOR_ADDRESSED_TOBE_ERASED | GetLevel1ErrorCode(retStatus);
+                    status = BriteroPsoc6ErrorCode.L3_ERROR_ERASE_SECTOR_ADDRESSED_TOBE_ERASED | GetLevel1ErrorCode(retStatus);
                     return status;
                 }
 
@@ -410,28 +410,28 @@ namespace EllaRo
 
                 data32 = sectorEraseFlashSromApi;
 
-                if(status != BriteVik.ERROR_OK)
+                if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
-                    status = BriteVik.ERROR_ERASE_FLASH_SECTOR | status;
+                    status = BriteroPsoc6ErrorCode.ERROR_ERASE_FLASH_SECTOR | status;
                     return status;
                 }
                 else if(IsSystemCallStatusSuccess(SwdBriteroPsoc6Parameters, sectorEraseFlashSromApi) != true)
                 {
-                    status = BriteVik.ERROR_SECTOR_ERASE_FLASH_SYSCALL_FAILURE;
+                    status = BriteroPsoc6ErrorCode.ERROR_SECTOR_ERASE_FLASH_SYSCALL_FAILURE;
                     return status;
                 }
             }
 
-            status = BriteVik.ERROR_OK;
+            status = BriteroPsoc6ErrorCode.ERROR_OK;
 
             return status;
         }
 
         // ===========================================================================
         // No provisions for restoration of states if any of the critical steps fail
-        public BriteVik ProgramFlash(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, uint FlashStartAddr, uint sliceNumber, byte[] Data, uint Code, out uint data32)
+        public BriteroPsoc6ErrorCode ProgramFlash(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, uint FlashStartAddr, uint sliceNumber, byte[] Data, uint Code, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             uint retStatus = 0;
 
@@ -445,7 +445,7 @@ namespace EllaRo
             retStatus = WriteIO(SwdBriteroPsoc6Parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, Code, false);
             if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
             {
-                status = BriteVik.L3_ERROR_PROGRAM_FLASH_SROM_API | GetLevel1ErrorCode(retStatus);
+                status = BriteroPsoc6ErrorCode.L3_ERROR_PROGRAM_FLASH_SROM_API | GetLevel1ErrorCode(retStatus);
             }
             else
             {
@@ -453,14 +453,14 @@ namespace EllaRo
                 retStatus = WriteIO(SwdBriteroPsoc6Parameters, (BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 0x04), dataIntegrityStatusAddr, false);
                 if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                 {
-                    status = BriteVik.L3_ERROR_PROGRAM_FLASH_DATA_AND_INTEGRITY_CHECK | GetLevel1ErrorCode(retStatus);
+                    status = BriteroPsoc6ErrorCode.L3_ERROR_PROGRAM_FLASH_DATA_AND_INTEGRITY_CHECK | GetLevel1ErrorCode(retStatus);
                 }
                 else
                 {
                     retStatus = WriteIO(SwdBriteroPsoc6Parameters, (BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 0x08), FlashStartAddr, false);
                     if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                     {
-                        status = BriteVik.L3_ERROR_PROGRAM_FLASH_START_ADDRESS | GetLevel1ErrorCode(retStatus);
+                        status = BriteroPsoc6ErrorCode.L3_ERROR_PROGRAM_FLASH_START_ADDRESS | GetLevel1ErrorCode(retStatus);
                     }
                     else
                     {
@@ -469,7 +469,7 @@ namespace EllaRo
                         retStatus = WriteIO(SwdBriteroPsoc6Parameters, (BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 0x0C), dataAddr, false);
                         if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                         {
-                            status = BriteVik.L3_ERROR_PROGRAM_FLASH_DATABYTE_LOCATION | GetLevel1ErrorCode(retStatus);
+                            status = BriteroPsoc6ErrorCode.L3_ERROR_PROGRAM_FLASH_DATABYTE_LOCATION | GetLevel1ErrorCode(retStatus);
                         }
                         else
                         {
@@ -485,7 +485,7 @@ namespace EllaRo
                                 retStatus = WriteIO(SwdBriteroPsoc6Parameters, (dataAddr + indexData), gRAMData, false);
                                 if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                                 {
-                                    status = BriteVik.L3_ERROR_WRITEIO_NOTIFY_IPC_STRUCT | GetLevel1ErrorCode(retStatus);
+                                    status = BriteroPsoc6ErrorCode.L3_ERROR_WRITEIO_NOTIFY_IPC_STRUCT | GetLevel1ErrorCode(retStatus);
                                     return status;
                                 }
                             }
@@ -497,17 +497,17 @@ namespace EllaRo
 
                             data32 = programFlash;
 
-                            if(status != BriteVik.ERROR_OK)
+                            if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                             {
-                                status = BriteVik.L3_ERROR_PROGRAM_FLASH | status;
+                                status = BriteroPsoc6ErrorCode.L3_ERROR_PROGRAM_FLASH | status;
                             }
                             else if(IsSystemCallStatusSuccess(SwdBriteroPsoc6Parameters, programFlash) != true)
                             {
-                                status = BriteVik.ERROR_PROGRAM_FLASH_SYSCALL_FAILURE;
+                                status = BriteroPsoc6ErrorCode.ERROR_PROGRAM_FLASH_SYSCALL_FAILURE;
                             }
                             else 
                             {
-                                status = BriteVik.ERROR_OK;
+                                status = BriteroPsoc6ErrorCode.ERROR_OK;
                             }
                         }
                     }
@@ -518,48 +518,48 @@ namespace EllaRo
         }
 
         // =======================================================================
-        public BriteVik VerifyFlash(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, uint FlashStartAddr, byte[] DataToBeVerified)
+        public BriteroPsoc6ErrorCode VerifyFlash(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, uint FlashStartAddr, byte[] DataToBeVerified)
         {
             AlgoPhy.MbApiResponse apiResponse = new AlgoPhy.MbApiResponse();
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             // Compares a fixed 512-byte block, starting at index 0 of DataToBeVerified.
             apiResponse = SwdBriteroPsoc6Parameters.AlgoSwdDesignJwtPsoc6.SWD_VerifyBlockBriteroPsoc6(FlashStartAddr, DataToBeVerified, 0, 512);
             if(apiResponse.Fail)
             {
-                status = BriteVik.ERROR_VERIFY_FLASH;
+                status = BriteroPsoc6ErrorCode.ERROR_VERIFY_FLASH;
             }
             else
             {
-                status = BriteVik.ERROR_OK;
+                status = BriteroPsoc6ErrorCode.ERROR_OK;
             }
 
             return status;
         }
 
         // =======================================================================
-        public BriteVik VerifyFlashDma(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, uint FlashStartAddr, uint length)
+        public BriteroPsoc6ErrorCode VerifyFlashDma(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, uint FlashStartAddr, uint length)
         {
             AlgoPhy.MbApiResponse apiResponse = new AlgoPhy.MbApiResponse();
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             apiResponse = SwdBriteroPsoc6Parameters.AlgoSwdDesignJwtPsoc6.SWD_VerifyBlockBriteroPsoc6Dma(FlashStartAddr, length);
             if(apiResponse.Fail)
             {
-                status = BriteVik.ERROR_VERIFY_FLASH;
+                status = BriteroPsoc6ErrorCode.ERROR_VERIFY_FLASH;
             }
             else
             {
-                status = BriteVik.ERROR_OK;
+                status = BriteroPsoc6ErrorCode.ERROR_OK;
             }
 
             return status;
         }
 
         // =======================================================================
-        public BriteVik ReadFlash(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, uint FlashStartAddr, uint offset, byte[] DataToBeRead)
+        public BriteroPsoc6ErrorCode ReadFlash(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, uint FlashStartAddr, uint offset, byte[] DataToBeRead)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             byte[] Data = new byte[512];
 
@@ -567,39 +567,39 @@ namespace EllaRo
             // offset + 512 bytes. Any non-zero return counts as a failure.
             if(SwdBriteroPsoc6Parameters.AlgoSwdDesignJwtPsoc6.SWD_ReadBlockBriteroPsoc6(FlashStartAddr, DataToBeRead, offset, 512) != 0)
             {
-                status = BriteVik.ERROR_READ_FLASH;
+                status = BriteroPsoc6ErrorCode.ERROR_READ_FLASH;
             }
             else
             {
-                status = BriteVik.ERROR_OK;
+                status = BriteroPsoc6ErrorCode.ERROR_OK;
             }
 
             return status;
         }
 
         // =======================================================================
-        public BriteVik ReadFlashDma(SwdBriteroPsoc6Parameters swdBriteroPsoc6Parameters, uint flashStartAddress, uint length, byte[] data)
+        public BriteroPsoc6ErrorCode ReadFlashDma(SwdBriteroPsoc6Parameters swdBriteroPsoc6Parameters, uint flashStartAddress, uint length, byte[] data)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             byte[] tmpData = new byte[512];
 
             if(swdBriteroPsoc6Parameters.AlgoSwdDesignJwtPsoc6.SWD_ReadBlockBriteroPsoc6Dma(flashStartAddress, length, data) != 0)
             {
-                status = BriteVik.ERROR_READ_FLASH;
+                status = BriteroPsoc6ErrorCode.ERROR_READ_FLASH;
             }
             else  // All is ok
             {
-                status = BriteVik.ERROR_OK;
+                status = BriteroPsoc6ErrorCode.ERROR_OK;
             }
         
             return status;
         }
 
         // =======================================================================
-        public BriteVik ReadFuseByte(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, uint byteAddr, out byte DataToBeRead, out uint data32)
+        public BriteroPsoc6ErrorCode ReadFuseByte(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, uint byteAddr, out byte DataToBeRead, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             uint sromApiReadEfuseByte;
             uint retData32Type1 = 0;
@@ -615,29 +615,29 @@ namespace EllaRo
 
             data32 = retData32Type1;
 
-            if(status != BriteVik.ERROR_OK)
+            if(status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
-                status = BriteVik.L3_ERROR_READ_EFUSE_BYTE | status;
+                status = BriteroPsoc6ErrorCode.L3_ERROR_READ_EFUSE_BYTE | status;
             }
             else if(IsSystemCallStatusSuccess(SwdBriteroPsoc6Parameters, retData32Type1) != true)
             {
-                status = BriteVik.ERROR_READ_EFUSE_BYTE_SYSCALL_FAILURE;
+                status = BriteroPsoc6ErrorCode.ERROR_READ_EFUSE_BYTE_SYSCALL_FAILURE;
             }
             else
             {
                 // The fuse byte is the low byte of the returned word, which also carries the 0xA
                 // status nibble.
                 DataToBeRead = (byte)retData32Type1;
-                status = BriteVik.ERROR_OK;
+                status = BriteroPsoc6ErrorCode.ERROR_OK;
             }
 
             return status;
         }
 
         // =======================================================================
-        public BriteVik BlowFuseBit(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, uint eFuseOffset, uint bitPosition, out uint data32)
+        public BriteroPsoc6ErrorCode BlowFuseBit(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, uint eFuseOffset, uint bitPosition, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             uint sromApiBlowEfuseByte;
             uint retData32Type1 = 0;
@@ -665,17 +665,17 @@ namespace EllaRo
 
             data32 = retData32Type1;
 
-            if(status != BriteVik.ERROR_OK)
+            if(status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
-                status = BriteVik.L3_ERROR_BLOW_EFUSE_BYTE | status;
+                status = BriteroPsoc6ErrorCode.L3_ERROR_BLOW_EFUSE_BYTE | status;
             }
             else if(IsSystemCallStatusSuccess(SwdBriteroPsoc6Parameters, retData32Type1) != true)
             {
-                status = BriteVik.ERROR_BLOW_EFUSE_BYTE_SYSCALL_FAILURE;
+                status = BriteroPsoc6ErrorCode.ERROR_BLOW_EFUSE_BYTE_SYSCALL_FAILURE;
             }
             else
             {
-                status = BriteVik.ERROR_OK;
+                status = BriteroPsoc6ErrorCode.ERROR_OK;
             }
 
             return status;
@@ -683,9 +683,9 @@ namespace EllaRo
 
         // =======================================================================
         // eFuse 64 to 127 for customer data
-        public BriteVik ReadFuseCustomerDataSection(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out byte[] eFuseSection, out uint data32)
+        public BriteroPsoc6ErrorCode ReadFuseCustomerDataSection(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out byte[] eFuseSection, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             byte data;
 
@@ -700,23 +700,23 @@ namespace EllaRo
             {
                 status = ReadFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, i, out data, out data32);
 
-                if(status != BriteVik.ERROR_OK)
+                if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
-                    status = BriteVik.ERROR_READ_EFUSE_CUSTOMER_DATA_SECTION | status;
+                    status = BriteroPsoc6ErrorCode.ERROR_READ_EFUSE_CUSTOMER_DATA_SECTION | status;
                     return status;
                 }
 
                 eFuseSection[i - 64] = data;
             }
 
-            status = BriteVik.ERROR_OK;
+            status = BriteroPsoc6ErrorCode.ERROR_OK;
             return status;
         }
 
         // =======================================================================
-        public BriteVik CheckEFuseByteIsEmpty(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, uint byteAddr, out bool isEmpty, out uint data32)
+        public BriteroPsoc6ErrorCode CheckEFuseByteIsEmpty(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, uint byteAddr, out bool isEmpty, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             byte DataToBeRead;
 
@@ -725,7 +725,7 @@ namespace EllaRo
 
             status = ReadFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, byteAddr, out DataToBeRead, out data32);
 
-            if(status == BriteVik.ERROR_OK)
+            if(status == BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 // A fuse byte counts as empty only when all 8 bits are 0.
                 if(DataToBeRead == 0)
@@ -733,16 +733,16 @@ namespace EllaRo
                     isEmpty = true;
                 }
 
-                status = BriteVik.ERROR_OK;
+                status = BriteroPsoc6ErrorCode.ERROR_OK;
             }
 
             return status;
         }
 
         // =======================================================================
-        public BriteVik ReadSecureHash(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out byte[] SecureHash, out uint data32)
+        public BriteroPsoc6ErrorCode ReadSecureHash(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out byte[] SecureHash, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             byte DataToBeRead;
 
@@ -754,23 +754,23 @@ namespace EllaRo
                 // The secure hash occupies fuse bytes 0x14..0x23, which is 20..35.
                 status = ReadFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (uint)0x0014 + i, out DataToBeRead, out data32);
 
-                if(status != BriteVik.ERROR_OK)
+                if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
-                    status = BriteVik.ERROR_READ_EFUSE_SECUREHASH | status;
+                    status = BriteroPsoc6ErrorCode.ERROR_READ_EFUSE_SECUREHASH | status;
                     return status;
                 }
 
                 SecureHash[i] = DataToBeRead;
             }
 
-            status = BriteVik.ERROR_OK;
+            status = BriteroPsoc6ErrorCode.ERROR_OK;
             return status;
         }
 
         // =======================================================================
-        public BriteVik ReadHashZeros(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out byte[] HashZeros, out uint data32)
+        public BriteroPsoc6ErrorCode ReadHashZeros(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out byte[] HashZeros, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             byte DataToBeRead;
 
@@ -780,23 +780,23 @@ namespace EllaRo
             // Fuse byte 0x26 (38) holds the hash zeros value.
             status = ReadFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (uint)0x0026, out DataToBeRead, out data32);
 
-            if(status != BriteVik.ERROR_OK)
+            if(status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
-                status = BriteVik.ERROR_READ_EFUSE_HASHZEROS | status;
+                status = BriteroPsoc6ErrorCode.ERROR_READ_EFUSE_HASHZEROS | status;
             }
             else
             {
                 HashZeros[0] = DataToBeRead;
-                status = BriteVik.ERROR_OK;
+                status = BriteroPsoc6ErrorCode.ERROR_OK;
             }
 
             return status;
         }
 
         // =======================================================================
-        public BriteVik ReadDeadAccessRestrict(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out byte[] DeadAccessRestrict, out uint data32)
+        public BriteroPsoc6ErrorCode ReadDeadAccessRestrict(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out byte[] DeadAccessRestrict, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             byte DataToBeRead;
 
@@ -808,23 +808,23 @@ namespace EllaRo
                 // DAR occupies fuse bytes 0x27..0x28.
                 status = ReadFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (uint)0x0027 + i, out DataToBeRead, out data32);
 
-                if(status != BriteVik.ERROR_OK)
+                if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
-                    status = BriteVik.ERROR_READ_EFUSE_DEADACCESSRESTRICT | status;
+                    status = BriteroPsoc6ErrorCode.ERROR_READ_EFUSE_DEADACCESSRESTRICT | status;
                     return status;
                 }
 
                 DeadAccessRestrict[i] = DataToBeRead;
             }
 
-            status = BriteVik.ERROR_OK;
+            status = BriteroPsoc6ErrorCode.ERROR_OK;
             return status;
         }
 
         // =======================================================================
-        public BriteVik ReadSecureAccessRestrict(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out byte[] SecureAccessRestrict, out uint data32)
+        public BriteroPsoc6ErrorCode ReadSecureAccessRestrict(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out byte[] SecureAccessRestrict, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             byte DataToBeRead;
 
@@ -836,23 +836,23 @@ namespace EllaRo
                 // SAR occupies fuse bytes 0x29..0x2A.
                 status = ReadFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (uint)0x0029 + i, out DataToBeRead, out data32);
 
-                if(status != BriteVik.ERROR_OK)
+                if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
-                    status = BriteVik.ERROR_READ_EFUSE_SECUREACCESSRESTRICT | status;
+                    status = BriteroPsoc6ErrorCode.ERROR_READ_EFUSE_SECUREACCESSRESTRICT | status;
                     return status;
                 }
 
                 SecureAccessRestrict[i] = DataToBeRead;
             }
 
-            status = BriteVik.ERROR_OK;
+            status = BriteroPsoc6ErrorCode.ERROR_OK;
             return status;
         }
 
         // =======================================================================
-        public BriteVik ReadLifeCycleStage(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out byte[] LifeCycleStage, out uint data32)
+        public BriteroPsoc6ErrorCode ReadLifeCycleStage(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out byte[] LifeCycleStage, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             byte DataToBeRead;
 
@@ -862,25 +862,25 @@ namespace EllaRo
             // The life cycle stage is fuse byte 0x2B (43).
             status = ReadFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (uint)0x002B, out DataToBeRead, out data32);
 
-            if(status != BriteVik.ERROR_OK)
+            if(status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
-                status = BriteVik.ERROR_READ_EFUSE_LIFECYCLESTAGE | status;
+                status = BriteroPsoc6ErrorCode.ERROR_READ_EFUSE_LIFECYCLESTAGE | status;
             }
             else
             {
                 LifeCycleStage[0] = DataToBeRead;
-                status = BriteVik.ERROR_OK;
+                status = BriteroPsoc6ErrorCode.ERROR_OK;
             }
 
             return status;
         }
 
         // =======================================================================
-        public BriteVik CheckeFuseIsEmpty(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out uint data32)
+        public BriteroPsoc6ErrorCode CheckeFuseIsEmpty(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out uint data32)
         {
             // Only the hash, hash zeros, SAR and DAR bytes are checked. The customer data and the
             // life cycle byte are not. The first non-empty byte ends the check.
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             bool IsEmpty = false;
             data32 = 0;
@@ -889,47 +889,47 @@ namespace EllaRo
             for(byte i = 0; i < 16; i++)
             {
                 status = CheckEFuseByteIsEmpty(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (uint)0x14 + i, out IsEmpty, out data32);
-                if(status != BriteVik.ERROR_OK)
+                if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
-                    status = BriteVik.ERROR_EFUSE_SECURE_HASH_WHILE_CHECKING_IF_EMPTY | status;
+                    status = BriteroPsoc6ErrorCode.ERROR_EFUSE_SECURE_HASH_WHILE_CHECKING_IF_EMPTY | status;
                     return status;
                 }
                 else
                 {
                     if(IsEmpty != true)
                     {
-                        status = BriteVik.ERROR_EFUSE_SECURE_HASH_ISNOT_EMPTY;
+                        status = BriteroPsoc6ErrorCode.ERROR_EFUSE_SECURE_HASH_ISNOT_EMPTY;
                         return status;
                     }
                 }
             }
 
             status = CheckEFuseByteIsEmpty(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, 38, out IsEmpty, out data32);
-            if(status != BriteVik.ERROR_OK)
+            if(status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
-                status = BriteVik.ERROR_EFUSE_HASH_ZEROS_WHILE_CHECKING_IF_EMPTY | status;
+                status = BriteroPsoc6ErrorCode.ERROR_EFUSE_HASH_ZEROS_WHILE_CHECKING_IF_EMPTY | status;
             }
             else
             {
                 if(IsEmpty != true)
                 {
-                    status = BriteVik.ERROR_EFUSE_SECURE_HASH_ZEROS_ISNOT_EMPTY;
+                    status = BriteroPsoc6ErrorCode.ERROR_EFUSE_SECURE_HASH_ZEROS_ISNOT_EMPTY;
                 }
                 else
                 {
                     for(byte i = 0; i < 2; i++)
                     {
                         status = CheckEFuseByteIsEmpty(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (uint)0x29 + i, out IsEmpty, out data32);
-                        if(status != BriteVik.ERROR_OK)
+                        if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                         {
-                            status = BriteVik.ERROR_EFUSE_SECURE_ACCESS_RESTRICT_WHILE_CHECKING_IF_EMPTY | status;
+                            status = BriteroPsoc6ErrorCode.ERROR_EFUSE_SECURE_ACCESS_RESTRICT_WHILE_CHECKING_IF_EMPTY | status;
                             return status;
                         }
                         else
                         {
                             if(IsEmpty != true)
                             {
-                                status = BriteVik.ERROR_EFUSE_SECURE_ACCESS_RESTRICT_ISNOT_EMPTY;
+                                status = BriteroPsoc6ErrorCode.ERROR_EFUSE_SECURE_ACCESS_RESTRICT_ISNOT_EMPTY;
                                 return status;
                             }
                         }
@@ -938,22 +938,22 @@ namespace EllaRo
                     for(byte i = 0; i < 2; i++)
                     {
                         status = CheckEFuseByteIsEmpty(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (uint)0x27 + i, out IsEmpty, out data32);
-                        if(status != BriteVik.ERROR_OK)
+                        if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                         {
-                            status = BriteVik.ERROR_EFUSE_DEAD_ACCESS_RESTRICT_WHILE_CHECKING_IF_EMPTY | status;
+                            status = BriteroPsoc6ErrorCode.ERROR_EFUSE_DEAD_ACCESS_RESTRICT_WHILE_CHECKING_IF_EMPTY | status;
                             return status;
                         }
                         else
                         {
                             if(IsEmpty != true)
                             {
-                                status = BriteVik.ERROR_EFUSE_DEAD_ACCESS_RESTRICT_ISNOT_EMPTY;
+                                status = BriteroPsoc6ErrorCode.ERROR_EFUSE_DEAD_ACCESS_RESTRICT_ISNOT_EMPTY;
                                 return status;
                             }
                         }
                     }
 
-                    status = BriteVik.ERROR_OK;
+                    status = BriteroPsoc6ErrorCode.ERROR_OK;
                 }
             }
 
@@ -961,7 +961,7 @@ namespace EllaRo
         }
 
         // =======================================================================
-        public BriteVik FuseBytesToBits(byte[] dataBytes, long dataBytesSize, out byte[] dataBits)
+        public BriteroPsoc6ErrorCode FuseBytesToBits(byte[] dataBytes, long dataBytesSize, out byte[] dataBits)
         {
             dataBits = new byte[dataBytesSize * 8];
 
@@ -975,11 +975,11 @@ namespace EllaRo
                 }
             }
 
-            return BriteVik.ERROR_OK;
+            return BriteroPsoc6ErrorCode.ERROR_OK;
         }
 
         // =======================================================================
-        public BriteVik FuseBitsToBytes(byte[] dataBits, long dataBytesSize, out byte[] dataBytes)
+        public BriteroPsoc6ErrorCode FuseBitsToBytes(byte[] dataBits, long dataBytesSize, out byte[] dataBytes)
         {
             dataBytes = new byte[dataBytesSize];
 
@@ -998,13 +998,13 @@ namespace EllaRo
                 }
             }
 
-            return BriteVik.ERROR_OK;
+            return BriteroPsoc6ErrorCode.ERROR_OK;
         }
 
         // =======================================================================
-        public BriteVik GenerateHashOfFlashRegion(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out uint data32)
+        public BriteroPsoc6ErrorCode GenerateHashOfFlashRegion(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             uint retStatus = 0;
 
@@ -1019,7 +1019,7 @@ namespace EllaRo
             retStatus = WriteIO(SwdBriteroPsoc6Parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, 0x1E000000, false);
             if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
             {
-                status = BriteVik.ERROR_GENERATE_HASH_FLASHREGION_WRITEIO | GetLevel1ErrorCode(retStatus);
+                status = BriteroPsoc6ErrorCode.ERROR_GENERATE_HASH_FLASHREGION_WRITEIO | GetLevel1ErrorCode(retStatus);
             }
             else
             {
@@ -1027,13 +1027,13 @@ namespace EllaRo
                 status = CallSromApi(SwdBriteroPsoc6Parameters, sromApiGenerateHashOfFlashRegion, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out retData32);
 
                 data32 = retData32;
-                if(status != BriteVik.ERROR_OK)
+                if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
-                    status = BriteVik.ERROR_GENERATE_HASH_FLASHREGION_CALLSROMAPI | status;
+                    status = BriteroPsoc6ErrorCode.ERROR_GENERATE_HASH_FLASHREGION_CALLSROMAPI | status;
                 }
                 else if(IsSystemCallStatusSuccess(SwdBriteroPsoc6Parameters, retData32) != true)
                 {
-                    status = BriteVik.ERROR_GENERATE_HASH_FLASHREGION_CALLSROMAPI_SYSCALL_FAILURE;
+                    status = BriteroPsoc6ErrorCode.ERROR_GENERATE_HASH_FLASHREGION_CALLSROMAPI_SYSCALL_FAILURE;
                 }
                 else
                 {
@@ -1045,7 +1045,7 @@ namespace EllaRo
                         retReadStatus = ReadIO(SwdBriteroPsoc6Parameters, (uint)(BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + ((i + 1) * 4)), out Data);
                         if(retReadStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                         {
-                            status = BriteVik.ERROR_GENERATE_HASH_FLASHREGION_READ_HASH | GetLevel1ErrorCode(retReadStatus);
+                            status = BriteroPsoc6ErrorCode.ERROR_GENERATE_HASH_FLASHREGION_READ_HASH | GetLevel1ErrorCode(retReadStatus);
                             return status;
                         }
                         else
@@ -1061,12 +1061,12 @@ namespace EllaRo
                     retReadStatus = ReadIO(SwdBriteroPsoc6Parameters, (uint)(BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 20), out Data);
                     if(retReadStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                     {
-                        status = BriteVik.ERROR_GENERATE_HASH_FLASHREGION_READ_HASHZEROS | GetLevel1ErrorCode(retReadStatus);
+                        status = BriteroPsoc6ErrorCode.ERROR_GENERATE_HASH_FLASHREGION_READ_HASHZEROS | GetLevel1ErrorCode(retReadStatus);
                     }
                     else
                     {
                         BriteroPsoc6Data.hashZeros = (byte)(Data & 0xFF);
-                        status = BriteVik.ERROR_OK;
+                        status = BriteroPsoc6ErrorCode.ERROR_OK;
                     }
                 }
             }
@@ -1075,10 +1075,10 @@ namespace EllaRo
         }
 
         // =======================================================================
-        public BriteVik ProgramEFuseSecurityData(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out uint data32)
+        public BriteroPsoc6ErrorCode ProgramEFuseSecurityData(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, out uint data32)
         {
 
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             byte[] eFuseSecureAccessRestrict = new byte[2];         // 2 bytes
             byte[] eFuseDeadAccessRestrict = new byte[2];           // 2 bytes
@@ -1088,57 +1088,57 @@ namespace EllaRo
 
             // eFuse Secure Hash [20:35] = 16 bytes  
             status = ProgramEFuseSector(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, 0x14, BriteroPsoc6Data.secureHash, out data32);
-            if(status != BriteVik.ERROR_OK)
+            if(status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
-                status = BriteVik.ERROR_PROGRAM_EFUSE_SECURE_HASH | status;
+                status = BriteroPsoc6ErrorCode.ERROR_PROGRAM_EFUSE_SECURE_HASH | status;
             }
             else
             {
                 // Hash zeros at index 38
                 status = ProgramEFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, 0x26, BriteroPsoc6Data.hashZeros, out data32);
-                if(status != BriteVik.ERROR_OK)
+                if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
-                    status = BriteVik.ERROR_PROGRAM_EFUSE_HASH_ZEROS | status;
+                    status = BriteroPsoc6ErrorCode.ERROR_PROGRAM_EFUSE_HASH_ZEROS | status;
                 }
                 else
                 {
                     // FuseDeadAccessRestrict is 2 bytes, indexes 39/40
                     System.Array.Copy(BriteroPsoc6Data.eFuseSectionFromHexFileInBytes, 0x27, eFuseDeadAccessRestrict, 0, eFuseDeadAccessRestrict.Length);
                     status = ProgramEFuseSector(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, 0x27, eFuseDeadAccessRestrict, out data32);
-                    if(status != BriteVik.ERROR_OK)
+                    if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                     {
-                        status = BriteVik.ERROR_PROGRAM_EFUSE_DEAD_ACCESS_RESTRICT;
+                        status = BriteroPsoc6ErrorCode.ERROR_PROGRAM_EFUSE_DEAD_ACCESS_RESTRICT;
                     }
                     else
                     {
                         // FuseSecureAccessRestrict is 2 bytes, indexes 41/42
                         System.Array.Copy(BriteroPsoc6Data.eFuseSectionFromHexFileInBytes, 0x29, eFuseSecureAccessRestrict, 0, eFuseSecureAccessRestrict.Length);
                         status = ProgramEFuseSector(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, 0x29, eFuseSecureAccessRestrict, out data32);
-                        if(status != BriteVik.ERROR_OK)
+                        if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                         {
-                            status = BriteVik.ERROR_PROGRAM_EFUSE_SECURE_ACCESS_RESTRICT;
+                            status = BriteroPsoc6ErrorCode.ERROR_PROGRAM_EFUSE_SECURE_ACCESS_RESTRICT;
                         }
                         else
                         {
                             // Customer data is 64 bytes, starting at index 64
                             System.Array.Copy(BriteroPsoc6Data.eFuseSectionFromHexFileInBytes, 64, eFuseCustomerData, 0, eFuseCustomerData.Length);
                             status = ProgramEFuseSector(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, 64, eFuseCustomerData, out data32);
-                            if(status != BriteVik.ERROR_OK)
+                            if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                             {
-                                status = BriteVik.ERROR_PROGRAM_EFUSE_CUSTOMER_DATA;
+                                status = BriteroPsoc6ErrorCode.ERROR_PROGRAM_EFUSE_CUSTOMER_DATA;
                             }
                             else
                             {
                                 // Life cycle stage at index 43
                                 eFuseLifeCycleStage = BriteroPsoc6Data.eFuseSectionFromHexFileInBytes[43];
                                 status = ProgramEFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (byte)43, eFuseLifeCycleStage, out data32);
-                                if(status != BriteVik.ERROR_OK)
+                                if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                                 {
-                                    status = BriteVik.ERROR_PROGRAM_EFUSE_LIFE_CYCLE_STAGE;
+                                    status = BriteroPsoc6ErrorCode.ERROR_PROGRAM_EFUSE_LIFE_CYCLE_STAGE;
                                 }
                                 else
                                 {
-                                    status = BriteVik.ERROR_OK;
+                                    status = BriteroPsoc6ErrorCode.ERROR_OK;
                                 }
                             }
                         }
@@ -1149,10 +1149,10 @@ namespace EllaRo
         }
 
         // =======================================================================
-        public BriteVik ProgramEFuseSector(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, byte eFuseOffset, byte[] eFuseData, out uint data32)
+        public BriteroPsoc6ErrorCode ProgramEFuseSector(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, byte eFuseOffset, byte[] eFuseData, out uint data32)
         {
 
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             data32 = 0;
 
@@ -1161,20 +1161,20 @@ namespace EllaRo
             for(byte i = 0; i < eFuseData.Length; i++)
             {
                 status = ProgramEFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (byte)(eFuseOffset + i), eFuseData[i], out data32);
-                if(status != BriteVik.ERROR_OK)
+                if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     return status;
                 }
             }
 
-            status = BriteVik.ERROR_OK;
+            status = BriteroPsoc6ErrorCode.ERROR_OK;
             return status;
         }
 
         // =======================================================================
-        public BriteVik ProgramEFuseByte(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, byte eFuseOffset, byte eFusedata, out uint data32)
+        public BriteroPsoc6ErrorCode ProgramEFuseByte(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, byte eFuseOffset, byte eFusedata, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             data32 = 0;
 
@@ -1187,21 +1187,21 @@ namespace EllaRo
                 if(((eFusedata >> bitPosition) & 1) == 1)
                 {
                     status = BlowFuseBit(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, eFuseOffset, bitPosition, out data32);
-                    if(status != BriteVik.ERROR_OK)
+                    if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                     {
                         return status;
                     }
                 }
             }
 
-            status = BriteVik.ERROR_OK;
+            status = BriteroPsoc6ErrorCode.ERROR_OK;
             return status;
         }
 
         // =======================================================================
-        public BriteVik ReadVerifyEfuses(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data SwdBriteroPsoc6Data, AlgoBriteroPsoc6Helper SwdBriteroPsoc6Helper, out uint data32)
+        public BriteroPsoc6ErrorCode ReadVerifyEfuses(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data SwdBriteroPsoc6Data, AlgoBriteroPsoc6Helper SwdBriteroPsoc6Helper, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             byte[] efuseSection = new byte[64];
 
@@ -1216,24 +1216,24 @@ namespace EllaRo
 
             //secureHash
             status = ReadSecureHash(SwdBriteroPsoc6Parameters, SwdBriteroPsoc6Data, out eFuseSecureHash, out data32);
-            if(status == BriteVik.ERROR_OK)
+            if(status == BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 // The checks stop at the first mismatch or read failure. The chip* copies are
                 // filled only for fields that matched before that point.
                 if(SwdBriteroPsoc6Helper.CompareArrays(SwdBriteroPsoc6Data.secureHash, eFuseSecureHash) == false)
                 {
-                    status = BriteVik.ERROR_VERIFY_EFUSE_SECURE_HASH;
+                    status = BriteroPsoc6ErrorCode.ERROR_VERIFY_EFUSE_SECURE_HASH;
                 }
                 else
                 {
                     System.Array.Copy(SwdBriteroPsoc6Data.secureHash, 0, SwdBriteroPsoc6Data.chipEfuseSecureHash, 0, SwdBriteroPsoc6Data.secureHash.Length);
 
                     status = ReadHashZeros(SwdBriteroPsoc6Parameters, SwdBriteroPsoc6Data, out hashZeros, out data32);
-                    if(status == BriteVik.ERROR_OK)
+                    if(status == BriteroPsoc6ErrorCode.ERROR_OK)
                     {
                         if(SwdBriteroPsoc6Data.hashZeros != hashZeros[0])
                         {
-                            status = BriteVik.ERROR_VERIFY_EFUSE_HASH_ZERO;
+                            status = BriteroPsoc6ErrorCode.ERROR_VERIFY_EFUSE_HASH_ZERO;
                         }
                         else
                         {
@@ -1241,11 +1241,11 @@ namespace EllaRo
 
                             // dead access restrict
                             status = ReadDeadAccessRestrict(SwdBriteroPsoc6Parameters, SwdBriteroPsoc6Data, out eFuseDeadAccessRestrict, out data32);
-                            if(status == BriteVik.ERROR_OK)
+                            if(status == BriteroPsoc6ErrorCode.ERROR_OK)
                             {
                                 if(SwdBriteroPsoc6Helper.CompareArrays(eFuseDeadAccessRestrict, SwdBriteroPsoc6Data.eFuseSectionFromHexFileInBytes, 0, 0x27, 2) == false)
                                 {
-                                    status = BriteVik.ERROR_VERIFY_EFUSE_DAR;
+                                    status = BriteroPsoc6ErrorCode.ERROR_VERIFY_EFUSE_DAR;
                                 }
                                 else
                                 {
@@ -1254,11 +1254,11 @@ namespace EllaRo
 
                                     // secure access restrict
                                     status = ReadSecureAccessRestrict(SwdBriteroPsoc6Parameters, SwdBriteroPsoc6Data, out eFuseSecureAccessRestrict, out data32);
-                                    if(status == BriteVik.ERROR_OK)
+                                    if(status == BriteroPsoc6ErrorCode.ERROR_OK)
                                     {
                                         if(SwdBriteroPsoc6Helper.CompareArrays(eFuseSecureAccessRestrict, SwdBriteroPsoc6Data.eFuseSectionFromHexFileInBytes, 0, 0x29, 2) == false)
                                         {
-                                            status = BriteVik.ERROR_VERIFY_EFUSE_SAR;
+                                            status = BriteroPsoc6ErrorCode.ERROR_VERIFY_EFUSE_SAR;
                                         }
                                         else
                                         {
@@ -1266,17 +1266,17 @@ namespace EllaRo
                                             SwdBriteroPsoc6Data.chipEfuseSAR[1] = eFuseSecureAccessRestrict[1];
 
                                             status = ReadFuseCustomerDataSection(SwdBriteroPsoc6Parameters, SwdBriteroPsoc6Data, out efuseSection, out data32);
-                                            if(status == BriteVik.ERROR_OK)
+                                            if(status == BriteroPsoc6ErrorCode.ERROR_OK)
                                             {
                                                 if(SwdBriteroPsoc6Helper.CompareArrays(efuseSection, SwdBriteroPsoc6Data.eFuseSectionFromHexFileInBytes, 0, 64, 64) == false)
                                                 {
-                                                    status = BriteVik.ERROR_VERIFY_EFUSE_CUSTOMER_DATA;
+                                                    status = BriteroPsoc6ErrorCode.ERROR_VERIFY_EFUSE_CUSTOMER_DATA;
                                                 }
                                                 else
                                                 {
                                                     // the life cycle eFuse must have the bits set that we programmed
                                                     status = ReadLifeCycleStage(SwdBriteroPsoc6Parameters, SwdBriteroPsoc6Data, out efuseLifeCycle, out data32);
-                                                    if(status == BriteVik.ERROR_OK)
+                                                    if(status == BriteroPsoc6ErrorCode.ERROR_OK)
                                                     {
                                                         byte lifeCycleCustomerData0 = SwdBriteroPsoc6Data.eFuseSectionFromHexFileInBytes[0x2B];
                                                         // A fuse that was already set may carry more bits
@@ -1285,12 +1285,12 @@ namespace EllaRo
                                                         // request of 0x05.
                                                         if((efuseLifeCycle[0] & lifeCycleCustomerData0) != lifeCycleCustomerData0)
                                                         {
-                                                            status = BriteVik.ERROR_VERIFY_EFUSE_LIFE_CYCLE_STAGE;
+                                                            status = BriteroPsoc6ErrorCode.ERROR_VERIFY_EFUSE_LIFE_CYCLE_STAGE;
                                                         }
                                                         else
                                                         {
                                                             SwdBriteroPsoc6Data.chipEfuseLifeCycle[0] = efuseLifeCycle[0];
-                                                            status = BriteVik.ERROR_OK;
+                                                            status = BriteroPsoc6ErrorCode.ERROR_OK;
                                                         }
                                                     }
                                                 }
@@ -1307,15 +1307,15 @@ namespace EllaRo
         }
 
         // =======================================================================
-        public BriteVik PutModuleInUnusableState(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, uint mainFlashSize, uint mainFlashRowSize, uint mainFlashRowsPerSector, uint workFlashSize, uint workFlashRowSize)
+        public BriteroPsoc6ErrorCode PutModuleInUnusableState(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, uint mainFlashSize, uint mainFlashRowSize, uint mainFlashRowsPerSector, uint workFlashSize, uint workFlashRowSize)
         {
-            return BriteVik.ERROR_OK;
+            return BriteroPsoc6ErrorCode.ERROR_OK;
         }
 
         // =======================================================================
-        public BriteVik SendRotCmdOrProvCmd(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, byte[] Data, uint Code, uint Cmd, out uint data32)
+        public BriteroPsoc6ErrorCode SendRotCmdOrProvCmd(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, byte[] Data, uint Code, uint Cmd, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             uint retStatus = 0;
             data32 = 0;
@@ -1329,11 +1329,11 @@ namespace EllaRo
             {
                 if(Cmd == 0)
                 {
-                    status = BriteVik.ERROR_SEND_ROT_CMD_EXCEEDED_MAX_SIZE;
+                    status = BriteroPsoc6ErrorCode.ERROR_SEND_ROT_CMD_EXCEEDED_MAX_SIZE;
                 }
                 else 
                 {
-                    status = BriteVik.ERROR_SEND_PROV_CMD_EXCEEDED_MAX_SIZE;
+                    status = BriteroPsoc6ErrorCode.ERROR_SEND_PROV_CMD_EXCEEDED_MAX_SIZE;
                 }
             }
             else
@@ -1347,11 +1347,11 @@ namespace EllaRo
                 {
                     if(Cmd == 0)
                     {
-                        status = BriteVik.ERROR_SEND_ROT_CMD_SRAM_SCRATCH_00 | GetLevel1ErrorCode(retStatus);
+                        status = BriteroPsoc6ErrorCode.ERROR_SEND_ROT_CMD_SRAM_SCRATCH_00 | GetLevel1ErrorCode(retStatus);
                     }
                     else 
                     {
-                        status = BriteVik.ERROR_SEND_PROV_CMD_SRAM_SCRATCH_00 | GetLevel1ErrorCode(retStatus);
+                        status = BriteroPsoc6ErrorCode.ERROR_SEND_PROV_CMD_SRAM_SCRATCH_00 | GetLevel1ErrorCode(retStatus);
                     }
                 }
                 else
@@ -1365,11 +1365,11 @@ namespace EllaRo
                     {
                         if(Cmd == 0)
                         {
-                            status = BriteVik.ERROR_SEND_ROT_CMD_SRAM_SCRATCH_04 | GetLevel1ErrorCode(retStatus);
+                            status = BriteroPsoc6ErrorCode.ERROR_SEND_ROT_CMD_SRAM_SCRATCH_04 | GetLevel1ErrorCode(retStatus);
                         }
                         else
                         {
-                            status = BriteVik.ERROR_SEND_PROV_CMD_SRAM_SCRATCH_04 | GetLevel1ErrorCode(retStatus);
+                            status = BriteroPsoc6ErrorCode.ERROR_SEND_PROV_CMD_SRAM_SCRATCH_04 | GetLevel1ErrorCode(retStatus);
                         }
                     }
                     else
@@ -1384,11 +1384,11 @@ namespace EllaRo
                         {
                             if(Cmd == 0)
                             {
-                                status = BriteVik.ERROR_SEND_ROT_CMD_SRAM_SCRATCH2_00 | GetLevel1ErrorCode(retStatus);
+                                status = BriteroPsoc6ErrorCode.ERROR_SEND_ROT_CMD_SRAM_SCRATCH2_00 | GetLevel1ErrorCode(retStatus);
                             }
                             else
                             {
-                                status = BriteVik.ERROR_SEND_PROV_CMD_SRAM_SCRATCH2_00 | GetLevel1ErrorCode(retStatus);
+                                status = BriteroPsoc6ErrorCode.ERROR_SEND_PROV_CMD_SRAM_SCRATCH2_00 | GetLevel1ErrorCode(retStatus);
                             }
                         }
                         else
@@ -1418,11 +1418,11 @@ namespace EllaRo
                                 {
                                     if(Cmd == 0)
                                     {
-                                        status = BriteVik.ERROR_SEND_ROT_CMD_SRAM_SCRATCH2_04 | GetLevel1ErrorCode(retStatus);
+                                        status = BriteroPsoc6ErrorCode.ERROR_SEND_ROT_CMD_SRAM_SCRATCH2_04 | GetLevel1ErrorCode(retStatus);
                                     }
                                     else 
                                     {
-                                        status = BriteVik.ERROR_SEND_PROV_CMD_SRAM_SCRATCH2_04 | GetLevel1ErrorCode(retStatus);
+                                        status = BriteroPsoc6ErrorCode.ERROR_SEND_PROV_CMD_SRAM_SCRATCH2_04 | GetLevel1ErrorCode(retStatus);
                                     }
                                     return status;
                                 }
@@ -1436,26 +1436,26 @@ namespace EllaRo
 
                             data32 = sromApiRot;
 
-                            if(status != BriteVik.ERROR_OK)
+                            if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                             {
                                 if(Cmd == 0)
                                 {
-                                    status = BriteVik.ERROR_SEND_ROT_CMD_SROM_API | status;
+                                    status = BriteroPsoc6ErrorCode.ERROR_SEND_ROT_CMD_SROM_API | status;
                                 }
                                 else
                                 {
-                                    status = BriteVik.ERROR_SEND_PROV_CMD_SROM_API | status;
+                                    status = BriteroPsoc6ErrorCode.ERROR_SEND_PROV_CMD_SROM_API | status;
                                 }
                             }
                             else if(IsSystemCallStatusSuccess(SwdBriteroPsoc6Parameters, sromApiRot) != true)
                             {
                                 if(Cmd == 0)
                                 {
-                                    status = BriteVik.ERROR_ROT_CMD_SYSCALL_FAILURE;
+                                    status = BriteroPsoc6ErrorCode.ERROR_ROT_CMD_SYSCALL_FAILURE;
                                 }
                                 else
                                 {
-                                    status = BriteVik.ERROR_PROV_CMD_SYSCALL_FAILURE;
+                                    status = BriteroPsoc6ErrorCode.ERROR_PROV_CMD_SYSCALL_FAILURE;
                                 }
                             }
                             else
@@ -1473,7 +1473,7 @@ namespace EllaRo
                                     retStatus = ReadIO(SwdBriteroPsoc6Parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 0x04, out devResponse_address);           // scratchpad 2 points to the dev response
                                     if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                                     {
-                                        status = BriteVik.ERROR_ROT_CMD_READ_SCRATCH2_ADDRESS_FROM_RESPONSE | GetLevel1ErrorCode(retStatus);
+                                        status = BriteroPsoc6ErrorCode.ERROR_ROT_CMD_READ_SCRATCH2_ADDRESS_FROM_RESPONSE | GetLevel1ErrorCode(retStatus);
                                         return status;
                                     }
                                     else
@@ -1481,7 +1481,7 @@ namespace EllaRo
                                         retStatus = ReadIO(SwdBriteroPsoc6Parameters, devResponse_address, out devResponse_numberBytes);												                                        // first 32 bits of dev response has the number of bytes 
                                         if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                                         {
-                                            status = BriteVik.ERROR_ROT_CMD_READ_NUMBER_OF_BYTES_FROM_RESPONSE | GetLevel1ErrorCode(retStatus);
+                                            status = BriteroPsoc6ErrorCode.ERROR_ROT_CMD_READ_NUMBER_OF_BYTES_FROM_RESPONSE | GetLevel1ErrorCode(retStatus);
                                             return status;
                                         }
                                         else
@@ -1489,7 +1489,7 @@ namespace EllaRo
                                             retStatus = ReadIO(SwdBriteroPsoc6Parameters, devResponse_address + 0x04, out devResponse_address_read);				// second 32 bits of dev response is a pointer to where it reads the actual response 
                                             if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                                             {
-                                                status = BriteVik.ERROR_ROT_CMD_READ_ADDRESS_FROM_RESPONSE | GetLevel1ErrorCode(retStatus);
+                                                status = BriteroPsoc6ErrorCode.ERROR_ROT_CMD_READ_ADDRESS_FROM_RESPONSE | GetLevel1ErrorCode(retStatus);
                                                 return status;
                                             }
                                             else
@@ -1513,7 +1513,7 @@ namespace EllaRo
                                                     retStatus = ReadIO(SwdBriteroPsoc6Parameters, devResponse_address_read + ibytes, out readData32);
                                                     if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                                                     {
-                                                        status = BriteVik.ERROR_READ_DEV_RESPONSE | GetLevel1ErrorCode(retStatus);
+                                                        status = BriteroPsoc6ErrorCode.ERROR_READ_DEV_RESPONSE | GetLevel1ErrorCode(retStatus);
                                                         return status;
                                                     }
                                                     else
@@ -1544,12 +1544,12 @@ namespace EllaRo
                                     retStatus = ReadIO(SwdBriteroPsoc6Parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, out sromApiProv);
                                     if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                                     {
-                                        status = BriteVik.ERROR_PROV_CMD_READ_RESPONSE_STATUS | GetLevel1ErrorCode(retStatus);
+                                        status = BriteroPsoc6ErrorCode.ERROR_PROV_CMD_READ_RESPONSE_STATUS | GetLevel1ErrorCode(retStatus);
                                         return status;
                                     }
                                 }
 
-                                status = BriteVik.ERROR_OK;
+                                status = BriteroPsoc6ErrorCode.ERROR_OK;
                             }
                         }
 
@@ -1561,9 +1561,9 @@ namespace EllaRo
         }
 
         // =======================================================================
-        public BriteVik SendRegionHash(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, uint Address, uint Code, uint Size, out byte[] Hash, out uint data32)
+        public BriteroPsoc6ErrorCode SendRegionHash(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, uint Address, uint Code, uint Size, out byte[] Hash, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             uint retStatus = 0;
 
@@ -1575,7 +1575,7 @@ namespace EllaRo
             retStatus = WriteIO(SwdBriteroPsoc6Parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, Code, false);
             if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
             {
-                status = BriteVik.ERROR_SEND_REGION_HASH_SRAM_SCRATCH_00 | GetLevel1ErrorCode(retStatus);
+                status = BriteroPsoc6ErrorCode.ERROR_SEND_REGION_HASH_SRAM_SCRATCH_00 | GetLevel1ErrorCode(retStatus);
             }
             else
             {
@@ -1583,7 +1583,7 @@ namespace EllaRo
                 retStatus = WriteIO(SwdBriteroPsoc6Parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 4, scratch2, false);
                 if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                 {
-                    status = BriteVik.ERROR_SEND_REGION_HASH_SRAM_SCRATCH_04 | GetLevel1ErrorCode(retStatus);
+                    status = BriteroPsoc6ErrorCode.ERROR_SEND_REGION_HASH_SRAM_SCRATCH_04 | GetLevel1ErrorCode(retStatus);
                 }
                 else
                 {
@@ -1593,14 +1593,14 @@ namespace EllaRo
                     retStatus = WriteIO(SwdBriteroPsoc6Parameters, scratch2, Size, false);
                     if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                     {
-                        status = BriteVik.ERROR_SEND_REGION_HASH_SRAM_SCRATCH2 | GetLevel1ErrorCode(retStatus);
+                        status = BriteroPsoc6ErrorCode.ERROR_SEND_REGION_HASH_SRAM_SCRATCH2 | GetLevel1ErrorCode(retStatus);
                     }
                     else
                     {
                         retStatus = WriteIO(SwdBriteroPsoc6Parameters, scratch2 + 0x04, Address, false);
                         if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                         {
-                            status = BriteVik.ERROR_SEND_REGION_HASH_SRAM_SCRATCH2_04 | GetLevel1ErrorCode(retStatus);
+                            status = BriteroPsoc6ErrorCode.ERROR_SEND_REGION_HASH_SRAM_SCRATCH2_04 | GetLevel1ErrorCode(retStatus);
                         }
                         else
                         {
@@ -1610,13 +1610,13 @@ namespace EllaRo
 
                             data32 = sromApiRegionHash;
 
-                            if(status != BriteVik.ERROR_OK)
+                            if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                             {
-                                status = BriteVik.ERROR_SEND_REGION_HASH_SROM_API | status;
+                                status = BriteroPsoc6ErrorCode.ERROR_SEND_REGION_HASH_SROM_API | status;
                             }
                             else if(IsSystemCallStatusSuccess(SwdBriteroPsoc6Parameters, sromApiRegionHash) != true)
                             {
-                                status = BriteVik.ERROR_REGION_HASH_SYSCALL_FAILURE;
+                                status = BriteroPsoc6ErrorCode.ERROR_REGION_HASH_SYSCALL_FAILURE;
                             }
                             else
                             {
@@ -1625,7 +1625,7 @@ namespace EllaRo
                                 retStatus = ReadIO(SwdBriteroPsoc6Parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, out sromApiTmpRegionHash);
                                 if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                                 {
-                                    status = BriteVik.ERROR_REGION_HASH_READ_RESPONSE_STATUS | GetLevel1ErrorCode(retStatus);
+                                    status = BriteroPsoc6ErrorCode.ERROR_REGION_HASH_READ_RESPONSE_STATUS | GetLevel1ErrorCode(retStatus);
                                 }
                                 else  // successfully read sromApiCmd
                                 {
@@ -1635,7 +1635,7 @@ namespace EllaRo
                                     // always builds commands of this form.
                                     if((Code & 0xFF00) >> 8 == 0xFF)     // checks if the command is regionhash replied by JWT of entranceexam "reply_regionhash"
                                     {
-                                        status = BriteVik.ERROR_OK;
+                                        status = BriteroPsoc6ErrorCode.ERROR_OK;
                                     }
                                     else
                                     {
@@ -1647,7 +1647,7 @@ namespace EllaRo
                                         retStatus = ReadIO(SwdBriteroPsoc6Parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 0x04, out devResponse_address);           // scratchpad 2 points to the dev response
                                         if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                                         {
-                                            status = BriteVik.ERROR_REGION_HASH_READ_SCRATCH2_ADDRESS_FROM_RESPONSE | GetLevel1ErrorCode(retStatus);
+                                            status = BriteroPsoc6ErrorCode.ERROR_REGION_HASH_READ_SCRATCH2_ADDRESS_FROM_RESPONSE | GetLevel1ErrorCode(retStatus);
                                             return status;
                                         }
                                         else
@@ -1655,7 +1655,7 @@ namespace EllaRo
                                             retStatus = ReadIO(SwdBriteroPsoc6Parameters, devResponse_address, out devResponse_numberBytes);												                                        // first 32 bits of dev response has the number of bytes 
                                             if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                                             {
-                                                status = BriteVik.ERROR_REGION_HASH_READ_NUMBER_OF_BYTES_FROM_RESPONSE | GetLevel1ErrorCode(retStatus);
+                                                status = BriteroPsoc6ErrorCode.ERROR_REGION_HASH_READ_NUMBER_OF_BYTES_FROM_RESPONSE | GetLevel1ErrorCode(retStatus);
                                                 return status;
                                             }
                                             else
@@ -1663,7 +1663,7 @@ namespace EllaRo
                                                 retStatus = ReadIO(SwdBriteroPsoc6Parameters, devResponse_address + 0x04, out devResponse_address_read);				// second 32 bits of dev response is a pointer to where it reads the actual response 
                                                 if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                                                 {
-                                                    status = BriteVik.ERROR_REGION_HASH_READ_ADDRESS_FROM_RESPONSE | GetLevel1ErrorCode(retStatus);
+                                                    status = BriteroPsoc6ErrorCode.ERROR_REGION_HASH_READ_ADDRESS_FROM_RESPONSE | GetLevel1ErrorCode(retStatus);
                                                     return status;
                                                 }
                                                 else
@@ -1691,7 +1691,7 @@ namespace EllaRo
                                                         retStatus = ReadIO(SwdBriteroPsoc6Parameters, devResponse_address_read + ibytes, out readData32);
                                                         if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                                                         {
-                                                            status = BriteVik.ERROR_REGION_HASH_RESPONSE | GetLevel1ErrorCode(retStatus);
+                                                            status = BriteroPsoc6ErrorCode.ERROR_REGION_HASH_RESPONSE | GetLevel1ErrorCode(retStatus);
                                                             return status;
                                                         }
                                                         else
@@ -1710,7 +1710,7 @@ namespace EllaRo
                                             }
                                         }
 
-                                        status = BriteVik.ERROR_OK;
+                                        status = BriteroPsoc6ErrorCode.ERROR_OK;
                                     }
                                 }
                             }
@@ -1723,9 +1723,9 @@ namespace EllaRo
         }
 
         // =======================================================================
-        public BriteVik GetPartialContentsOfEntranceExam(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, AlgoBriteroPsoc6Helper BriteroPsoc6Helper, string payloadString)
+        public BriteroPsoc6ErrorCode GetPartialContentsOfEntranceExam(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, AlgoBriteroPsoc6Helper BriteroPsoc6Helper, string payloadString)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             byte[] entranceExamBytes = BriteroPsoc6Helper.base64urldecode(payloadString);
             string entranceExamStr = System.Text.Encoding.ASCII.GetString(entranceExamBytes);
@@ -1740,13 +1740,13 @@ namespace EllaRo
             {
                 if(deviceType.Equals("ENTRANCE_EXAM", System.StringComparison.OrdinalIgnoreCase) != true)
                 {
-                    status = BriteVik.ERROR_READ_ENTRANCE_EXAM_FILE_TYPE_INCORRECT;
+                    status = BriteroPsoc6ErrorCode.ERROR_READ_ENTRANCE_EXAM_FILE_TYPE_INCORRECT;
                     goto errorreturn;
                 }
             }
             else
             {
-                status = BriteVik.ERROR_READ_ENTRANCE_EXAM_FILE_TYPE_ABSENT;
+                status = BriteroPsoc6ErrorCode.ERROR_READ_ENTRANCE_EXAM_FILE_TYPE_ABSENT;
                 goto errorreturn;
             }
 
@@ -1767,7 +1767,7 @@ namespace EllaRo
             else
             {
                 Console.WriteLine(" parameter_region == null  ");
-                status = BriteVik.ERROR_READ_ENTRANCE_EXAM_FILE_PARAMETER_REGION_ABSENT;
+                status = BriteroPsoc6ErrorCode.ERROR_READ_ENTRANCE_EXAM_FILE_PARAMETER_REGION_ABSENT;
                 goto errorreturn;
             }
 
@@ -1786,7 +1786,7 @@ namespace EllaRo
             else
             {
                 Console.WriteLine(" parameter_region_size == null  ");
-                status = BriteVik.ERROR_READ_ENTRANCE_EXAM_FILE_PARAMETER_REGION_SIZE_ABSENT;
+                status = BriteroPsoc6ErrorCode.ERROR_READ_ENTRANCE_EXAM_FILE_PARAMETER_REGION_SIZE_ABSENT;
                 goto errorreturn;
             }
 
@@ -1812,15 +1812,15 @@ namespace EllaRo
                 BriteroPsoc6Data.BriteroPsoc6IpcStructureAddress = BriteroPsoc6Data.AddressMemBaseIpc + 64;
             }
 
-            status = BriteVik.ERROR_OK;
+            status = BriteroPsoc6ErrorCode.ERROR_OK;
         errorreturn:
             return status;
         }
 
         // =======================================================================
-        public BriteVik ProcessEntranceExam(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, AlgoBriteroPsoc6Helper BriteroPsoc6Helper, string payloadString, out uint data32)
+        public BriteroPsoc6ErrorCode ProcessEntranceExam(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, AlgoBriteroPsoc6Helper BriteroPsoc6Helper, string payloadString, out uint data32)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             byte[] entranceExamBytes = BriteroPsoc6Helper.base64urldecode(payloadString);
             string entranceExamStr = System.Text.Encoding.ASCII.GetString(entranceExamBytes);
@@ -1835,13 +1835,13 @@ namespace EllaRo
             {
                 if(deviceType.Equals("ENTRANCE_EXAM", System.StringComparison.OrdinalIgnoreCase) != true)
                 {
-                    status = BriteVik.ERROR_READ_ENTRANCE_EXAM_FILE_TYPE_INCORRECT;
+                    status = BriteroPsoc6ErrorCode.ERROR_READ_ENTRANCE_EXAM_FILE_TYPE_INCORRECT;
                     goto errorreturn;
                 }
             }
             else
             {
-                status = BriteVik.ERROR_READ_ENTRANCE_EXAM_FILE_TYPE_ABSENT;
+                status = BriteroPsoc6ErrorCode.ERROR_READ_ENTRANCE_EXAM_FILE_TYPE_ABSENT;
                 goto errorreturn;
             }
 
@@ -1872,7 +1872,7 @@ namespace EllaRo
                     }
                     else
                     {
-                        status = BriteVik.ERROR_AHBREADS_ADDRESS_NULL;
+                        status = BriteroPsoc6ErrorCode.ERROR_AHBREADS_ADDRESS_NULL;
                         goto errorreturn;
                     }
 
@@ -1889,7 +1889,7 @@ namespace EllaRo
                     }
                     else
                     {
-                        status = status = BriteVik.ERROR_AHBREADS_MASK_NULL;
+                        status = status = BriteroPsoc6ErrorCode.ERROR_AHBREADS_MASK_NULL;
                         goto errorreturn;
                     }
 
@@ -1906,7 +1906,7 @@ namespace EllaRo
                     }
                     else
                     {
-                        status = status = BriteVik.ERROR_AHBREADS_VALUE_NULL;
+                        status = status = BriteroPsoc6ErrorCode.ERROR_AHBREADS_VALUE_NULL;
                         goto errorreturn;
                     }
 
@@ -1915,7 +1915,7 @@ namespace EllaRo
                     if(swdErrorCode != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                     {
                         Console.WriteLine(" ReadIO - error: Status={0} -  uiData32: 0x{1:X8} ", swdErrorCode, tHexValueData32InAhbReads);
-                        status = BriteVik.ERROR_READING_AHBREADS | GetLevel1ErrorCode(swdErrorCode);
+                        status = BriteroPsoc6ErrorCode.ERROR_READING_AHBREADS | GetLevel1ErrorCode(swdErrorCode);
                         goto errorreturn;
                     }
                     else
@@ -1925,7 +1925,7 @@ namespace EllaRo
                         if((tHexValueData32InAhbReads & gMask) != (gValue & gMask))
                         {
                             Console.WriteLine(" Entrance Exam - Compare error: Expected: 0x{0:X8} -  actual 0x{1:X8} - mask: 0x{2:X8} ", gValue, tHexValueData32InAhbReads, gMask);
-                            status = BriteVik.ERROR_VERIFYING_AHBREADS;
+                            status = BriteroPsoc6ErrorCode.ERROR_VERIFYING_AHBREADS;
                             goto errorreturn;
                         }
                     }
@@ -1958,7 +1958,7 @@ namespace EllaRo
                     }
                     else
                     {
-                        status = BriteVik.ERROR_REGIONHASH_ADDRESS_NULL;
+                        status = BriteroPsoc6ErrorCode.ERROR_REGIONHASH_ADDRESS_NULL;
                         goto errorreturn;
                     }
 
@@ -1975,7 +1975,7 @@ namespace EllaRo
                     }
                     else
                     {
-                        status = BriteVik.ERROR_REGIONHASH_SIZE_NULL;
+                        status = BriteroPsoc6ErrorCode.ERROR_REGIONHASH_SIZE_NULL;
                         goto errorreturn;
                     }
 
@@ -1992,7 +1992,7 @@ namespace EllaRo
                     }
                     else
                     {
-                        status = BriteVik.ERROR_REGIONHASH_HASHID_NULL;
+                        status = BriteroPsoc6ErrorCode.ERROR_REGIONHASH_HASHID_NULL;
                         goto errorreturn;
                     }
 
@@ -2009,7 +2009,7 @@ namespace EllaRo
                     }
                     else
                     {
-                        status = BriteVik.ERROR_REGIONHASH_VALUE_NULL;
+                        status = BriteroPsoc6ErrorCode.ERROR_REGIONHASH_VALUE_NULL;
                         goto errorreturn;
                     }
 
@@ -2026,7 +2026,7 @@ namespace EllaRo
                     status = SendRegionHash(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, gAddress, sromApiCmd, gSize, out gHash, out data32);
 
                     // On error the remaining commands in the entrance exam are not run
-                    if(status != BriteVik.ERROR_OK)
+                    if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                     {
                         // The first failing region stops the exam, and the hash returned by the
                         // call is not used.
@@ -2035,16 +2035,16 @@ namespace EllaRo
                 }
             }
 
-            status = BriteVik.ERROR_OK;
+            status = BriteroPsoc6ErrorCode.ERROR_OK;
         errorreturn:
             return status;
         }
 
 
         // =======================================================================
-        public BriteVik ProcessProvReq(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, AlgoBriteroPsoc6Helper BriteroPsoc6Helper, string payloadString)
+        public BriteroPsoc6ErrorCode ProcessProvReq(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, AlgoBriteroPsoc6Helper BriteroPsoc6Helper, string payloadString)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             byte[] provisionReqBytes = BriteroPsoc6Helper.base64urldecode(payloadString);
             string provisionReqStr = System.Text.Encoding.ASCII.GetString(provisionReqBytes);
@@ -2060,25 +2060,25 @@ namespace EllaRo
                 // the request is reported as a mismatch.
                 if(string.Compare(gotProdId, BriteroPsoc6Data.BriteroPsoc6ProdId, true) != 0)
                 {
-                    status = BriteVik.ERROR_READ_PROV_REQ_PROD_ID_MISMATCH;
+                    status = BriteroPsoc6ErrorCode.ERROR_READ_PROV_REQ_PROD_ID_MISMATCH;
                     goto errorreturn;
                 }
             }
             else
             {
-                status = BriteVik.ERROR_READ_PROV_REQ_FILE_PROD_ID_ABSENT;
+                status = BriteroPsoc6ErrorCode.ERROR_READ_PROV_REQ_FILE_PROD_ID_ABSENT;
                 goto errorreturn;
             }
 
-            status = BriteVik.ERROR_OK;
+            status = BriteroPsoc6ErrorCode.ERROR_OK;
         errorreturn:
             return status;
         }
 
         // =======================================================================
-        public BriteVik ProcessRotAuth(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, AlgoBriteroPsoc6Helper BriteroPsoc6Helper, string payloadString)
+        public BriteroPsoc6ErrorCode ProcessRotAuth(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Data BriteroPsoc6Data, AlgoBriteroPsoc6Helper BriteroPsoc6Helper, string payloadString)
         {
-            BriteVik status = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             byte[] RotAuthBytes = BriteroPsoc6Helper.base64urldecode(payloadString);
             string RotAuthStr = System.Text.Encoding.ASCII.GetString(RotAuthBytes);
@@ -2094,11 +2094,11 @@ namespace EllaRo
             }
             else
             {
-                status = BriteVik.ERROR_READ_ROT_AUTH_FILE_PROD_ID_ABSENT;
+                status = BriteroPsoc6ErrorCode.ERROR_READ_ROT_AUTH_FILE_PROD_ID_ABSENT;
                 goto errorreturn;
             }
 
-            status = BriteVik.ERROR_OK;
+            status = BriteroPsoc6ErrorCode.ERROR_OK;
 
         errorreturn:
             return status;

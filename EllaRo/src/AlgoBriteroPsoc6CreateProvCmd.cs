@@ -65,7 +65,7 @@ namespace EllaRo
             {
                 // Starts as ERROR_UNKNOWN. Each missing input replaces it with its own code and
                 // stops the nesting, so only the first missing input is reported.
-                BriteVik appLevelMask = BriteVik.ERROR_UNKNOWN;
+                BriteroPsoc6ErrorCode appLevelMask = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
                 SentriXScriptRpcFormatter sentriXScriptRpcFormatter = new SentriXScriptRpcFormatter();
                 uint syscallError = 0;
                 var Jsonserializer = new JavaScriptSerializer();                
@@ -82,21 +82,21 @@ namespace EllaRo
                 // Payload processing
                 if (_BriteroPsoc6Data.BriteroPsoc6JwtCyAuth == null)
                 {
-                    appLevelMask = BriteVik.ERROR_PROV_CMD_CY_AUTH_NULL;
+                    appLevelMask = BriteroPsoc6ErrorCode.ERROR_PROV_CMD_CY_AUTH_NULL;
                 }
                 else
                 {
                     Payload.Add("cy_auth", _BriteroPsoc6Data.BriteroPsoc6JwtCyAuth);
                     if (_BriteroPsoc6Data.BriteroPsoc6JwtProvReq == null)
                     {
-                        appLevelMask = BriteVik.ERROR_PROV_CMD_PROV_REQ_NULL;
+                        appLevelMask = BriteroPsoc6ErrorCode.ERROR_PROV_CMD_PROV_REQ_NULL;
                     }
                     else
                     {
                         Payload.Add("prov_req", _BriteroPsoc6Data.BriteroPsoc6JwtProvReq);
                         if (_BriteroPsoc6Data.BriteroPsoc6JwtImageCert == null)
                         {
-                            appLevelMask = BriteVik.ERROR_PROV_CMD_IMAGE_CERT_NULL;
+                            appLevelMask = BriteroPsoc6ErrorCode.ERROR_PROV_CMD_IMAGE_CERT_NULL;
                         }
                         else
                         {
@@ -110,14 +110,14 @@ namespace EllaRo
                             // On error the partly built chain is dropped and "chain_of_trust" is
                             // never added to the payload.
                             appLevelMask = AddOptionalChainOfTrustEntries(ChainOfTrust, sentriXScriptRpcFormatter);
-                            if (appLevelMask == BriteVik.ERROR_OK)
+                            if (appLevelMask == BriteroPsoc6ErrorCode.ERROR_OK)
                             {
                                 Payload.Add("chain_of_trust", ChainOfTrust);
                                 // A missing product ID stops the command here, before anything is
                                 // signed.
                                 if (_BriteroPsoc6Data.BriteroPsoc6ProdId == null)
                                 {
-                                    appLevelMask = BriteVik.ERROR_PROV_CMD_PRODUCT_ID_NULL;
+                                    appLevelMask = BriteroPsoc6ErrorCode.ERROR_PROV_CMD_PRODUCT_ID_NULL;
                                 }
                                 else
                                 {
@@ -144,9 +144,9 @@ namespace EllaRo
                                     // syscallError is filled by the call and shown in the
                                     // exception text.
                                     appLevelMask = _BriteroPsoc6Commands.SendRotCmdOrProvCmd(_params, _BriteroPsoc6Data, System.Text.Encoding.ASCII.GetBytes(_BriteroPsoc6Data.BriteroPsoc6JwtProvCmd), AlgoBriteroPsoc6Constants.ROT_OR_PROV_OPCODE, AlgoBriteroPsoc6Constants.PROV_CMD, out syscallError);
-                                    if (appLevelMask == BriteVik.ERROR_OK)
+                                    if (appLevelMask == BriteroPsoc6ErrorCode.ERROR_OK)
                                     {
-                                        appLevelMask = BriteVik.ERROR_OK;
+                                        appLevelMask = BriteroPsoc6ErrorCode.ERROR_OK;
                                     }
                                 }
                             }
@@ -155,7 +155,7 @@ namespace EllaRo
                 }
                 // Unlike rot_cmd, this path does not check BriteroPsoc6PutModuleInUnusableState.
                 // Every failure, including a missing input, makes the module unusable.
-                if (appLevelMask != BriteVik.ERROR_OK)
+                if (appLevelMask != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     // Splits the code into four fields, each kept at its bit position; bit 31 is
                     // in none of them. Example: 0x04100801 gives 0x04000000, 0x00100000,
@@ -167,7 +167,7 @@ namespace EllaRo
                     UInt32 errorLevel4Code = (UInt32)(appLevelMask) & 0x7FF;                // Bits 10-0
                     // Runs before the throw, because the throw ends the step.
                     _BriteroPsoc6Commands.PutModuleInUnusableState(_params, _BriteroPsoc6Data, _MainFlashSize, _MainFlashRowSize, _MainFlashRowsPerSector, _WorkFlashSize, _WorkFlashRowSize);
-                    throw new ViperException(ErrorCodes.PSOC6ApplicationError, String.Format(" DUT{0} -  Create prov_cmd. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, syscallError, (BriteVik)(errorLevel1Code), (BriteVik)(errorLevel2Code), (BriteVik)(errorLevel3Code), (BriteVik)(errorLevel4Code)));
+                    throw new ViperException(ErrorCodes.PSOC6ApplicationError, String.Format(" DUT{0} -  Create prov_cmd. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, syscallError, (BriteroPsoc6ErrorCode)(errorLevel1Code), (BriteroPsoc6ErrorCode)(errorLevel2Code), (BriteroPsoc6ErrorCode)(errorLevel3Code), (BriteroPsoc6ErrorCode)(errorLevel4Code)));
                 }
             }
         }
@@ -258,13 +258,13 @@ namespace EllaRo
         /// cert. A product-properties byte equal to exactly 1 enables an entry. Returns at the
         /// first missing input; entries already appended stay in the list.
         /// </summary>
-        private BriteVik AddOptionalChainOfTrustEntries(List<String> ChainOfTrust, SentriXScriptRpcFormatter sentriXScriptRpcFormatter)
+        private BriteroPsoc6ErrorCode AddOptionalChainOfTrustEntries(List<String> ChainOfTrust, SentriXScriptRpcFormatter sentriXScriptRpcFormatter)
         {
             if (_BriteroPsoc6Data.BriteroPsoc6ProductProperties[(int)BriteroPsoc6ProductPropertiesIndex.OEM_CERT_ONE_AVAILABLE] == 1)
             {
                 if (_BriteroPsoc6Data.BriteroPsoc6OemChainOfTrustCertificateOneAsString == null)
                 {
-                    return BriteVik.ERROR_PROV_CMD_OEM_CHAIN_OF_TRUST_CERT_IS_NULL;
+                    return BriteroPsoc6ErrorCode.ERROR_PROV_CMD_OEM_CHAIN_OF_TRUST_CERT_IS_NULL;
                 }
                 byte[] OemChainOfTrustCertificateOne = sentriXScriptRpcFormatter.ConvertHexStringToByteArray(_BriteroPsoc6Data.BriteroPsoc6OemChainOfTrustCertificateOneAsString, false);
                 // Five leading '-' mark input that is already PEM text; anything else is treated
@@ -286,7 +286,7 @@ namespace EllaRo
             {
                 if (_BriteroPsoc6Data.BriteroPsoc6OemChainOfTrustKey == null)
                 {
-                    return BriteVik.ERROR_PROV_CMD_OEM_CHAIN_OF_TRUST_CERT_IS_NULL;
+                    return BriteroPsoc6ErrorCode.ERROR_PROV_CMD_OEM_CHAIN_OF_TRUST_CERT_IS_NULL;
                 }
                 // The key bytes are used as given, with no hex-string conversion, unlike the
                 // certificates.
@@ -298,7 +298,7 @@ namespace EllaRo
             {
                 if (_BriteroPsoc6Data.BriteroPsoc6OemChainOfTrustCertificateTwoAsString == null)
                 {
-                    return BriteVik.ERROR_PROV_CMD_OEM_CHAIN_OF_TRUST_CERT_IS_NULL;
+                    return BriteroPsoc6ErrorCode.ERROR_PROV_CMD_OEM_CHAIN_OF_TRUST_CERT_IS_NULL;
                 }
                 byte[] OemChainOfTrustCertificateTwo = sentriXScriptRpcFormatter.ConvertHexStringToByteArray(_BriteroPsoc6Data.BriteroPsoc6OemChainOfTrustCertificateTwoAsString, false);
                 if (OemChainOfTrustCertificateTwo[0] == '-' && OemChainOfTrustCertificateTwo[1] == '-' && OemChainOfTrustCertificateTwo[2] == '-' && OemChainOfTrustCertificateTwo[3] == '-' && OemChainOfTrustCertificateTwo[4] == '-')
@@ -317,7 +317,7 @@ namespace EllaRo
             {
                 if (_BriteroPsoc6Data.BriteroPsoc6HsmSigningCertificateAsString == null)
                 {
-                    return BriteVik.ERROR_PROV_CMD_HSM_SIGNING_CERT_IS_NULL;
+                    return BriteroPsoc6ErrorCode.ERROR_PROV_CMD_HSM_SIGNING_CERT_IS_NULL;
                 }
                 byte[] HsmSigningCertificate = sentriXScriptRpcFormatter.ConvertHexStringToByteArray(_BriteroPsoc6Data.BriteroPsoc6HsmSigningCertificateAsString, false);
                 if (HsmSigningCertificate[0] == '-' && HsmSigningCertificate[1] == '-' && HsmSigningCertificate[2] == '-' && HsmSigningCertificate[3] == '-' && HsmSigningCertificate[4] == '-')
@@ -331,7 +331,7 @@ namespace EllaRo
                     ChainOfTrust.Add(_BriteroPsoc6Helper.DerToPemCertificate(HsmSigningCertificate));
                 }
             }
-            return BriteVik.ERROR_OK;
+            return BriteroPsoc6ErrorCode.ERROR_OK;
         }
 
         #endregion

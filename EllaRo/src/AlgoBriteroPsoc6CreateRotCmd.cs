@@ -59,7 +59,7 @@ namespace EllaRo
             {
                 // Each missing input replaces ERROR_UNKNOWN with its own code, so only the first
                 // missing input is reported.
-                BriteVik appLevelMask = BriteVik.ERROR_UNKNOWN;
+                BriteroPsoc6ErrorCode appLevelMask = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
                 SentriXScriptRpcFormatter sentriXScriptRpcFormatter = new SentriXScriptRpcFormatter();
                 uint syscallError = 0;
                 var Jsonserializer = new JavaScriptSerializer();                
@@ -74,7 +74,7 @@ namespace EllaRo
                 Payload.Add("create_identity", create_identity);
                 if (_BriteroPsoc6Data.BriteroPsoc6JwtOemGrpKeyPayload == null)
                 {
-                    appLevelMask = BriteVik.ERROR_GROUP_KEY_NULL;
+                    appLevelMask = BriteroPsoc6ErrorCode.ERROR_GROUP_KEY_NULL;
                 }
                 else
                 {
@@ -82,30 +82,30 @@ namespace EllaRo
                     // "grp_priv_key" value is copied into this payload.
                     byte[] pyld = _BriteroPsoc6Helper.base64urldecode(_BriteroPsoc6Data.BriteroPsoc6JwtOemGrpKeyPayload);
                     object decodedGroupKeyPayload;
-                    if (!sentriXScriptRpcFormatter.FormatScriptResponseWithouAddingContext(pyld).TryGetValue("grp_priv_key", out decodedGroupKeyPayload))
+                    if (!sentriXScriptRpcFormatter.FormatScriptResponseWithoutAddingContext(pyld).TryGetValue("grp_priv_key", out decodedGroupKeyPayload))
                     {
-                        appLevelMask = BriteVik.ERROR_GROUP_KEY_PROCESSING_GRPPRIVKEY_NAME;
+                        appLevelMask = BriteroPsoc6ErrorCode.ERROR_GROUP_KEY_PROCESSING_GRPPRIVKEY_NAME;
                     }
                     else
                     {
                         Payload.Add("grp_priv_key", decodedGroupKeyPayload);
                         if (_BriteroPsoc6Data.BriteroPsoc6JwtCyAuth == null)
                         {
-                            appLevelMask = BriteVik.ERROR_ROT_CMD_CY_AUTH_NULL;
+                            appLevelMask = BriteroPsoc6ErrorCode.ERROR_ROT_CMD_CY_AUTH_NULL;
                         }
                         else
                         {
                             Payload.Add("cy_auth", _BriteroPsoc6Data.BriteroPsoc6JwtCyAuth);
                             if (_BriteroPsoc6Data.BriteroPsoc6JwtRotAuth == null)
                             {
-                                appLevelMask = BriteVik.ERROR_ROT_CMD_ROT_AUTH_NULL;
+                                appLevelMask = BriteroPsoc6ErrorCode.ERROR_ROT_CMD_ROT_AUTH_NULL;
                             }
                             else
                             {
                                 Payload.Add("rot_auth", _BriteroPsoc6Data.BriteroPsoc6JwtRotAuth);
                                 if (_BriteroPsoc6Data.BriteroPsoc6ProdId == null)
                                 {
-                                    appLevelMask = BriteVik.ERROR_ROT_CMD_PRODUCT_ID_NULL;
+                                    appLevelMask = BriteroPsoc6ErrorCode.ERROR_ROT_CMD_PRODUCT_ID_NULL;
                                 }
                                 else
                                 {
@@ -125,21 +125,21 @@ namespace EllaRo
                                     appLevelMask = _BriteroPsoc6Commands.SendRotCmdOrProvCmd(_params, _BriteroPsoc6Data, System.Text.Encoding.ASCII.GetBytes(_BriteroPsoc6Data.BriteroPsoc6JwtRotCmd), AlgoBriteroPsoc6Constants.ROT_OR_PROV_OPCODE, AlgoBriteroPsoc6Constants.ROT_CMD, out syscallError);
                                     // Only a failed send sets the unusable flag here. A missing
                                     // input only throws and does not set it.
-                                    if (appLevelMask != BriteVik.ERROR_OK)
+                                    if (appLevelMask != BriteroPsoc6ErrorCode.ERROR_OK)
                                     {
                                         //Since creation of JWT rot_cmd Failed, put Module in Unusable State
                                         _BriteroPsoc6Data.BriteroPsoc6PutModuleInUnusableState = true;
                                     }
                                     else
                                     {
-                                        appLevelMask = BriteVik.ERROR_OK;
+                                        appLevelMask = BriteroPsoc6ErrorCode.ERROR_OK;
                                     }
                                 }
                             }
                         }
                     }
                 }
-                if (appLevelMask != BriteVik.ERROR_OK)
+                if (appLevelMask != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     // Same four-field split as prov_cmd: bits 30-26, 25-20, 19-11 and 10-0.
                     // Example: 0x04100801 gives 0x04000000, 0x00100000, 0x00000800 and 0x001.
@@ -154,7 +154,7 @@ namespace EllaRo
                         _BriteroPsoc6Commands.PutModuleInUnusableState(_params, _BriteroPsoc6Data, _MainFlashSize, _MainFlashRowSize, _MainFlashRowsPerSector, _WorkFlashSize, _WorkFlashRowSize);
                     }
                         // Thrown on every failure, whether or not the module was made unusable.
-                        throw new ViperException(ErrorCodes.PSOC6ApplicationError, String.Format(" DUT{0} -  Create rot_cmd. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, syscallError, (BriteVik)(errorLevel1Code), (BriteVik)(errorLevel2Code), (BriteVik)(errorLevel3Code), (BriteVik)(errorLevel4Code)));
+                        throw new ViperException(ErrorCodes.PSOC6ApplicationError, String.Format(" DUT{0} -  Create rot_cmd. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, syscallError, (BriteroPsoc6ErrorCode)(errorLevel1Code), (BriteroPsoc6ErrorCode)(errorLevel2Code), (BriteroPsoc6ErrorCode)(errorLevel3Code), (BriteroPsoc6ErrorCode)(errorLevel4Code)));
                 }
             }
         }

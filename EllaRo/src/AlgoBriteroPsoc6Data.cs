@@ -15,11 +15,11 @@ namespace EllaRo
 
         public EllaRo Ref;
 
-        // The four level masks that split a BriteVik code, top level first.
-        public const uint MASK_TOP_LEVEL_RC = (uint)BriteViksThreshold.L1;
-        public const uint MASK_LEVEL_2_RC = (uint)BriteViksThreshold.L2;
-        public const uint MASK_LEVEL_3_RC = (uint)BriteViksThreshold.L3;
-        public const uint MASK_LEVEL_4_RC = (uint)BriteViksThreshold.L4;
+        // The four level masks that split a BriteroPsoc6ErrorCode code, top level first.
+        public const uint MASK_TOP_LEVEL_RC = (uint)BriteroPsoc6ErrorCodeLevelMask.L1;
+        public const uint MASK_LEVEL_2_RC = (uint)BriteroPsoc6ErrorCodeLevelMask.L2;
+        public const uint MASK_LEVEL_3_RC = (uint)BriteroPsoc6ErrorCodeLevelMask.L3;
+        public const uint MASK_LEVEL_4_RC = (uint)BriteroPsoc6ErrorCodeLevelMask.L4;
 
         // The "type" value that each JWT file carries in its payload.
         public const string _FORMAT_TYPE_CY_AUTH = "CY_AUTH";
@@ -137,14 +137,14 @@ namespace EllaRo
         /// throw on the null buffers that exist before Init allocates them.
         /// </summary>
         public void Init(uint memSizeRom, uint memBaseIpc, uint addrVtBase, uint addrMemBasePpu4, 
-                            uint addrIpcIntrStruct, uint offsetIcpStuctLockStatus, uint defaultSramScratchAddr)
+                            uint addrIpcIntrStruct, uint offsetIpcStructLockStatus, uint defaultSramScratchAddr)
         {
             AddressMemSizeRom = memSizeRom;
             AddressMemBaseIpc = memBaseIpc;
             AddressVtBase = addrVtBase;
             AddressMemBasePpu4 = addrMemBasePpu4;
             AddressIpcIntrStruct = addrIpcIntrStruct;
-            OffsetIpcStructLockStatus = offsetIcpStuctLockStatus;
+            OffsetIpcStructLockStatus = offsetIpcStructLockStatus;
             AddressDefaultSramScratch = defaultSramScratchAddr;
 
             // 0xFFFF is the default script context until a DUT-specific context replaces it.

@@ -49,7 +49,7 @@ namespace EllaRo
                  (_params.JobProcess == 4) ||
                  (_params.JobProcess == 10))
             {
-                BriteVik errorCode = BriteVik.ERROR_UNKNOWN;
+                BriteroPsoc6ErrorCode errorCode = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
                 uint debg = 0;
 
                 // The argument 3 is passed on to EraseFlash as given. debg receives the
@@ -62,7 +62,7 @@ namespace EllaRo
                                                         _params.WorkFlashSize, _WorkFlashRowSize,
                                                         out debg);
 
-                if (errorCode != BriteVik.ERROR_OK)
+                if (errorCode != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     // Splits the error code into four level fields by bit mask: bits 26-30, 20-25,
                     // 11-19 and 0-10. Each field is then shown as its own enum value.
@@ -79,7 +79,7 @@ namespace EllaRo
 
                     throw new ViperException(ErrorCodes.DataIO, string.Format(
                         " DUT:{0} - Erase Flash. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}",
-                        _params.DutId, debg, (BriteVik)level1, (BriteVik)level2, (BriteVik)level3, (BriteVik)level4));
+                        _params.DutId, debg, (BriteroPsoc6ErrorCode)level1, (BriteroPsoc6ErrorCode)level2, (BriteroPsoc6ErrorCode)level3, (BriteroPsoc6ErrorCode)level4));
                 }
             }
         }

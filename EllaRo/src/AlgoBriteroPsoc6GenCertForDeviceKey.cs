@@ -47,7 +47,7 @@ namespace EllaRo
         {
             if (_params.JobProcess == 4)
             {
-                BriteVik errorCode = BriteVik.ERROR_UNKNOWN;
+                BriteroPsoc6ErrorCode errorCode = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
                 SentriXScriptRpcFormatter rpcFormatter = new SentriXScriptRpcFormatter();
                 string deviceCertSerNum = null;
                 byte[] signedCertForPublicKey = null;
@@ -63,11 +63,11 @@ namespace EllaRo
                     if (_BriteroPsoc6Data.chipUniqueID == null)
                     {
 
-                        errorCode = BriteVik.ERROR_GEN_CERT_DEVICE_SERIAL_NUM_NULL;
+                        errorCode = BriteroPsoc6ErrorCode.ERROR_GEN_CERT_DEVICE_SERIAL_NUM_NULL;
                     }
                     else if (serialNumberOfDevcert.Length < _BriteroPsoc6Data.chipUniqueID.Length)
                     {
-                        errorCode = BriteVik.ERROR_GEN_CERT_DEVICE_SERIAL_NUM_LARGE;
+                        errorCode = BriteroPsoc6ErrorCode.ERROR_GEN_CERT_DEVICE_SERIAL_NUM_LARGE;
                     }
                     else
                     {
@@ -78,7 +78,7 @@ namespace EllaRo
                         // This overwrites the leading byte with 1. For IDs shorter than 20 bytes
                         // that byte is padding, so the ID itself is not changed.
                         serialNumberOfDevcert[0] = 1;
-                        errorCode = BriteVik.ERROR_OK;
+                        errorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                     }
                 }
                 else
@@ -86,21 +86,21 @@ namespace EllaRo
                     byte[] tempSerNum = _BriteroPsoc6Data.Ref.BriteroPsoc6InvokeProvideChipData(_params.DutId, "CryptokiCall", "GetNextSerialRecord", null);
                     if (tempSerNum == null)
                     {
-                        errorCode = BriteVik.ERROR_GEN_CERT_DEVICE_SERIAL_NUM_FROMFILE_NULL;
+                        errorCode = BriteroPsoc6ErrorCode.ERROR_GEN_CERT_DEVICE_SERIAL_NUM_FROMFILE_NULL;
                         Console.WriteLine(" Certificate Serial Number (from file) for DEVICE KEY is NULL ");
                     }
                     else if (tempSerNum.Length != 20)
                     {
-                        errorCode = BriteVik.ERROR_GEN_CERT_DEVICE_SERIAL_NUM_FROMFILE_LARGE;
+                        errorCode = BriteroPsoc6ErrorCode.ERROR_GEN_CERT_DEVICE_SERIAL_NUM_FROMFILE_LARGE;
                     }
                     else
                     {
                         Array.Copy(tempSerNum, 0, serialNumberOfDevcert, 0, tempSerNum.Length);
-                        errorCode = BriteVik.ERROR_OK;
+                        errorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                     }
                 }
 
-                if (errorCode == BriteVik.ERROR_OK)
+                if (errorCode == BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     // The stored serial is kept in this shared buffer, so Init must have allocated
                     // it as at least 20 bytes.
@@ -149,17 +149,17 @@ namespace EllaRo
                     // path below.
                     if (mergedSignature.Length > 8192 )
                     {
-                        errorCode = BriteVik.ERROR_GEN_CERT_DEVICE_UNSUPPORTED_SIZE;
+                        errorCode = BriteroPsoc6ErrorCode.ERROR_GEN_CERT_DEVICE_UNSUPPORTED_SIZE;
                     }
                     else
                     {
                         _BriteroPsoc6Data.BriteroPsoc6DeviceCertificateAsString = rpcFormatter.ConvertByteArrayToHexString(mergedSignature);
-                        errorCode = BriteVik.ERROR_OK;
+                        errorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                     }
                 }
 
 
-                if (errorCode != BriteVik.ERROR_OK)
+                if (errorCode != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     uint level1 = (uint)errorCode & 0x7C000000;
                     uint level2 = (uint)errorCode & 0x03F00000;
@@ -174,7 +174,7 @@ namespace EllaRo
 
                     throw new ViperException(ErrorCodes.ApplicationError, string.Format(
                         " DUT{0} -  Generate DEVICE KEY certificate. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}",
-                        _params.DutId, debg, (BriteVik)level1, (BriteVik)level2, (BriteVik)level3, (BriteVik)level4));
+                        _params.DutId, debg, (BriteroPsoc6ErrorCode)level1, (BriteroPsoc6ErrorCode)level2, (BriteroPsoc6ErrorCode)level3, (BriteroPsoc6ErrorCode)level4));
                 }
             }
         }

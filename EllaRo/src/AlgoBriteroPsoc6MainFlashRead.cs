@@ -42,8 +42,8 @@ namespace EllaRo
         }
         public void Read(IMultiSlice slice)
         {
-            BriteVik result = BriteVik.ERROR_UNKNOWN;
-            BriteVik callResult = BriteVik.ERROR_OK;
+            BriteroPsoc6ErrorCode result = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode callResult = BriteroPsoc6ErrorCode.ERROR_OK;
             // BeginRange must run first; otherwise this is 0, not the flash base.
             uint startAddress = _startOffset;
             uint length = (uint)slice.Length;
@@ -61,16 +61,16 @@ namespace EllaRo
             {
                 result = _BriteroPsoc6Commands.ReadFlash(_params, startAddress + (512 * idx), (512 * idx), slice.Data);
             
-                if (result != BriteVik.ERROR_OK)
+                if (result != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     callResult = result;
                     // Stops at the first failing row; idx then names that row in the error.
                     break;
                 }
-                callResult = BriteVik.ERROR_OK;
+                callResult = BriteroPsoc6ErrorCode.ERROR_OK;
             }
 
-            if (callResult != BriteVik.ERROR_OK)
+            if (callResult != BriteroPsoc6ErrorCode.ERROR_OK)
             {
 
                 // Splits the error word into four bit fields (bits 26-30, 20-25, 11-19 and 0-10),
@@ -86,8 +86,8 @@ namespace EllaRo
                     string.Format(
                         " DUT{0} - Read Main Flash Row #: {1}. SysCall error: 0x{2:X8}, Application level-1 error: {3}, Application level-2 error: {4}, Application level-3 error: {5}, Application level-4 error: {6}",
                         _params.DutId, idx, sysCallStatus,
-                        (BriteVik)(errorCode), (BriteVik)(family), (BriteVik)(operationCode),
-                        (BriteVik)(errorCode1)));
+                        (BriteroPsoc6ErrorCode)(errorCode), (BriteroPsoc6ErrorCode)(family), (BriteroPsoc6ErrorCode)(operationCode),
+                        (BriteroPsoc6ErrorCode)(errorCode1)));
 
             }
 

@@ -68,7 +68,7 @@ namespace EllaRo
         }
         public void BeginWrite(IMultiSlice slice)
         {
-            BriteVik result = BriteVik.ERROR_OK;
+            BriteroPsoc6ErrorCode result = BriteroPsoc6ErrorCode.ERROR_OK;
             uint startAddress = _startOffset;
             uint length = (uint)slice.Length;
             AlgoBriteroPsoc6Helper briteroHelper = new AlgoBriteroPsoc6Helper();
@@ -84,7 +84,7 @@ namespace EllaRo
                 
                 result = _BriteroPsoc6Commands.VerifyFlash(_params, startAddress + (512 * idx), verificationSlice);
 
-                if (result != BriteVik.ERROR_OK)
+                if (result != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     break;
                 }
@@ -94,7 +94,7 @@ namespace EllaRo
                 
             }
 
-            if (result != BriteVik.ERROR_OK)
+            if (result != BriteroPsoc6ErrorCode.ERROR_OK)
             {
 
                 var errorCode = (uint)result & 0x7C000000;
@@ -116,8 +116,8 @@ namespace EllaRo
                     string.Format(
                         " DUT{0} - Verify Main Flash at Row #: {1}. SysCall error: 0x{2:X8}, Application level-1 error: {3}, Application level-2 error: {4}, Application level-3 error: {5}, Application level-4 error: {6}",
                         _params.DutId, idx, sysCallStatus,
-                        (BriteVik)(errorCode), (BriteVik)(family), (BriteVik)(operationCode),
-                        (BriteVik)(errorCode1)));
+                        (BriteroPsoc6ErrorCode)(errorCode), (BriteroPsoc6ErrorCode)(family), (BriteroPsoc6ErrorCode)(operationCode),
+                        (BriteroPsoc6ErrorCode)(errorCode1)));
             }
 
         }

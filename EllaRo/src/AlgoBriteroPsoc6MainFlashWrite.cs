@@ -85,7 +85,7 @@ namespace EllaRo
         {
             if (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify || _params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify)
             {
-                BriteVik result = BriteVik.ERROR_OK;
+                BriteroPsoc6ErrorCode result = BriteroPsoc6ErrorCode.ERROR_OK;
                 uint startAddress = _startOffset;
                 uint length = (uint)slice.Length;
                 uint sysCallStatus = 0;
@@ -98,7 +98,7 @@ namespace EllaRo
                     result = _BriteroPsoc6Commands.ProgramFlash(_params, _BriteroPsoc6Data, startAddress + (512 * r), r, slice.Data,
                         0x06000100u, out sysCallStatus);
                  
-                    if (result != BriteVik.ERROR_OK)
+                    if (result != BriteroPsoc6ErrorCode.ERROR_OK)
                     {
                         // Stops at the first failed row and keeps that row's sysCallStatus for the
                         // report.
@@ -106,7 +106,7 @@ namespace EllaRo
                     }
                 }
 
-                if (result != BriteVik.ERROR_OK)
+                if (result != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     var errorCode = (uint)result & 0x7C000000;
                     var family = (uint)result & 0x3F00000;
@@ -123,7 +123,7 @@ namespace EllaRo
                         ErrorCodes.DUT_PROGRAM_FAILURE,
                         string.Format(
                             " DUT{0} - Program Main Flash. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}",
-                            _params.DutId, sysCallStatus, (BriteVik)(errorCode), (BriteVik)(family), (BriteVik)(operationCode), (BriteVik)(errorCode1)));
+                            _params.DutId, sysCallStatus, (BriteroPsoc6ErrorCode)(errorCode), (BriteroPsoc6ErrorCode)(family), (BriteroPsoc6ErrorCode)(operationCode), (BriteroPsoc6ErrorCode)(errorCode1)));
                 }
             }
         }

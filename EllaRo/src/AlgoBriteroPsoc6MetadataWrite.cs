@@ -74,7 +74,7 @@ namespace EllaRo
         {
             if (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify || _params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify)
             {
-                BriteVik result = BriteVik.ERROR_UNKNOWN;
+                BriteroPsoc6ErrorCode result = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
                 uint startAddress = _startOffset;
                 uint length = (uint)slice.Length;
                 // Sized from NumberOfSlices, which this step treats as a byte count, not a row
@@ -86,7 +86,7 @@ namespace EllaRo
                 // ERROR_METADATA_SIZE.
                 if(slice.NumberOfSlices != 12)
                 {
-                    result = BriteVik.ERROR_METADATA_SIZE;
+                    result = BriteroPsoc6ErrorCode.ERROR_METADATA_SIZE;
                 }
                 else
                 {
@@ -95,7 +95,7 @@ namespace EllaRo
                         Metadata[idx] = slice.Data[idx];
                       }
 
-                       result = BriteVik.ERROR_OK;
+                       result = BriteroPsoc6ErrorCode.ERROR_OK;
 
                        // Zero in both bytes 2 and 3 means no chip id, so the check is skipped; a
                        // nonzero value in either makes both bytes be checked.
@@ -108,12 +108,12 @@ namespace EllaRo
 
                            if (Chip1 != Metadata[2] || Chip2 != Metadata[3])
                            {
-                               result = BriteVik.ERROR_METADATA_MISMATCH;
+                               result = BriteroPsoc6ErrorCode.ERROR_METADATA_MISMATCH;
                            }
                        }
                 }      
 
-                if (result != BriteVik.ERROR_OK)
+                if (result != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     var errorCode = (uint)result & 0x7C000000;
                     var family = (uint)result & 0x3F00000;
@@ -124,7 +124,7 @@ namespace EllaRo
                         ErrorCodes.DUT_PROGRAM_FAILURE,
                         string.Format(
                             " DUT{0} - Checking METADATA. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}",
-                            _params.DutId, sysCallStatus, (BriteVik)(errorCode), (BriteVik)(family), (BriteVik)(operationCode), (BriteVik)(errorCode1)));
+                            _params.DutId, sysCallStatus, (BriteroPsoc6ErrorCode)(errorCode), (BriteroPsoc6ErrorCode)(family), (BriteroPsoc6ErrorCode)(operationCode), (BriteroPsoc6ErrorCode)(errorCode1)));
                 }
             }
         }

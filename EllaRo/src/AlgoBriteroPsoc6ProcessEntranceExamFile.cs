@@ -46,23 +46,23 @@ namespace EllaRo
         {
             if ((_params.JobProcess == 4))
             {
-            BriteVik rotAuthetrrorCode = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
             uint sysCallData = 0;
 
               rotAuthetrrorCode = _BriteroPsoc6Commands.GetPartialContentsOfEntranceExam(_params, _BriteroPsoc6Data, _BriteroPsoc6Helper, _BriteroPsoc6Data.BriteroPsoc6EntranceExamPayload);
 
-              if (rotAuthetrrorCode == BriteVik.ERROR_OK){
+              if (rotAuthetrrorCode == BriteroPsoc6ErrorCode.ERROR_OK){
                 rotAuthetrrorCode = _BriteroPsoc6Commands.ProcessEntranceExam(_params, _BriteroPsoc6Data, _BriteroPsoc6Helper, _BriteroPsoc6Data.BriteroPsoc6EntranceExamPayload, out sysCallData);
-                if (rotAuthetrrorCode == BriteVik.ERROR_OK){
-                    rotAuthetrrorCode = BriteVik.ERROR_OK;
+                if (rotAuthetrrorCode == BriteroPsoc6ErrorCode.ERROR_OK){
+                    rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                 } 
               }
 
               
-              if (rotAuthetrrorCode != BriteVik.ERROR_OK)
+              if (rotAuthetrrorCode != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 uint appLevel1_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
-                throw new ViperException(ErrorCodes.VERIFICATION_FAILED, string.Format(" DUT{0} -  Processing Entrance Exam File. SysCall error: {1} - Device might be already provisioned.", _params.DutId, (BriteVik)appLevel1_errcode));
+                throw new ViperException(ErrorCodes.VERIFICATION_FAILED, string.Format(" DUT{0} -  Processing Entrance Exam File. SysCall error: {1} - Device might be already provisioned.", _params.DutId, (BriteroPsoc6ErrorCode)appLevel1_errcode));
             }
 
             }

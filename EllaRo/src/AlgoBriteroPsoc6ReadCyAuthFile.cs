@@ -42,7 +42,7 @@ namespace EllaRo
         {
             if ((!_BriteroPsoc6Data.BriteroPsoc6ReadingCyAuthInitialized) && (_params.JobProcess == 4))
             {
-                BriteVik cyAuthErrorCode = BriteVik.ERROR_OK;
+                BriteroPsoc6ErrorCode cyAuthErrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                 SentriXScriptRpcFormatter formatter = new SentriXScriptRpcFormatter();
                 uint rv = 0;
                 IEnumerable<byte[]> listOfEncodedDataBytes = _BriteroPsoc6Helper.SplitByteArray((byte)'.', Encoding.ASCII.GetBytes(_BriteroPsoc6Data.BriteroPsoc6JwtCyAuth));
@@ -52,14 +52,14 @@ namespace EllaRo
 
                 cyAuthErrorCode = CyAuthProcessing(_BriteroPsoc6Helper.base64urldecode(encodedPayload), formatter);
 
-                if (cyAuthErrorCode == BriteVik.ERROR_OK)
+                if (cyAuthErrorCode == BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     // The vendor's key signs the cy_auth itself, the image_cert and the entrance exam.
                     byte[] dataBytes = Encoding.ASCII.GetBytes(encodedHdr + "." + encodedPayload);
                     _BriteroPsoc6Data.BriteroPsoc6CypressPublicKeyHandle = _BriteroPsoc6Data.Ref.HsmCall.CreateObjectFromBinary("ECDSA_PUBLIC_KEY_TEMPLATE", _BriteroPsoc6Data.BriteroPsoc6CypressPublicKey);
                     if (!_BriteroPsoc6Data.Ref.HsmCall.Verify("CKM_ECDSA_SHA256", _BriteroPsoc6Data.BriteroPsoc6CypressPublicKeyHandle, dataBytes, decodeSignValue))
                     {
-                        cyAuthErrorCode = BriteVik.ERROR_READ_CY_AUTH_FILE_SIGNATURE_VALIDATION;
+                        cyAuthErrorCode = BriteroPsoc6ErrorCode.ERROR_READ_CY_AUTH_FILE_SIGNATURE_VALIDATION;
                     }
                     else
                     {
@@ -67,13 +67,13 @@ namespace EllaRo
                     }
                 }
 
-                if (cyAuthErrorCode != BriteVik.ERROR_OK)
+                if (cyAuthErrorCode != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     uint appLevel1_errcode = ((uint)cyAuthErrorCode) & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;
                     uint appLevel2_errcode = ((uint)cyAuthErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;
                     uint appLevel3_errcode = ((uint)cyAuthErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;
                     uint appLevel4_errcode = ((uint)cyAuthErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
-                    throw new ViperException(ErrorCodes.VERIFICATION_FAILED, string.Format(" DUT{0} -  Read CY_AUTH File. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, rv, (BriteVik)appLevel1_errcode, (BriteVik)appLevel2_errcode, (BriteVik)appLevel3_errcode, (BriteVik)appLevel4_errcode));
+                    throw new ViperException(ErrorCodes.VERIFICATION_FAILED, string.Format(" DUT{0} -  Read CY_AUTH File. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, rv, (BriteroPsoc6ErrorCode)appLevel1_errcode, (BriteroPsoc6ErrorCode)appLevel2_errcode, (BriteroPsoc6ErrorCode)appLevel3_errcode, (BriteroPsoc6ErrorCode)appLevel4_errcode));
                 }
             }
         }
@@ -142,64 +142,64 @@ namespace EllaRo
         /// Checks the payload's type and expiry, then copies cy_pub_key as 0x04|X|Y into
         /// BriteroPsoc6CypressPublicKey and hsm_pub_key as X|Y into BriteroPsoc6HsmPublicKey.
         /// </summary>
-        public BriteVik CyAuthProcessing(byte[] data, SentriXScriptRpcFormatter formatter)
+        public BriteroPsoc6ErrorCode CyAuthProcessing(byte[] data, SentriXScriptRpcFormatter formatter)
         {
-            Dictionary<string, object> outputMessage = formatter.FormatScriptResponseWithouAddingContext(data);
+            Dictionary<string, object> outputMessage = formatter.FormatScriptResponseWithoutAddingContext(data);
 
             object objectFormatType = null;
             if (!outputMessage.TryGetValue("type", out objectFormatType))
-                return BriteVik.ERROR_CY_AUTH_PROCESSING_TYPE;
+                return BriteroPsoc6ErrorCode.ERROR_CY_AUTH_PROCESSING_TYPE;
             if (!((string)objectFormatType).Equals(AlgoBriteroPsoc6Data._FORMAT_TYPE_CY_AUTH, StringComparison.OrdinalIgnoreCase))
-                return BriteVik.ERROR_CY_AUTH_PROCESSING_TYPE_INVALID;
+                return BriteroPsoc6ErrorCode.ERROR_CY_AUTH_PROCESSING_TYPE_INVALID;
 
             // exp is in seconds since 1970, as JWT has it.
             long tDiff = (DateTime.UtcNow.Ticks - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Ticks) / TimeSpan.TicksPerSecond;
             object objExpVal = null;
             if (!outputMessage.TryGetValue("exp", out objExpVal))
-                return BriteVik.ERROR_CY_AUTH_PROCESSING_EXP_NAME;
+                return BriteroPsoc6ErrorCode.ERROR_CY_AUTH_PROCESSING_EXP_NAME;
             if (Convert.ToInt64(objExpVal) < tDiff)
-                return BriteVik.ERROR_CY_AUTH_PROCESSING_EXPIRED;
+                return BriteroPsoc6ErrorCode.ERROR_CY_AUTH_PROCESSING_EXPIRED;
 
             object objectCyPubKey = null;
             if (!outputMessage.TryGetValue("cy_pub_key", out objectCyPubKey))
-                return BriteVik.ERROR_CY_AUTH_PROCESSING_CYPUBKEY_NAME;
+                return BriteroPsoc6ErrorCode.ERROR_CY_AUTH_PROCESSING_CYPUBKEY_NAME;
             Dictionary<string, string> cyPubKeyDict = _BriteroPsoc6Helper.ToDictionary<String>(objectCyPubKey);
             String value = null;
             if (!cyPubKeyDict.TryGetValue("crv", out value))
-                return BriteVik.ERROR_CY_AUTH_PROCESSING_CYPUBKEY_CRV;
+                return BriteroPsoc6ErrorCode.ERROR_CY_AUTH_PROCESSING_CYPUBKEY_CRV;
             if (!cyPubKeyDict.TryGetValue("kty", out value))
-                return BriteVik.ERROR_CY_AUTH_PROCESSING_CYPUBKEY_KTY;
+                return BriteroPsoc6ErrorCode.ERROR_CY_AUTH_PROCESSING_CYPUBKEY_KTY;
             if (!cyPubKeyDict.TryGetValue("use", out value))
-                return BriteVik.ERROR_CY_AUTH_PROCESSING_CYPUBKEY_USE;
+                return BriteroPsoc6ErrorCode.ERROR_CY_AUTH_PROCESSING_CYPUBKEY_USE;
             String cyPubKey_x = null;
             if (!cyPubKeyDict.TryGetValue("x", out cyPubKey_x))
-                return BriteVik.ERROR_CY_AUTH_PROCESSING_CYPUBKEY_X;
+                return BriteroPsoc6ErrorCode.ERROR_CY_AUTH_PROCESSING_CYPUBKEY_X;
             String cyPubKey_y = null;
             if (!cyPubKeyDict.TryGetValue("y", out cyPubKey_y))
-                return BriteVik.ERROR_CY_AUTH_PROCESSING_CYPUBKEY_Y;
+                return BriteroPsoc6ErrorCode.ERROR_CY_AUTH_PROCESSING_CYPUBKEY_Y;
             _BriteroPsoc6Data.BriteroPsoc6CypressPublicKey[0] = (byte)0x04;
             Array.Copy(_BriteroPsoc6Helper.base64urldecode(cyPubKey_x), 0, _BriteroPsoc6Data.BriteroPsoc6CypressPublicKey, 1, 32);
             Array.Copy(_BriteroPsoc6Helper.base64urldecode(cyPubKey_y), 0, _BriteroPsoc6Data.BriteroPsoc6CypressPublicKey, 33, 32);
 
             object objectHsmPubKey = null;
             if (!outputMessage.TryGetValue("hsm_pub_key", out objectHsmPubKey))
-                return BriteVik.ERROR_CY_AUTH_PROCESSING_HSMPUBKEY_NAME;
+                return BriteroPsoc6ErrorCode.ERROR_CY_AUTH_PROCESSING_HSMPUBKEY_NAME;
             Dictionary<string, string> hsmPubKeyDict = _BriteroPsoc6Helper.ToDictionary<String>(objectHsmPubKey);
             if (!hsmPubKeyDict.TryGetValue("crv", out value))
-                return BriteVik.ERROR_CY_AUTH_PROCESSING_HSMPUBKEY_CRV;
+                return BriteroPsoc6ErrorCode.ERROR_CY_AUTH_PROCESSING_HSMPUBKEY_CRV;
             if (!hsmPubKeyDict.TryGetValue("kty", out value))
-                return BriteVik.ERROR_CY_AUTH_PROCESSING_HSMPUBKEY_KTY;
+                return BriteroPsoc6ErrorCode.ERROR_CY_AUTH_PROCESSING_HSMPUBKEY_KTY;
             if (!hsmPubKeyDict.TryGetValue("use", out value))
-                return BriteVik.ERROR_CY_AUTH_PROCESSING_HSMPUBKEY_USE;
+                return BriteroPsoc6ErrorCode.ERROR_CY_AUTH_PROCESSING_HSMPUBKEY_USE;
             String hsmPubKey_x = null;
             if (!hsmPubKeyDict.TryGetValue("x", out hsmPubKey_x))
-                return BriteVik.ERROR_CY_AUTH_PROCESSING_HSMPUBKEY_X;
+                return BriteroPsoc6ErrorCode.ERROR_CY_AUTH_PROCESSING_HSMPUBKEY_X;
             String hsmPubKey_y = null;
             if (!hsmPubKeyDict.TryGetValue("y", out hsmPubKey_y))
-                return BriteVik.ERROR_CY_AUTH_PROCESSING_HSMPUBKEY_Y;
+                return BriteroPsoc6ErrorCode.ERROR_CY_AUTH_PROCESSING_HSMPUBKEY_Y;
             Array.Copy(_BriteroPsoc6Helper.base64urldecode(hsmPubKey_x), 0, _BriteroPsoc6Data.BriteroPsoc6HsmPublicKey, 0, 32);
             Array.Copy(_BriteroPsoc6Helper.base64urldecode(hsmPubKey_y), 0, _BriteroPsoc6Data.BriteroPsoc6HsmPublicKey, 32, 32);
-            return BriteVik.ERROR_OK;
+            return BriteroPsoc6ErrorCode.ERROR_OK;
         }
 
         protected static readonly DAIOLogger Logger = DAIOLogManager.GetCurrentClassLogger();

@@ -41,7 +41,7 @@ namespace EllaRo
         {
             if ((!_BriteroPsoc6Data.BriteroPsoc6ReadingEntranceExamInitialized) && (_params.JobProcess == 4))
             {
-                BriteVik entranceExamErrorCode = BriteVik.ERROR_OK;
+                BriteroPsoc6ErrorCode entranceExamErrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                 uint rv = 0;
                 IEnumerable<byte[]> listOfEncodedDataBytes = _BriteroPsoc6Helper.SplitByteArray((byte)'.', Encoding.ASCII.GetBytes(_BriteroPsoc6Data.BriteroPsoc6JwtEntranceExam));
                 string encodedHdr = Encoding.ASCII.GetString(listOfEncodedDataBytes.ElementAt(0));
@@ -51,7 +51,7 @@ namespace EllaRo
                 byte[] dataBytes = Encoding.ASCII.GetBytes(encodedHdr + "." + encodedPayload);
                 if (!_BriteroPsoc6Data.Ref.HsmCall.Verify("CKM_ECDSA_SHA256", _BriteroPsoc6Data.BriteroPsoc6CypressPublicKeyHandle, dataBytes, decodeSignValue))
                 {
-                    entranceExamErrorCode = BriteVik.ERROR_READ_ENTRANCE_EXAM_FILE_SIGNATURE_VALIDATION;
+                    entranceExamErrorCode = BriteroPsoc6ErrorCode.ERROR_READ_ENTRANCE_EXAM_FILE_SIGNATURE_VALIDATION;
                 }
                 else
                 {
@@ -59,13 +59,13 @@ namespace EllaRo
                     _BriteroPsoc6Data.BriteroPsoc6ReadingEntranceExamInitialized = true;
                 }
 
-                if (entranceExamErrorCode != BriteVik.ERROR_OK)
+                if (entranceExamErrorCode != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     uint appLevel1_errcode = ((uint)entranceExamErrorCode) & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;
                     uint appLevel2_errcode = ((uint)entranceExamErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;
                     uint appLevel3_errcode = ((uint)entranceExamErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;
                     uint appLevel4_errcode = ((uint)entranceExamErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
-                    throw new ViperException(ErrorCodes.VERIFICATION_FAILED, string.Format(" DUT{0} -  Read ENTRANCE_EXAM File. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, rv, (BriteVik)appLevel1_errcode, (BriteVik)appLevel2_errcode, (BriteVik)appLevel3_errcode, (BriteVik)appLevel4_errcode));
+                    throw new ViperException(ErrorCodes.VERIFICATION_FAILED, string.Format(" DUT{0} -  Read ENTRANCE_EXAM File. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, rv, (BriteroPsoc6ErrorCode)appLevel1_errcode, (BriteroPsoc6ErrorCode)appLevel2_errcode, (BriteroPsoc6ErrorCode)appLevel3_errcode, (BriteroPsoc6ErrorCode)appLevel4_errcode));
                 }
             }
         }

@@ -49,7 +49,7 @@ namespace EllaRo
         {
             if ((!_BriteroPsoc6Data.BriteroPsoc6ReadingGroupKeyInitialized) && (_params.JobProcess == 4))
             {
-                BriteVik rotAuthetrrorCode = BriteVik.ERROR_OK;
+                BriteroPsoc6ErrorCode rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                 SentriXScriptRpcFormatter formatter = new SentriXScriptRpcFormatter();
                 byte[] encodedHeaderJWTDataBytes = Encoding.ASCII.GetBytes(_BriteroPsoc6Data.BriteroPsoc6JwtOemGrpKeys);
                 uint rv = 0;
@@ -73,25 +73,25 @@ namespace EllaRo
 
                 if (!retVal)
                 {
-                    rotAuthetrrorCode = BriteVik.ERROR_GROUP_KEY_FILE_SIGNATURE_VALIDATION;
+                    rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_GROUP_KEY_FILE_SIGNATURE_VALIDATION;
                 }
                 else
                 {
                     rotAuthetrrorCode = GroupKeyProcessing(decodedGrpPayloadBytes, formatter);
-                    if (rotAuthetrrorCode == BriteVik.ERROR_OK)
+                    if (rotAuthetrrorCode == BriteroPsoc6ErrorCode.ERROR_OK)
                     {
-                        rotAuthetrrorCode = BriteVik.ERROR_OK;
+                        rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                         _BriteroPsoc6Data.BriteroPsoc6ReadingGroupKeyInitialized = true;
                     }
                 }
 
-                if (rotAuthetrrorCode != BriteVik.ERROR_OK)
+                if (rotAuthetrrorCode != BriteroPsoc6ErrorCode.ERROR_OK)
                 {                    
                     uint appLevel1_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;
                     uint appLevel2_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;
                     uint appLevel3_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;
                     uint appLevel4_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
-                    throw new ViperException(ErrorCodes.VERIFICATION_FAILED, string.Format(" DUT{0} -  Read OEM Group Key File. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, rv, (BriteVik)appLevel1_errcode, (BriteVik)appLevel2_errcode, (BriteVik)appLevel3_errcode, (BriteVik)appLevel4_errcode));
+                    throw new ViperException(ErrorCodes.VERIFICATION_FAILED, string.Format(" DUT{0} -  Read OEM Group Key File. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, rv, (BriteroPsoc6ErrorCode)appLevel1_errcode, (BriteroPsoc6ErrorCode)appLevel2_errcode, (BriteroPsoc6ErrorCode)appLevel3_errcode, (BriteroPsoc6ErrorCode)appLevel4_errcode));
                 }
             }
         }
@@ -161,17 +161,17 @@ namespace EllaRo
         }
 
 
-        public BriteVik GroupKeyProcessing(byte[] data, SentriXScriptRpcFormatter formatter)
+        public BriteroPsoc6ErrorCode GroupKeyProcessing(byte[] data, SentriXScriptRpcFormatter formatter)
         {
 
-            BriteVik retVal = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode retVal = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
-            Dictionary<string, object> outputMessage = formatter.FormatScriptResponseWithouAddingContext(data);
+            Dictionary<string, object> outputMessage = formatter.FormatScriptResponseWithoutAddingContext(data);
 
             object objectFormatType = null;
             if (!outputMessage.TryGetValue("type", out objectFormatType))
             {
-                retVal = BriteVik.ERROR_GROUP_KEY_PROCESSING_TYPE;
+                retVal = BriteroPsoc6ErrorCode.ERROR_GROUP_KEY_PROCESSING_TYPE;
             }
             else
             {
@@ -179,11 +179,11 @@ namespace EllaRo
                 Console.WriteLine(" Group Key: Type : {0} ", formatType);
                 if (!formatType.Equals(AlgoBriteroPsoc6Data._FORMAT_TYPE_OEM_GRP_PRIV_KEY, StringComparison.OrdinalIgnoreCase))
                 {
-                    retVal = BriteVik.ERROR_GROUP_KEY_PROCESSING_TYPE_INVALID;
+                    retVal = BriteroPsoc6ErrorCode.ERROR_GROUP_KEY_PROCESSING_TYPE_INVALID;
                 }
                 else
                 {
-                    retVal = BriteVik.ERROR_OK;
+                    retVal = BriteroPsoc6ErrorCode.ERROR_OK;
                 }
             }
             return retVal;

@@ -49,7 +49,7 @@ namespace EllaRo
         {
             if ((!_BriteroPsoc6Data.BriteroPsoc6ReadingImageCertInitialized) && (_params.JobProcess == 4))
             {
-                BriteVik rotAuthetrrorCode = BriteVik.ERROR_OK;
+                BriteroPsoc6ErrorCode rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                 SentriXScriptRpcFormatter formatter = new SentriXScriptRpcFormatter();
                 uint rv = 0;
                 byte[] encodedHeaderJWTDataBytes = Encoding.ASCII.GetBytes(_BriteroPsoc6Data.BriteroPsoc6JwtImageCert);
@@ -67,7 +67,7 @@ namespace EllaRo
                 byte[] payloadDecodedBytes = _BriteroPsoc6Helper.base64urldecode(encodedPayload);
                 rotAuthetrrorCode = ImageCertProcessing(payloadDecodedBytes, formatter);
 
-                if (rotAuthetrrorCode == BriteVik.ERROR_OK)
+                if (rotAuthetrrorCode == BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     string encodedData = encodedHdr + "." + encodedPayload;
                     byte[] dataBytes = Encoding.ASCII.GetBytes(encodedData);
@@ -81,22 +81,22 @@ namespace EllaRo
 
                     if (!retVal)
                     {
-                        rotAuthetrrorCode = BriteVik.ERROR_READ_IMAGE_CERT_FILE_SIGNATURE_VALIDATION;
+                        rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_READ_IMAGE_CERT_FILE_SIGNATURE_VALIDATION;
                     }
                     else
                     {
-                        rotAuthetrrorCode = BriteVik.ERROR_OK;
+                        rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                         _BriteroPsoc6Data.BriteroPsoc6ReadingImageCertInitialized = true;
                     }
                 }
 
-                if (rotAuthetrrorCode != BriteVik.ERROR_OK)
+                if (rotAuthetrrorCode != BriteroPsoc6ErrorCode.ERROR_OK)
                 {                    
                     uint appLevel1_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;
                     uint appLevel2_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;
                     uint appLevel3_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;
                     uint appLevel4_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
-                    throw new ViperException(ErrorCodes.VERIFICATION_FAILED, string.Format(" DUT{0} -  Read IMAGE_CERT File. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, rv, (BriteVik)appLevel1_errcode, (BriteVik)appLevel2_errcode, (BriteVik)appLevel3_errcode, (BriteVik)appLevel4_errcode));
+                    throw new ViperException(ErrorCodes.VERIFICATION_FAILED, string.Format(" DUT{0} -  Read IMAGE_CERT File. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, rv, (BriteroPsoc6ErrorCode)appLevel1_errcode, (BriteroPsoc6ErrorCode)appLevel2_errcode, (BriteroPsoc6ErrorCode)appLevel3_errcode, (BriteroPsoc6ErrorCode)appLevel4_errcode));
                 }
             }
         }
@@ -165,12 +165,12 @@ namespace EllaRo
             return null;
         }
 
-        public BriteVik ImageCertProcessing(byte[] data, SentriXScriptRpcFormatter formatter)
+        public BriteroPsoc6ErrorCode ImageCertProcessing(byte[] data, SentriXScriptRpcFormatter formatter)
         {
 
-            BriteVik retVal = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode retVal = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
-            Dictionary<string, object> outputMessage = formatter.FormatScriptResponseWithouAddingContext(data);
+            Dictionary<string, object> outputMessage = formatter.FormatScriptResponseWithoutAddingContext(data);
 
             DateTime localtime;
             DateTime dateInUtc;
@@ -181,7 +181,7 @@ namespace EllaRo
             object objExpVal = 0;
             if (!outputMessage.TryGetValue("exp", out objExpVal))
             {
-                retVal = BriteVik.ERROR_IMAGE_CERT_PROCESSING_EXP_NAME;
+                retVal = BriteroPsoc6ErrorCode.ERROR_IMAGE_CERT_PROCESSING_EXP_NAME;
             }
             else
             {
@@ -189,14 +189,14 @@ namespace EllaRo
                 {
                     if ((long)objExpVal < tDiff)
                     {
-                        return BriteVik.ERROR_IMAGE_CERT_PROCESSING_EXPIRED;
+                        return BriteroPsoc6ErrorCode.ERROR_IMAGE_CERT_PROCESSING_EXPIRED;
                     }
                 }
                 else if (objExpVal.GetType() == typeof(Int32))
                 {
                     if ((int)objExpVal < tDiff)
                     {
-                        return BriteVik.ERROR_IMAGE_CERT_PROCESSING_EXPIRED;
+                        return BriteroPsoc6ErrorCode.ERROR_IMAGE_CERT_PROCESSING_EXPIRED;
                     }
                 }
 
@@ -206,7 +206,7 @@ namespace EllaRo
                 if (!outputMessage.TryGetValue("cy_pub_key", out objectOemPubKey))
                 {
                     Console.WriteLine(" -------> JWT does not contain 'cy_pub_key' !!! <--------- ");
-                    retVal = BriteVik.ERROR_OK;
+                    retVal = BriteroPsoc6ErrorCode.ERROR_OK;
                 }
                 else
                 {
@@ -219,23 +219,23 @@ namespace EllaRo
 
                     if (!oemPubKeyDict.TryGetValue("crv", out oemPubKey_Crv))
                     {
-                        retVal = BriteVik.ERROR_IMAGE_CERT_PROCESSING_PUBKEY_CRV;
+                        retVal = BriteroPsoc6ErrorCode.ERROR_IMAGE_CERT_PROCESSING_PUBKEY_CRV;
                     }
                     else if (!oemPubKeyDict.TryGetValue("kty", out oemPubKey_kty))
                     {
-                        retVal = BriteVik.ERROR_IMAGE_CERT_PROCESSING_PUBKEY_KTY;
+                        retVal = BriteroPsoc6ErrorCode.ERROR_IMAGE_CERT_PROCESSING_PUBKEY_KTY;
                     }
                     else if (!oemPubKeyDict.TryGetValue("use", out oemPubKey_use))
                     {
-                        retVal = BriteVik.ERROR_IMAGE_CERT_PROCESSING_PUBKEY_USE;
+                        retVal = BriteroPsoc6ErrorCode.ERROR_IMAGE_CERT_PROCESSING_PUBKEY_USE;
                     }                    
                     else if (!oemPubKeyDict.TryGetValue("x", out oemPubKey_x))
                     {
-                        retVal = BriteVik.ERROR_IMAGE_CERT_PROCESSING_PUBKEY_X;
+                        retVal = BriteroPsoc6ErrorCode.ERROR_IMAGE_CERT_PROCESSING_PUBKEY_X;
                     }
                     else if (!oemPubKeyDict.TryGetValue("y", out oemPubKey_y))
                     {
-                        retVal = BriteVik.ERROR_IMAGE_CERT_PROCESSING_PUBKEY_Y;
+                        retVal = BriteroPsoc6ErrorCode.ERROR_IMAGE_CERT_PROCESSING_PUBKEY_Y;
                     }
                     else
                     {
@@ -245,7 +245,7 @@ namespace EllaRo
                         Array.Copy(decodedXBytes, 0, _BriteroPsoc6Data.BriteroPsoc6ImageCertPublicKey, 1, 32);
                         Array.Copy(decodedYBytes, 0, _BriteroPsoc6Data.BriteroPsoc6ImageCertPublicKey, 33, 32);
 
-                        retVal = BriteVik.ERROR_OK;
+                        retVal = BriteroPsoc6ErrorCode.ERROR_OK;
                     }
                 }
                 

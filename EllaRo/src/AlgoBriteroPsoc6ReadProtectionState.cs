@@ -52,7 +52,7 @@ namespace EllaRo
         {
             // If ReadProtectionStage returns anything but ERROR_OK, that code is what gets split
             // apart and thrown below.
-            BriteVik errorCode = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode errorCode = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             // place-holder for protection state value when read from SFB1 : CYPHY_CY_SFB+0x6C : CYPHY_PC->SFB[1].RESPONSE = 1076627499
             uint BriteroPsoc6ProtectionStateValue = 0;
@@ -74,7 +74,7 @@ namespace EllaRo
             // ReadProtectionStage.
             Console.WriteLine(" DUT:{0} - Protection State: Register 0x{1:X8} - Value 0x{2:X8}", _params.DutId, 0x402C082Bu, BriteroPsoc6ProtectionStateValue);
 
-            if (errorCode == BriteVik.ERROR_OK)
+            if (errorCode == BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 // The state string is set only when the read succeeds. On a failed read,
                 // BriteroPsoc6ChipProtectionState keeps whatever it held before.
@@ -108,33 +108,33 @@ namespace EllaRo
                 }
                 // The device must be in SECURE mode
                 if (BriteroPsoc6ProtectionStateValue != (uint)BriteroPsoc6ProtectionState.SECURE)
-                    errorCode = BriteVik.ERROR_CPU_NOT_IN_SECURE_STATE;
+                    errorCode = BriteroPsoc6ErrorCode.ERROR_CPU_NOT_IN_SECURE_STATE;
                 else
-                    errorCode = BriteVik.ERROR_OK;
+                    errorCode = BriteroPsoc6ErrorCode.ERROR_OK;
             }
 
             // A failed read and a readable but non-SECURE state both end here, so Run always
             // throws unless the chip reports SECURE.
-            if (errorCode != BriteVik.ERROR_OK)
+            if (errorCode != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 // Parse the Error code
-                uint BriteVikSysCallErr = (uint)errorCode & (uint)0x7C000000; // Bit 26 to 30 for Sys Call error code
+                uint sysCallErr = (uint)errorCode & (uint)0x7C000000; // Bit 26 to 30 for Sys Call error code
                 // Example: a code of 0x0C100005 splits into SysCall 0x0C000000, level-1
                 // 0x00100000, level-2 0x00000000 and level-3 0x00000005. Each part keeps its bit
                 // position and is cast back to the error enum for printing.
-                uint BriteVikAppError = (uint)errorCode & (uint)0x03F00000;   // Bit 20 to 25 for App error code
-                uint BriteVikAppError02 = (uint)errorCode & (uint)0x000FF800;   // Bit 11 to 19 for App error code
-                uint BriteVikAppError03 = (uint)errorCode & (uint)0x000007FF;   // Bit 0 to 10 for App error code
+                uint appError = (uint)errorCode & (uint)0x03F00000;   // Bit 20 to 25 for App error code
+                uint appError02 = (uint)errorCode & (uint)0x000FF800;   // Bit 11 to 19 for App error code
+                uint appError03 = (uint)errorCode & (uint)0x000007FF;   // Bit 0 to 10 for App error code
 
                 // The exception stops the sequence, so later steps never run on a chip that is not
                 // SECURE.
                 throw new ViperExceptions.ViperException(AlgoFoundation.ErrorCodes.AlgorithmError,
                     string.Format(" DUT{0} - Read Protection State: {1}. SysCall error: 0x{2:X8}, Application level-1 error: {3}, Application level-2 error: {4}, Application level-3 error: {5}, Application level-4 error: {6}",
                                  _params.DutId, BriteroPsoc6ProtectionStateValue,BriteroPsoc6SwdIdRegVal,
-                                 (BriteVik)BriteVikSysCallErr,
-                                 (BriteVik)BriteVikAppError,
-                                 (BriteVik)BriteVikAppError02,
-                                 (BriteVik)BriteVikAppError03));
+                                 (BriteroPsoc6ErrorCode)sysCallErr,
+                                 (BriteroPsoc6ErrorCode)appError,
+                                 (BriteroPsoc6ErrorCode)appError02,
+                                 (BriteroPsoc6ErrorCode)appError03));
             }
 
         }

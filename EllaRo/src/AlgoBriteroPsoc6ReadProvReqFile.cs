@@ -48,7 +48,7 @@ namespace EllaRo
             if ((!_BriteroPsoc6Data.BriteroPsoc6ReadingProvReqInitialized) && _params.JobProcess == 4)
             {
                 UInt32 ErrorCode = 0;
-                BriteVik BriteroPsoc6ErrorPart = BriteVik.ERROR_OK;
+                BriteroPsoc6ErrorCode BriteroPsoc6ErrorPart = BriteroPsoc6ErrorCode.ERROR_OK;
 
                 SentriXScriptRpcFormatter formatter = new SentriXScriptRpcFormatter();
                 object[] OutputIntArray = new object[4];
@@ -90,13 +90,13 @@ namespace EllaRo
                 {
                     // On failure the initialized flag stays false, so a later run checks the
                     // request again.
-                    BriteroPsoc6ErrorPart = BriteVik.ERROR_READ_PROV_REQ_FILE_SIGNATURE_VALIDATION;
+                    BriteroPsoc6ErrorPart = BriteroPsoc6ErrorCode.ERROR_READ_PROV_REQ_FILE_SIGNATURE_VALIDATION;
                 }
                 else
                 {
                     _BriteroPsoc6Data.BriteroPsoc6ReadingProvReqInitialized = true;
                 }
-                if (BriteroPsoc6ErrorPart != BriteVik.ERROR_OK)
+                if (BriteroPsoc6ErrorPart != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     // The four masks split the error value into bit fields 30-26, 25-20, 19-11 and
                     // 10-0. Each field is reported as its own level; bit 31 is dropped.
@@ -109,7 +109,7 @@ namespace EllaRo
                     // 0x00000000.
                     throw new ViperException(ErrorCodes.TestExecutionFailed,
                         string.Format(" DUT{0} -  Read PROV_REQ File. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}",
-                         _params.DutId, ErrorCode, (BriteVik)ec1, (BriteVik)ec2, (BriteVik)ec3, (BriteVik)ec4
+                         _params.DutId, ErrorCode, (BriteroPsoc6ErrorCode)ec1, (BriteroPsoc6ErrorCode)ec2, (BriteroPsoc6ErrorCode)ec3, (BriteroPsoc6ErrorCode)ec4
                         )
                     );
                 }

@@ -49,7 +49,7 @@ namespace EllaRo
         {
             if ((!_BriteroPsoc6Data.BriteroPsoc6ReadingRotAuthInitialized) && (_params.JobProcess == 4))
             {
-                BriteVik rotAuthetrrorCode = BriteVik.ERROR_OK;
+                BriteroPsoc6ErrorCode rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                 SentriXScriptRpcFormatter formatter = new SentriXScriptRpcFormatter();
                 uint rv = 0;
                 byte[] encodedHeaderJWTDataBytes = Encoding.ASCII.GetBytes(_BriteroPsoc6Data.BriteroPsoc6JwtRotAuth);
@@ -67,7 +67,7 @@ namespace EllaRo
 
                 rotAuthetrrorCode = RotAuthProcessing(payloadDecodedBytes, formatter);
 
-                if (rotAuthetrrorCode == BriteVik.ERROR_OK)
+                if (rotAuthetrrorCode == BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     string encodedData = encodedHdr + "." + encodedPayload;
                     byte[] dataBytes = Encoding.ASCII.GetBytes(encodedData);
@@ -76,27 +76,27 @@ namespace EllaRo
                     bool retVal = _BriteroPsoc6Data.Ref.HsmCall.Verify("CKM_ECDSA_SHA256", _BriteroPsoc6Data.BriteroPsoc6OemPublicKeyHandle, dataBytes, decodeSignValue);
                     if (!retVal)
                     {
-                        rotAuthetrrorCode = BriteVik.ERROR_READ_ROT_AUTH_FILE_SIGNATURE_VALIDATION;
+                        rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_READ_ROT_AUTH_FILE_SIGNATURE_VALIDATION;
                     }
                     else
                     {
                         rotAuthetrrorCode = _BriteroPsoc6Commands.ProcessRotAuth(_params, _BriteroPsoc6Data, _BriteroPsoc6Helper, encodedPayload);
 
-                        if (rotAuthetrrorCode == BriteVik.ERROR_OK)
+                        if (rotAuthetrrorCode == BriteroPsoc6ErrorCode.ERROR_OK)
                         {
-                            rotAuthetrrorCode = BriteVik.ERROR_OK;
+                            rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                             _BriteroPsoc6Data.BriteroPsoc6ReadingRotAuthInitialized = true;
                         }
                     }
                 }
 
-                if (rotAuthetrrorCode != BriteVik.ERROR_OK)
+                if (rotAuthetrrorCode != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     uint appLevel1_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;
                     uint appLevel2_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;
                     uint appLevel3_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;
                     uint appLevel4_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
-                    throw new ViperException(ErrorCodes.VERIFICATION_FAILED, string.Format(" DUT{0} -  Read ROT_AUTH File. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, rv, (BriteVik)appLevel1_errcode, (BriteVik)appLevel2_errcode, (BriteVik)appLevel3_errcode, (BriteVik)appLevel4_errcode));
+                    throw new ViperException(ErrorCodes.VERIFICATION_FAILED, string.Format(" DUT{0} -  Read ROT_AUTH File. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, rv, (BriteroPsoc6ErrorCode)appLevel1_errcode, (BriteroPsoc6ErrorCode)appLevel2_errcode, (BriteroPsoc6ErrorCode)appLevel3_errcode, (BriteroPsoc6ErrorCode)appLevel4_errcode));
                 }
             }
         }
@@ -166,31 +166,31 @@ namespace EllaRo
         }
 
 
-        public BriteVik RotAuthProcessing(byte[] data, SentriXScriptRpcFormatter formatter)
+        public BriteroPsoc6ErrorCode RotAuthProcessing(byte[] data, SentriXScriptRpcFormatter formatter)
         {
 
-            BriteVik retVal = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode retVal = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
-            Dictionary<string, object> outputMessage = formatter.FormatScriptResponseWithouAddingContext(data);
+            Dictionary<string, object> outputMessage = formatter.FormatScriptResponseWithoutAddingContext(data);
 
             object objectFormatType = null;
             if (!outputMessage.TryGetValue("type", out objectFormatType))
             {
-                retVal = BriteVik.ERROR_ROT_AUTH_PROCESSING_TYPE;
+                retVal = BriteroPsoc6ErrorCode.ERROR_ROT_AUTH_PROCESSING_TYPE;
             }
             else
             {
                 String formatType = (string)objectFormatType;
                 if (!formatType.Equals(AlgoBriteroPsoc6Data._FORMAT_TYPE_OEM_ROT_AUTH, StringComparison.OrdinalIgnoreCase))
                 {
-                    retVal = BriteVik.ERROR_ROT_AUTH_PROCESSING_TYPE_INVALID;
+                    retVal = BriteroPsoc6ErrorCode.ERROR_ROT_AUTH_PROCESSING_TYPE_INVALID;
                 }
                 else
                 {
                     object objectOemPubKey = null;
                     if (!outputMessage.TryGetValue("oem_pub_key", out objectOemPubKey))
                     {
-                        retVal = BriteVik.ERROR_ROT_AUTH_PROCESSING_OEMPUBKEY_NAME;
+                        retVal = BriteroPsoc6ErrorCode.ERROR_ROT_AUTH_PROCESSING_OEMPUBKEY_NAME;
                     }
                     else
                     {
@@ -203,23 +203,23 @@ namespace EllaRo
 
                         if (!oemPubKeyDict.TryGetValue("crv", out oemPubKey_Crv))
                         {
-                            retVal = BriteVik.ERROR_ROT_AUTH_PROCESSING_OEMPUBKEY_CRV;
+                            retVal = BriteroPsoc6ErrorCode.ERROR_ROT_AUTH_PROCESSING_OEMPUBKEY_CRV;
                         }
                         else if (!oemPubKeyDict.TryGetValue("kty", out oemPubKey_kty))
                         {
-                            retVal = BriteVik.ERROR_ROT_AUTH_PROCESSING_OEMPUBKEY_KTY;
+                            retVal = BriteroPsoc6ErrorCode.ERROR_ROT_AUTH_PROCESSING_OEMPUBKEY_KTY;
                         }
                         else if (!oemPubKeyDict.TryGetValue("use", out oemPubKey_use))
                         {
-                            retVal = BriteVik.ERROR_ROT_AUTH_PROCESSING_OEMPUBKEY_USE;
+                            retVal = BriteroPsoc6ErrorCode.ERROR_ROT_AUTH_PROCESSING_OEMPUBKEY_USE;
                         }
                         else if (!oemPubKeyDict.TryGetValue("x", out oemPubKey_x))
                         {
-                            retVal = BriteVik.ERROR_ROT_AUTH_PROCESSING_OEMPUBKEY_X;
+                            retVal = BriteroPsoc6ErrorCode.ERROR_ROT_AUTH_PROCESSING_OEMPUBKEY_X;
                         }
                         else if (!oemPubKeyDict.TryGetValue("y", out oemPubKey_y))
                         {
-                            retVal = BriteVik.ERROR_ROT_AUTH_PROCESSING_OEMPUBKEY_Y;
+                            retVal = BriteroPsoc6ErrorCode.ERROR_ROT_AUTH_PROCESSING_OEMPUBKEY_Y;
                         }
                         else
                         {
@@ -233,7 +233,7 @@ namespace EllaRo
                             object objectHsmPubKey = null;
                             if (!outputMessage.TryGetValue("hsm_pub_key", out objectHsmPubKey))
                             {
-                                retVal = BriteVik.ERROR_ROT_AUTH_PROCESSING_HSMPUBKEY_NAME;
+                                retVal = BriteroPsoc6ErrorCode.ERROR_ROT_AUTH_PROCESSING_HSMPUBKEY_NAME;
                             }
                             else
                             {
@@ -246,11 +246,11 @@ namespace EllaRo
 
                                 if (!hsmPubKeyDict.TryGetValue("crv", out hsmPubKey_Crv))
                                 {
-                                    retVal = BriteVik.ERROR_ROT_AUTH_PROCESSING_HSMPUBKEY_CRV;
+                                    retVal = BriteroPsoc6ErrorCode.ERROR_ROT_AUTH_PROCESSING_HSMPUBKEY_CRV;
                                 }
                                 else if (!hsmPubKeyDict.TryGetValue("kty", out hsmPubKey_kty))
                                 {
-                                    retVal = BriteVik.ERROR_ROT_AUTH_PROCESSING_HSMPUBKEY_KTY;
+                                    retVal = BriteroPsoc6ErrorCode.ERROR_ROT_AUTH_PROCESSING_HSMPUBKEY_KTY;
                                 }
                                 else
                                 {
@@ -262,11 +262,11 @@ namespace EllaRo
 
                                     if (!hsmPubKeyDict.TryGetValue("x", out hsmPubKey_x))
                                     {
-                                        retVal = BriteVik.ERROR_ROT_AUTH_PROCESSING_HSMPUBKEY_X;
+                                        retVal = BriteroPsoc6ErrorCode.ERROR_ROT_AUTH_PROCESSING_HSMPUBKEY_X;
                                     }
                                     else if (!hsmPubKeyDict.TryGetValue("y", out hsmPubKey_y))
                                     {
-                                        retVal = BriteVik.ERROR_ROT_AUTH_PROCESSING_HSMPUBKEY_Y;
+                                        retVal = BriteroPsoc6ErrorCode.ERROR_ROT_AUTH_PROCESSING_HSMPUBKEY_Y;
                                     }
                                     else
                                     {
@@ -275,7 +275,7 @@ namespace EllaRo
 
                                         if (_BriteroPsoc6Data.BriteroPsoc6HsmPublicKey == null)
                                         {
-                                            retVal = BriteVik.ERROR_ROT_AUTH_PROCESSING_HSM_KEY_IS_NULL_FOR_COMPARISON;
+                                            retVal = BriteroPsoc6ErrorCode.ERROR_ROT_AUTH_PROCESSING_HSM_KEY_IS_NULL_FOR_COMPARISON;
                                         }
                                         else
                                         {
@@ -284,11 +284,11 @@ namespace EllaRo
 
                                             if (!isEqualX || !isEqualY)
                                             {
-                                                retVal = BriteVik.ERROR_ROT_AUTH_PROCESSING_HSM_KEY_MISMATCH;
+                                                retVal = BriteroPsoc6ErrorCode.ERROR_ROT_AUTH_PROCESSING_HSM_KEY_MISMATCH;
                                             }
                                             else
                                             {
-                                                retVal = BriteVik.ERROR_OK;
+                                                retVal = BriteroPsoc6ErrorCode.ERROR_OK;
                                             }
 
                                         }

@@ -41,7 +41,7 @@ namespace EllaRo
             // Expected ID layout: family ID bytes 1 and 0, then chip ID bytes 3 and 2. Example:
             // family 0x0102 and chip 0xE2072100 give 01 02 E2 07.
             byte[] SilicionIdBytes = new byte[4]; //message is 4bytes long 
-            BriteVik BriteroPsoc6ErrorPart = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode BriteroPsoc6ErrorPart = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             UInt32 ErrorCode = 0;
 
@@ -53,20 +53,20 @@ namespace EllaRo
             // part from the silicon ID check.
             BriteroPsoc6ErrorPart = _BriteroPsoc6Commands.CheckSiliconID(_params, SilicionIdBytes, _BriteroPsoc6Data, out ErrorCode);
 
-            if (BriteroPsoc6ErrorPart == BriteVik.ERROR_OK)
+            if (BriteroPsoc6ErrorPart == BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 /*----Read unique ID----*/
                 Console.WriteLine(" Call ReadUniqueId ");
                 // The unique ID is read only after the silicon ID matched; a mismatch skips it and
                 // goes straight to the error report.
                 BriteroPsoc6ErrorPart = _BriteroPsoc6Commands.ReadUniqueId(_params, _BriteroPsoc6Data);
-                if (BriteroPsoc6ErrorPart == BriteVik.ERROR_OK)
+                if (BriteroPsoc6ErrorPart == BriteroPsoc6ErrorCode.ERROR_OK)
                 {
-                    BriteroPsoc6ErrorPart = BriteVik.ERROR_OK;
+                    BriteroPsoc6ErrorPart = BriteroPsoc6ErrorCode.ERROR_OK;
                 }
             }
 
-            if (BriteroPsoc6ErrorPart != BriteVik.ERROR_OK)
+            if (BriteroPsoc6ErrorPart != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 // The same four-field split as the other steps: bits 30-26, 25-20, 19-11 and 10-0
                 // are each named as one level.
@@ -77,7 +77,7 @@ namespace EllaRo
 
                 throw new ViperException(ErrorCodes.TestExecutionFailed,
                     string.Format(" DUT{0} -  Read Silicon ID. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}",
-                     _params.DutId, ErrorCode, (BriteVik)ec1, (BriteVik)ec2, (BriteVik)ec3, (BriteVik)ec4
+                     _params.DutId, ErrorCode, (BriteroPsoc6ErrorCode)ec1, (BriteroPsoc6ErrorCode)ec2, (BriteroPsoc6ErrorCode)ec3, (BriteroPsoc6ErrorCode)ec4
                     )
                 );
             }

@@ -61,7 +61,7 @@ namespace EllaRo
             // Runs only for job process 4; other processes skip the step without error.
             if (_params.JobProcess == 4)
             {
-                BriteVik BriteroPsoc6ErrorPart = BriteVik.ERROR_UNKNOWN;
+                BriteroPsoc6ErrorCode BriteroPsoc6ErrorPart = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
                 SentriXScriptRpcFormatter formatter = new SentriXScriptRpcFormatter();
                 object[] OutputIntArray = new object[4];
@@ -69,7 +69,7 @@ namespace EllaRo
 
                 if (_BriteroPsoc6Data.BriteroPsoc6JwtDevResp == null)
                 {
-                    BriteroPsoc6ErrorPart = BriteVik.ERROR_DEV_RSP_DEVICE_RESPONSE_NULL;
+                    BriteroPsoc6ErrorPart = BriteroPsoc6ErrorCode.ERROR_DEV_RSP_DEVICE_RESPONSE_NULL;
                 }
                 else
                 {
@@ -95,7 +95,7 @@ namespace EllaRo
                     // the device public key used to verify it.
                     BriteroPsoc6ErrorPart = DevRspProcessing(PayLoadBytes, formatter);
 
-                    if (BriteroPsoc6ErrorPart == BriteVik.ERROR_OK)
+                    if (BriteroPsoc6ErrorPart == BriteroPsoc6ErrorCode.ERROR_OK)
                     {
                         string TobeSignedStr = header + "." + payload;
                         // The signed input is the still-encoded header and payload joined by a
@@ -115,15 +115,15 @@ namespace EllaRo
                           );
                         if (bVerifyStatus == false)
                         {
-                            BriteroPsoc6ErrorPart = BriteVik.ERROR_DEV_RSP_SIGNATURE_VALIDATION;
+                            BriteroPsoc6ErrorPart = BriteroPsoc6ErrorCode.ERROR_DEV_RSP_SIGNATURE_VALIDATION;
                         }
                         else
                         {
-                            BriteroPsoc6ErrorPart = BriteVik.ERROR_OK;
+                            BriteroPsoc6ErrorPart = BriteroPsoc6ErrorCode.ERROR_OK;
                         }
                     }
                 }
-                if (BriteroPsoc6ErrorPart != BriteVik.ERROR_OK)
+                if (BriteroPsoc6ErrorPart != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     UInt32 ec1 = (UInt32)BriteroPsoc6ErrorPart & 0x7C000000;
                     UInt32 ec2 = (UInt32)BriteroPsoc6ErrorPart & 0x03F00000;
@@ -137,7 +137,7 @@ namespace EllaRo
 
                     throw new ViperException(ErrorCodes.TestExecutionFailed,
                         string.Format(" DUT{0} -  Processing dev_rsp.jwt. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}",
-                         _params.DutId, ErrorCode, (BriteVik)ec1, (BriteVik)ec2, (BriteVik)ec3, (BriteVik)ec4
+                         _params.DutId, ErrorCode, (BriteroPsoc6ErrorCode)ec1, (BriteroPsoc6ErrorCode)ec2, (BriteroPsoc6ErrorCode)ec3, (BriteroPsoc6ErrorCode)ec4
                         )
                     );
                 }
@@ -190,12 +190,12 @@ namespace EllaRo
         /// the device ID. It returns a code for a mismatch and throws on a field that is missing or
         /// malformed.
         /// </summary>
-        public BriteVik DevRspProcessing(byte[] data, SentriXScriptRpcFormatter formatter)
+        public BriteroPsoc6ErrorCode DevRspProcessing(byte[] data, SentriXScriptRpcFormatter formatter)
         {
-            BriteVik ErrorCode = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode ErrorCode = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             // The formatter is given the decoded payload before it is parsed as JSON.
-            formatter.FormatScriptResponseWithouAddingContext(data);
+            formatter.FormatScriptResponseWithoutAddingContext(data);
             Newtonsoft.Json.Linq.JObject NewJson = Newtonsoft.Json.Linq.JObject.Parse(System.Text.Encoding.ASCII.GetString(data));
 
             try
@@ -239,7 +239,7 @@ namespace EllaRo
 
                 if ((!bPubKX) || (!bPubKY))
                 {
-                    ErrorCode = BriteVik.ERROR_DEVICE_RESPONSE_OEMPUBKEY_MISMATCH;
+                    ErrorCode = BriteroPsoc6ErrorCode.ERROR_DEVICE_RESPONSE_OEMPUBKEY_MISMATCH;
                     // Returns inside the try, so mismatches leave as error codes while parse
                     // problems fall to the catch and throw.
                     return ErrorCode;
@@ -297,12 +297,12 @@ namespace EllaRo
                 // mismatch.
                 if (_BriteroPsoc6Data.BriteroPsoc6ProdId == null)
                 {
-                    ErrorCode = BriteVik.ERROR_DEV_RSP_PROD_ID_NULL;
+                    ErrorCode = BriteroPsoc6ErrorCode.ERROR_DEV_RSP_PROD_ID_NULL;
                     return ErrorCode;
                 }
                 else if (string.Compare(prod_id, _BriteroPsoc6Data.BriteroPsoc6ProdId, true) != 0)
                 {
-                    ErrorCode = BriteVik.ERROR_DEVICE_RESPONSE_PROD_ID_MISMATCH;
+                    ErrorCode = BriteroPsoc6ErrorCode.ERROR_DEVICE_RESPONSE_PROD_ID_MISMATCH;
                     return ErrorCode;
                 }
             }
@@ -322,7 +322,7 @@ namespace EllaRo
             {
                 throw new ViperException(ErrorCodes.TestExecutionFailed, string.Format(" DUT{0} -  Deserializing  dev_id from dev_rsp.jwt. Exception: {1} ", _params.DutId, ex.Message));
             }
-            ErrorCode = BriteVik.ERROR_OK;
+            ErrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
             return ErrorCode;
         }
     }

@@ -42,7 +42,7 @@ namespace EllaRo
         //---------------------------------------------------------------------------------
         public void Read(IMultiSlice slice)
         {
-            BriteVik BriteroPsoc6ErrorPart = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode BriteroPsoc6ErrorPart = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
             // _startOffset is 0 until BeginRange runs, so BeginRange must be called before Read.
             UInt32 rowAddress = this._startOffset;
             UInt64 count = slice.Length;
@@ -54,7 +54,7 @@ namespace EllaRo
                 // start + 512*n into buffer offset 512*n; for example, row 2 reads start + 1024
                 // into offset 1024.
                 BriteroPsoc6ErrorPart = _BriteroPsoc6Commands.ReadFlash(_params, (rowAddress + (512 * row)), ((512) * row), slice.Data);
-                if (BriteroPsoc6ErrorPart != BriteVik.ERROR_OK)
+                if (BriteroPsoc6ErrorPart != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     break;
                 }
@@ -63,10 +63,10 @@ namespace EllaRo
             // OK.
             if (row >= slice.NumberOfSlices)
             {
-                BriteroPsoc6ErrorPart = BriteVik.ERROR_OK;
+                BriteroPsoc6ErrorPart = BriteroPsoc6ErrorCode.ERROR_OK;
             }
 
-            if (BriteroPsoc6ErrorPart != BriteVik.ERROR_OK)
+            if (BriteroPsoc6ErrorPart != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 UInt32 ec1 = (UInt32)BriteroPsoc6ErrorPart & 0x7C000000;
                 UInt32 ec2 = (UInt32)BriteroPsoc6ErrorPart & 0x03F00000;
@@ -76,7 +76,7 @@ namespace EllaRo
                 // Reports the row index that failed; the SysCall part is always 0.
                 throw new ViperException(ErrorCodes.FlashAlgoReadError,
                     string.Format(" DUT{0} - Read WFlash at Row #: {1}. SysCall error: 0x{2:X8}, Application level-1 error: {3}, Application level-2 error: {4}, Application level-3 error: {5}, Application level-4 error: {6}",
-                        _params.DutId, row, ErrorCode, (BriteVik)ec1, (BriteVik)ec2, (BriteVik)ec3, (BriteVik)ec4
+                        _params.DutId, row, ErrorCode, (BriteroPsoc6ErrorCode)ec1, (BriteroPsoc6ErrorCode)ec2, (BriteroPsoc6ErrorCode)ec3, (BriteroPsoc6ErrorCode)ec4
                      )
                 );
             }

@@ -78,7 +78,7 @@ namespace EllaRo
         /// <param name="slice"> The slice to write. </param>
         public void BeginWrite(IMultiSlice slice)
         {
-            BriteVik rc = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode rc = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             // Rows are addressed from the range start offset set by BeginRange, so BeginRange must
             // run before BeginWrite or every row is checked from offset zero.
@@ -100,7 +100,7 @@ namespace EllaRo
 
                 // The first failing row stops the loop, so rowNo keeps the index of that row for
                 // the error text.
-                if (rc != BriteVik.ERROR_OK)
+                if (rc != BriteroPsoc6ErrorCode.ERROR_OK)
                     break;
 
                 // The buffer is cleared between rows so a short copy cannot carry bytes from the
@@ -111,8 +111,8 @@ namespace EllaRo
             // With zero rows the loop never runs and rc would stay ERROR_UNKNOWN; this line turns
             // an empty or fully matched slice into success.
             if (rowNo >= slice.NumberOfSlices)
-                rc = BriteVik.ERROR_OK;
-            if (rc != BriteVik.ERROR_OK)
+                rc = BriteroPsoc6ErrorCode.ERROR_OK;
+            if (rc != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 // The result code is split into four bit fields (bits 26-30, 20-25, 11-19 and
                 // 0-10) and each field is cast back to the enum for the message.
@@ -134,7 +134,7 @@ namespace EllaRo
                     _BriteroPsoc6Commands.PutModuleInUnusableState(_params, _BriteroPsoc6Data, _MainFlashSize, _MainFlashRowSize,
                         _MainFlashRowsPerSector, _WorkFlashSize, _WorkFlashRowSize);
                 throw new ViperException(ErrorCodes.FlashAlgoVerifyError,
-                    $" DUT{_params.DutId} - Verify WFlash at Row #: {rowNo}. SysCall error: 0x{syscall_rc:X8}, Application level-1 error: {(BriteVik)rc_level_0}, Application level-2 error: {(BriteVik)rc_level_1}, Application level-3 error: {(BriteVik)rc_level_2}, Application level-4 error: {(BriteVik)rc_level_3}");
+                    $" DUT{_params.DutId} - Verify WFlash at Row #: {rowNo}. SysCall error: 0x{syscall_rc:X8}, Application level-1 error: {(BriteroPsoc6ErrorCode)rc_level_0}, Application level-2 error: {(BriteroPsoc6ErrorCode)rc_level_1}, Application level-3 error: {(BriteroPsoc6ErrorCode)rc_level_2}, Application level-4 error: {(BriteroPsoc6ErrorCode)rc_level_3}");
 
             }
 

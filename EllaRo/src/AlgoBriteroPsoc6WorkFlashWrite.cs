@@ -93,7 +93,7 @@ namespace EllaRo
             // doing nothing and the step still succeeds.
             if (_params.JobProcess == 0 || _params.JobProcess == 4)
             {
-                BriteVik rc = BriteVik.ERROR_UNKNOWN;
+                BriteroPsoc6ErrorCode rc = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
                 uint sliceOffset = _startOffset;
                 uint length = (uint)slice.Length;
                 uint logAddr = 0;
@@ -109,15 +109,15 @@ namespace EllaRo
                         slice.Data, 0x05000100, out logAddr);
 
                     // Stops at the first failing row so rowNo names that row in the error.
-                    if (rc != BriteVik.ERROR_OK)
+                    if (rc != BriteroPsoc6ErrorCode.ERROR_OK)
                         break;
                 }
 
                 // Zero rows or every row written turns ERROR_UNKNOWN into success, so an empty
                 // Work Flash image passes.
                 if (rowNo >= slice.NumberOfSlices)
-                    rc = BriteVik.ERROR_OK;
-                if (rc != BriteVik.ERROR_OK)
+                    rc = BriteroPsoc6ErrorCode.ERROR_OK;
+                if (rc != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     // Same four-field split of the result code as the verify steps: bits 26-30,
                     // 20-25, 11-19 and 0-10.
@@ -135,7 +135,7 @@ namespace EllaRo
                     _BriteroPsoc6Commands.PutModuleInUnusableState(_params, _BriteroPsoc6Data, _MainFlashSize, _MainFlashRowSize,
                         _MainFlashRowsPerSector, _WorkFlashSize, _WorkFlashRowSize);
                     throw new ViperException(ErrorCodes.FlashAlgoProgramError,
-                        $" DUT{_params.DutId} - Program WFlash at Row #: {rowNo}. SysCall error: 0x{logAddr:X8}, Application level-1 error: {(BriteVik)rc_level_0}, Application level-2 error: {(BriteVik)rc_level_1}, Application level-3 error: {(BriteVik)rc_level_2}, Application level-4 error: {(BriteVik)rc_level_3}");
+                        $" DUT{_params.DutId} - Program WFlash at Row #: {rowNo}. SysCall error: 0x{logAddr:X8}, Application level-1 error: {(BriteroPsoc6ErrorCode)rc_level_0}, Application level-2 error: {(BriteroPsoc6ErrorCode)rc_level_1}, Application level-3 error: {(BriteroPsoc6ErrorCode)rc_level_2}, Application level-4 error: {(BriteroPsoc6ErrorCode)rc_level_3}");
 
                 }
             }

@@ -49,7 +49,7 @@ namespace EllaRo
     /// The four masks are disjoint and together cover bits 0–30, so AND-ing a code with each one
     /// splits it into levels: L1 is bits 26–30, L2 bits 25–20, L3 bits 19–11, and L4 bits 10–0.
     /// </summary>
-    public enum BriteViksThreshold : uint
+    public enum BriteroPsoc6ErrorCodeLevelMask : uint
     {
         L1 = 0x7C00_0000,
         L2 = 0x03F0_0000,

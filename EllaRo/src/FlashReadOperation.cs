@@ -51,7 +51,7 @@ namespace EllaRo
         /// <param name="slice"></param>
         public void Read(IMultiSlice slice)
         {
-            BriteVik rc = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode rc = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
             uint sliceOffset = _startOffset;
             uint mainSize = (uint)slice.Length;
             uint retries = 0;
@@ -69,11 +69,11 @@ namespace EllaRo
             rc = _BriteroPsoc6Commands.ReadFlashDma(_params, _startOffset, (uint)slice.Length, slice.Data);
             // The next slice of the range follows this one.
             _startOffset += mainSize;
-            if (rc == BriteVik.ERROR_OK)
-                rc = BriteVik.ERROR_OK;
+            if (rc == BriteroPsoc6ErrorCode.ERROR_OK)
+                rc = BriteroPsoc6ErrorCode.ERROR_OK;
             // A failed read throws but never marks the part unusable, because reading leaves the
             // device unchanged.
-            if (rc != BriteVik.ERROR_OK)
+            if (rc != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 uint rc_level_0 =
                     ((uint)rc & 0x7C000000u);
@@ -84,7 +84,7 @@ namespace EllaRo
                 uint rc_level_3 =
                     ((uint)rc & 0x000007FFu);
                 throw new ViperException(ErrorCodes.FlashAlgoReadError,
-                    $" DUT{_params.DutId} - Read Main Flash Row #: {rowNo}. SysCall error: 0x{retries:X8}, Application level-1 error: {(BriteVik)rc_level_0}, Application level-2 error: {(BriteVik)rc_level_1}, Application level-3 error: {(BriteVik)rc_level_2}, Application level-4 error: {(BriteVik)rc_level_3}");
+                    $" DUT{_params.DutId} - Read Main Flash Row #: {rowNo}. SysCall error: 0x{retries:X8}, Application level-1 error: {(BriteroPsoc6ErrorCode)rc_level_0}, Application level-2 error: {(BriteroPsoc6ErrorCode)rc_level_1}, Application level-3 error: {(BriteroPsoc6ErrorCode)rc_level_2}, Application level-4 error: {(BriteroPsoc6ErrorCode)rc_level_3}");
 
             }
         }

@@ -70,7 +70,7 @@ namespace EllaRo
         /// <param name="slice"> The slice to write. </param>
         public void BeginWrite(IMultiSlice slice)
         {
-            BriteVik rc = BriteVik.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode rc = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
             AlgoBriteroPsoc6Helper helper = new AlgoBriteroPsoc6Helper();
             uint sliceOffset = _startOffset;
             uint length = (uint)slice.Length;
@@ -83,7 +83,7 @@ namespace EllaRo
             rc = _BriteroPsoc6Commands.VerifyFlashDma(_params, sliceOffset, (uint)slice.Length);           
             // The next slice of the range follows this one.
             _startOffset += length;
-            if (rc != BriteVik.ERROR_OK)
+            if (rc != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 uint rc_level_0 =
                     ((uint)rc & 0x7C000000u);
@@ -98,7 +98,7 @@ namespace EllaRo
                         _MainFlashRowsPerSector, _WorkFlashSize, _WorkFlashRowSize);
 
                 throw new ViperException(ErrorCodes.FlashAlgoVerifyError,
-                    $" DUT{_params.DutId} - Verify Main Flash at Row #: {rowNo}. SysCall error: 0x{logAddr:X8}, Application level-1 error: {(BriteVik)rc_level_0}, Application level-2 error: {(BriteVik)rc_level_1}, Application level-3 error: {(BriteVik)rc_level_2}, Application level-4 error: {(BriteVik)rc_level_3}");
+                    $" DUT{_params.DutId} - Verify Main Flash at Row #: {rowNo}. SysCall error: 0x{logAddr:X8}, Application level-1 error: {(BriteroPsoc6ErrorCode)rc_level_0}, Application level-2 error: {(BriteroPsoc6ErrorCode)rc_level_1}, Application level-3 error: {(BriteroPsoc6ErrorCode)rc_level_2}, Application level-4 error: {(BriteroPsoc6ErrorCode)rc_level_3}");
 
             }
 

@@ -94,7 +94,7 @@ namespace EllaRo
             // EndWrite still waits on the DMA block.
             if (_params.JobProcess == 0 || _params.JobProcess == 4)
             {
-                BriteVik rc = BriteVik.ERROR_UNKNOWN;
+                BriteroPsoc6ErrorCode rc = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
                 uint sliceOffset = _startOffset;
                 uint length = (uint)slice.Length;
                 uint retries = 0;
@@ -119,8 +119,8 @@ namespace EllaRo
                     throw new ViperException(ErrorCodes.FlashAlgoProgramError, mbResponse.ResponseString);               
                 // rc is forced to success, so the decoded-error branch below cannot run for this
                 // step.
-                rc = BriteVik.ERROR_OK;
-                if (rc != BriteVik.ERROR_OK)
+                rc = BriteroPsoc6ErrorCode.ERROR_OK;
+                if (rc != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     uint rc_level_0 =
                         ((uint)rc & 0x7C000000u);
@@ -134,7 +134,7 @@ namespace EllaRo
                     _BriteroPsoc6Commands.PutModuleInUnusableState(_params, _BriteroPsoc6Data, _MainFlashSize, _MainFlashRowSize,
                         _MainFlashRowsPerSector, _WorkFlashSize, _WorkFlashRowSize);
                     throw new ViperException(ErrorCodes.FlashAlgoProgramError,
-                        $" DUT{_params.DutId} - Program Main Flash. SysCall error: 0x{retries:X8}, Application level-1 error: {(BriteVik)rc_level_0}, Application level-2 error: {(BriteVik)rc_level_1}, Application level-3 error: {(BriteVik)rc_level_2}, Application level-4 error: {(BriteVik)rc_level_3}");
+                        $" DUT{_params.DutId} - Program Main Flash. SysCall error: 0x{retries:X8}, Application level-1 error: {(BriteroPsoc6ErrorCode)rc_level_0}, Application level-2 error: {(BriteroPsoc6ErrorCode)rc_level_1}, Application level-3 error: {(BriteroPsoc6ErrorCode)rc_level_2}, Application level-4 error: {(BriteroPsoc6ErrorCode)rc_level_3}");
 
                 }
             }

@@ -11,7 +11,7 @@ namespace EllaRo
     /// 0xFC000000 gives 0x10000000. A new value must stay inside its own level's range, or it will
     /// corrupt a neighbouring field when codes are combined.
     /// </summary>
-    public enum BriteVik : uint
+    public enum BriteroPsoc6ErrorCode : uint
     {
         /// <summary>
         /// Success is 0x1, not 0. A value of 0 therefore carries no base code at all, and a

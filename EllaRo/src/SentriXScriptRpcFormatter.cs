@@ -171,17 +171,10 @@ namespace EllaRo
         /// </summary>
         /// <param name="response">The response to parse.</param>
         /// <returns>A JSON Object containing the script response.</returns>
-        public Dictionary<string, object> FormatScriptResponseWithouAddingContext(byte[] response)
+        public Dictionary<string, object> FormatScriptResponseWithoutAddingContext(byte[] response)
         {
             // The whole buffer is JSON here; no context prefix is read.
             string jsonString = Encoding.ASCII.GetString(response, 0, response.Length);
-            try
-            {
-                _jss.DeserializeObject(jsonString);
-            }
-            catch (Exception)
-            {
-            }
             Dictionary<string, object> parsedResponse;
             try
             {
