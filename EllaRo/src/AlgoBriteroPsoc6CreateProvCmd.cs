@@ -161,10 +161,10 @@ namespace EllaRo
                     // in none of them. Example: 0x04100801 gives 0x04000000, 0x00100000,
                     // 0x00000800 and 0x001. Each field is cast back to the enum for the message,
                     // so a value with no named member prints as a number.
-                    UInt32 errorLevel1Code = (UInt32)(appLevelMask) & 0x7C000000;           // Bits 30-26
-                    UInt32 errorLevel2Code = (UInt32)(appLevelMask) & 0x3F00000;            // Bits 25-20
-                    UInt32 errorLevel3Code = (UInt32)(appLevelMask) & 0xFF800;              // Bits 19-11
-                    UInt32 errorLevel4Code = (UInt32)(appLevelMask) & 0x7FF;                // Bits 10-0
+                    UInt32 errorLevel1Code = (UInt32)(appLevelMask) & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;           // Bits 30-26
+                    UInt32 errorLevel2Code = (UInt32)(appLevelMask) & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;            // Bits 25-20
+                    UInt32 errorLevel3Code = (UInt32)(appLevelMask) & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;              // Bits 19-11
+                    UInt32 errorLevel4Code = (UInt32)(appLevelMask) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;                // Bits 10-0
                     // Runs before the throw, because the throw ends the step.
                     _BriteroPsoc6Commands.PutModuleInUnusableState(_params, _BriteroPsoc6Data, _MainFlashSize, _MainFlashRowSize, _MainFlashRowsPerSector, _WorkFlashSize, _WorkFlashRowSize);
                     throw new ViperException(ErrorCodes.PSOC6ApplicationError, String.Format(" DUT{0} -  Create prov_cmd. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, syscallError, (BriteroPsoc6ErrorCode)(errorLevel1Code), (BriteroPsoc6ErrorCode)(errorLevel2Code), (BriteroPsoc6ErrorCode)(errorLevel3Code), (BriteroPsoc6ErrorCode)(errorLevel4Code)));

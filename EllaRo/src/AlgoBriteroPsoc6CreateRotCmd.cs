@@ -143,10 +143,10 @@ namespace EllaRo
                 {
                     // Same four-field split as prov_cmd: bits 30-26, 25-20, 19-11 and 10-0.
                     // Example: 0x04100801 gives 0x04000000, 0x00100000, 0x00000800 and 0x001.
-                    UInt32 errorLevel1Code = (UInt32)(appLevelMask) & 0x7C000000;           // Bits 30-26
-                    UInt32 errorLevel2Code = (UInt32)(appLevelMask) & 0x3F00000;            // Bits 25-20
-                    UInt32 errorLevel3Code = (UInt32)(appLevelMask) & 0xFF800;              // Bits 19-11
-                    UInt32 errorLevel4Code = (UInt32)(appLevelMask) & 0x7FF;                // Bits 10-0
+                    UInt32 errorLevel1Code = (UInt32)(appLevelMask) & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;           // Bits 30-26
+                    UInt32 errorLevel2Code = (UInt32)(appLevelMask) & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;            // Bits 25-20
+                    UInt32 errorLevel3Code = (UInt32)(appLevelMask) & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;              // Bits 19-11
+                    UInt32 errorLevel4Code = (UInt32)(appLevelMask) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;                // Bits 10-0
                     // The flag lives on the shared data object, so a value left true by an earlier
                     // step also triggers this here.
                     if (_BriteroPsoc6Data.BriteroPsoc6PutModuleInUnusableState)

@@ -248,30 +248,30 @@ namespace EllaRo
         /// </summary>
         public void Reset()
         {
-            Array.Clear((Array)eFuseSectionFromHexFileInBits, 0, eFuseSectionFromHexFileInBits.Length);
-            Array.Clear((Array)eFuseSectionFromHexFileInBytes, 0, eFuseSectionFromHexFileInBytes.Length);
-            Array.Clear((Array)secureHash, 0, secureHash.Length);
+            Array.Clear(eFuseSectionFromHexFileInBits, 0, eFuseSectionFromHexFileInBits.Length);
+            Array.Clear(eFuseSectionFromHexFileInBytes, 0, eFuseSectionFromHexFileInBytes.Length);
+            Array.Clear(secureHash, 0, secureHash.Length);
             hashZeros = 0;
 
-            Array.Clear((Array)isEfuseDataAvailable, 0, isEfuseDataAvailable.Length);
-            Array.Clear((Array)chipFamilyID, 0, chipFamilyID.Length);
-            Array.Clear((Array)chipRevisionMajor, 0, chipRevisionMajor.Length);
-            Array.Clear((Array)chipRevisionMinor, 0, chipRevisionMinor.Length);
+            Array.Clear(isEfuseDataAvailable, 0, isEfuseDataAvailable.Length);
+            Array.Clear(chipFamilyID, 0, chipFamilyID.Length);
+            Array.Clear(chipRevisionMajor, 0, chipRevisionMajor.Length);
+            Array.Clear(chipRevisionMinor, 0, chipRevisionMinor.Length);
             chipSiliconID = 0;
-            Array.Clear((Array)chipSiliconIDHiLo, 0, chipSiliconIDHiLo.Length);
-            Array.Clear((Array)chipEfuseLifeCycle, 0, chipEfuseLifeCycle.Length);
-            Array.Clear((Array)chipEfuseDAR, 0, chipEfuseDAR.Length);
-            Array.Clear((Array)chipEfuseSAR, 0, chipEfuseSAR.Length);
-            Array.Clear((Array)chipEfuseSecureHash, 0, chipEfuseSecureHash.Length);
-            Array.Clear((Array)chipEfuseHashZeros, 0, chipEfuseHashZeros.Length);
-            Array.Clear((Array)chipUniqueID, 0, chipUniqueID.Length);
+            Array.Clear(chipSiliconIDHiLo, 0, chipSiliconIDHiLo.Length);
+            Array.Clear(chipEfuseLifeCycle, 0, chipEfuseLifeCycle.Length);
+            Array.Clear(chipEfuseDAR, 0, chipEfuseDAR.Length);
+            Array.Clear(chipEfuseSAR, 0, chipEfuseSAR.Length);
+            Array.Clear(chipEfuseSecureHash, 0, chipEfuseSecureHash.Length);
+            Array.Clear(chipEfuseHashZeros, 0, chipEfuseHashZeros.Length);
+            Array.Clear(chipUniqueID, 0, chipUniqueID.Length);
 
             // Product properties, chain-of-trust certificates and the HSM signing key are kept
             // while this flag is true, so they are not reloaded for every device.
             if (BriteroPsoc6ProductPropertiesInitialized == false)
             {
                 BriteroPsoc6ProdId = null;
-                Array.Clear((Array)BriteroPsoc6ProductProperties, 0, BriteroPsoc6ProductProperties.Length);
+                Array.Clear(BriteroPsoc6ProductProperties, 0, BriteroPsoc6ProductProperties.Length);
                 BriteroPsoc6OemChainOfTrustCertificateOneAsString = null;
                 BriteroPsoc6OemChainOfTrustCertificateTwoAsString = null;
                 BriteroPsoc6HsmSigningCertificateAsString = null;
@@ -281,16 +281,16 @@ namespace EllaRo
                 BriteroPsoc6OemChainOfTrustCertificateOneInPemFormat = null;
                 BriteroPsoc6OemChainOfTrustCertificateTwoInPemFormat = null;
 
-                Array.Clear((Array)BriteroPsoc6OemChainOfTrustCertificateOneSize, 0, BriteroPsoc6OemChainOfTrustCertificateOneSize.Length);
-                Array.Clear((Array)BriteroPsoc6OemChainOfTrustCertificateTwoSize, 0, BriteroPsoc6OemChainOfTrustCertificateTwoSize.Length);
-                Array.Clear((Array)BriteroPsoc6HsmSigningCertificateSize, 0, BriteroPsoc6HsmSigningCertificateSize.Length);
+                Array.Clear(BriteroPsoc6OemChainOfTrustCertificateOneSize, 0, BriteroPsoc6OemChainOfTrustCertificateOneSize.Length);
+                Array.Clear(BriteroPsoc6OemChainOfTrustCertificateTwoSize, 0, BriteroPsoc6OemChainOfTrustCertificateTwoSize.Length);
+                Array.Clear(BriteroPsoc6HsmSigningCertificateSize, 0, BriteroPsoc6HsmSigningCertificateSize.Length);
 
-                Array.Clear((Array)BriteroPsoc6HsmSigningPublicKey, 0, BriteroPsoc6HsmSigningPublicKey.Length);
+                Array.Clear(BriteroPsoc6HsmSigningPublicKey, 0, BriteroPsoc6HsmSigningPublicKey.Length);
             }
 
             // The device certificate and its serial number are always per device and are cleared
             // whatever the flags say.
-            Array.Clear((Array)BriteroPsoc6DeviceCertSerialNumber, 0, BriteroPsoc6DeviceCertSerialNumber.Length);
+            Array.Clear(BriteroPsoc6DeviceCertSerialNumber, 0, BriteroPsoc6DeviceCertSerialNumber.Length);
             BriteroPsoc6DeviceCertificateAsString = null;
 
             isTOC2Available = false;
@@ -310,14 +310,14 @@ namespace EllaRo
             if(BriteroPsoc6ReadingCyAuthInitialized == false)
             {
                 BriteroPsoc6JwtCyAuth = null;
-                Array.Clear((Array)BriteroPsoc6CypressPublicKey, 0, BriteroPsoc6CypressPublicKey.Length);
-                Array.Clear((Array)BriteroPsoc6HsmPublicKey,0,BriteroPsoc6HsmPublicKey.Length);
+                Array.Clear(BriteroPsoc6CypressPublicKey, 0, BriteroPsoc6CypressPublicKey.Length);
+                Array.Clear(BriteroPsoc6HsmPublicKey,0,BriteroPsoc6HsmPublicKey.Length);
             }
 
             if (BriteroPsoc6ReadingRotAuthInitialized == false)
             {
                 BriteroPsoc6JwtRotAuth = null;
-                Array.Clear((Array)BriteroPsoc6OemPublicKey, 0, BriteroPsoc6OemPublicKey.Length);
+                Array.Clear(BriteroPsoc6OemPublicKey, 0, BriteroPsoc6OemPublicKey.Length);
 
             }
 
@@ -331,7 +331,7 @@ namespace EllaRo
             {
                 BriteroPsoc6JwtImageCert = null;
                 BriteroPsoc6ImageCertPayload = null;
-                Array.Clear((Array)BriteroPsoc6ImageCertPublicKey, 0, BriteroPsoc6ImageCertPublicKey.Length);
+                Array.Clear(BriteroPsoc6ImageCertPublicKey, 0, BriteroPsoc6ImageCertPublicKey.Length);
             }
 
             // The scratch address and size become 0, not the Init defaults, so a script that
@@ -351,7 +351,7 @@ namespace EllaRo
                 BriteroPsoc6JwtOemGrpKeys = null;
             }
 
-            Array.Clear((Array)BriteroPsoc6DevicePublicKey, 0, BriteroPsoc6DevicePublicKey.Length);
+            Array.Clear(BriteroPsoc6DevicePublicKey, 0, BriteroPsoc6DevicePublicKey.Length);
 
             BriteroPsoc6JwtRotCmd = null;
             BriteroPsoc6JwtProvCmd = null;

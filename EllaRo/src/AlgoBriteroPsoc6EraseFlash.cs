@@ -66,10 +66,10 @@ namespace EllaRo
                 {
                     // Splits the error code into four level fields by bit mask: bits 26-30, 20-25,
                     // 11-19 and 0-10. Each field is then shown as its own enum value.
-                    uint level1 = (uint)errorCode & 0x7C000000;
-                    uint level2 = (uint)errorCode & 0x03F00000;
-                    uint level3 = (uint)errorCode & 0x000FF800;
-                    uint level4 = (uint)errorCode & 0x000007FF;
+                    uint level1 = (uint)errorCode & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;
+                    uint level2 = (uint)errorCode & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;
+                    uint level3 = (uint)errorCode & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;
+                    uint level4 = (uint)errorCode & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
 
                     // This must run before the throw, because the throw ends the operation and
                     // would leave the device unmarked.

@@ -161,10 +161,10 @@ namespace EllaRo
 
                 if (errorCode != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
-                    uint level1 = (uint)errorCode & 0x7C000000;
-                    uint level2 = (uint)errorCode & 0x03F00000;
-                    uint level3 = (uint)errorCode & 0x000FF800;
-                    uint level4 = (uint)errorCode & 0x000007FF;
+                    uint level1 = (uint)errorCode & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;
+                    uint level2 = (uint)errorCode & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;
+                    uint level3 = (uint)errorCode & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;
+                    uint level4 = (uint)errorCode & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
 
                     // Any failure above marks the module unusable before throwing, so a device
                     // with a partial certificate is not used.

@@ -76,10 +76,10 @@ namespace EllaRo
                 // Splits the error word into four bit fields (bits 26-30, 20-25, 11-19 and 0-10),
                 // each printed as its own level; for example 0x04100801 gives 0x04000000,
                 // 0x00100000, 0x800 and 0x1.
-                var errorCode = (uint)result & 0x7C000000;
-                var family = (uint)result & 0x3F00000;
-                var operationCode = (uint)result & 0xFF800;
-                var errorCode1 = (uint)result & 0x7FF;
+                var errorCode = (uint)result & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;
+                var family = (uint)result & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;
+                var operationCode = (uint)result & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;
+                var errorCode1 = (uint)result & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
                 throw new ViperExceptions.ViperException(
                     ErrorCodes
                         .UNEXPECTED_EXCEPTION,

@@ -115,10 +115,10 @@ namespace EllaRo
 
                 if (result != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
-                    var errorCode = (uint)result & 0x7C000000;
-                    var family = (uint)result & 0x3F00000;
-                    var operationCode = (uint)result & 0xFF800;
-                    var errorCode1 = (uint)result & 0x7FF;
+                    var errorCode = (uint)result & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;
+                    var family = (uint)result & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;
+                    var operationCode = (uint)result & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;
+                    var errorCode1 = (uint)result & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
 
                     throw new ViperExceptions.ViperException(
                         ErrorCodes.DUT_PROGRAM_FAILURE,

@@ -118,13 +118,13 @@ namespace EllaRo
             if (errorCode != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 // Parse the Error code
-                uint sysCallErr = (uint)errorCode & (uint)0x7C000000; // Bit 26 to 30 for Sys Call error code
+                uint sysCallErr = (uint)errorCode & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC; // Bit 26 to 30 for Sys Call error code
                 // Example: a code of 0x0C100005 splits into SysCall 0x0C000000, level-1
                 // 0x00100000, level-2 0x00000000 and level-3 0x00000005. Each part keeps its bit
                 // position and is cast back to the error enum for printing.
-                uint appError = (uint)errorCode & (uint)0x03F00000;   // Bit 20 to 25 for App error code
-                uint appError02 = (uint)errorCode & (uint)0x000FF800;   // Bit 11 to 19 for App error code
-                uint appError03 = (uint)errorCode & (uint)0x000007FF;   // Bit 0 to 10 for App error code
+                uint appError = (uint)errorCode & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;   // Bit 20 to 25 for App error code
+                uint appError02 = (uint)errorCode & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;   // Bit 11 to 19 for App error code
+                uint appError03 = (uint)errorCode & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;   // Bit 0 to 10 for App error code
 
                 // The exception stops the sequence, so later steps never run on a chip that is not
                 // SECURE.

@@ -100,10 +100,10 @@ namespace EllaRo
                 {
                     // The four masks split the error value into bit fields 30-26, 25-20, 19-11 and
                     // 10-0. Each field is reported as its own level; bit 31 is dropped.
-                    UInt32 ec1 = (UInt32)BriteroPsoc6ErrorPart & 0x7C000000;
-                    UInt32 ec2 = (UInt32)BriteroPsoc6ErrorPart & 0x03F00000;
-                    UInt32 ec3 = (UInt32)BriteroPsoc6ErrorPart & 0x000FF800;
-                    UInt32 ec4 = (UInt32)BriteroPsoc6ErrorPart & 0x000007FF;
+                    UInt32 ec1 = (UInt32)BriteroPsoc6ErrorPart & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;
+                    UInt32 ec2 = (UInt32)BriteroPsoc6ErrorPart & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;
+                    UInt32 ec3 = (UInt32)BriteroPsoc6ErrorPart & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;
+                    UInt32 ec4 = (UInt32)BriteroPsoc6ErrorPart & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
 
                     // ErrorCode is never set in this step, so the SysCall part always prints as
                     // 0x00000000.

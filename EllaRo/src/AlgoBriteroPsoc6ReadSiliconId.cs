@@ -70,10 +70,10 @@ namespace EllaRo
             {
                 // The same four-field split as the other steps: bits 30-26, 25-20, 19-11 and 10-0
                 // are each named as one level.
-                UInt32 ec1 = (UInt32)BriteroPsoc6ErrorPart & 0x7C000000;
-                UInt32 ec2 = (UInt32)BriteroPsoc6ErrorPart & 0x03F00000;
-                UInt32 ec3 = (UInt32)BriteroPsoc6ErrorPart & 0x000FF800;
-                UInt32 ec4 = (UInt32)BriteroPsoc6ErrorPart & 0x000007FF;
+                UInt32 ec1 = (UInt32)BriteroPsoc6ErrorPart & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;
+                UInt32 ec2 = (UInt32)BriteroPsoc6ErrorPart & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;
+                UInt32 ec3 = (UInt32)BriteroPsoc6ErrorPart & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;
+                UInt32 ec4 = (UInt32)BriteroPsoc6ErrorPart & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
 
                 throw new ViperException(ErrorCodes.TestExecutionFailed,
                     string.Format(" DUT{0} -  Read Silicon ID. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}",

@@ -68,10 +68,10 @@ namespace EllaRo
 
             if (BriteroPsoc6ErrorPart != BriteroPsoc6ErrorCode.ERROR_OK)
             {
-                UInt32 ec1 = (UInt32)BriteroPsoc6ErrorPart & 0x7C000000;
-                UInt32 ec2 = (UInt32)BriteroPsoc6ErrorPart & 0x03F00000;
-                UInt32 ec3 = (UInt32)BriteroPsoc6ErrorPart & 0x000FF800;
-                UInt32 ec4 = (UInt32)BriteroPsoc6ErrorPart & 0x000007FF;
+                UInt32 ec1 = (UInt32)BriteroPsoc6ErrorPart & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;
+                UInt32 ec2 = (UInt32)BriteroPsoc6ErrorPart & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;
+                UInt32 ec3 = (UInt32)BriteroPsoc6ErrorPart & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;
+                UInt32 ec4 = (UInt32)BriteroPsoc6ErrorPart & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
 
                 // Reports the row index that failed; the SysCall part is always 0.
                 throw new ViperException(ErrorCodes.FlashAlgoReadError,

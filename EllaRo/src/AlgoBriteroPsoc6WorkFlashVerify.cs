@@ -117,13 +117,13 @@ namespace EllaRo
                 // The result code is split into four bit fields (bits 26-30, 20-25, 11-19 and
                 // 0-10) and each field is cast back to the enum for the message.
                 uint rc_level_0 =
-                    ((uint)rc & 0x7C000000u);
+                    ((uint)rc & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC);
                 uint rc_level_1 =
-                    ((uint)rc & 0x03F00000u);
+                    ((uint)rc & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC);
                 uint rc_level_2 =
-                    ((uint)rc & 0x000FF800u);
+                    ((uint)rc & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC);
                 uint rc_level_3 =
-                    ((uint)rc & 0x000007FFu);
+                    ((uint)rc & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC);
                 // Stays zero here; only the row and the split fields carry failure detail in this
                 // step.
                 uint syscall_rc = 0;

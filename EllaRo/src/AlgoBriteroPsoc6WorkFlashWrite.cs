@@ -122,13 +122,13 @@ namespace EllaRo
                     // Same four-field split of the result code as the verify steps: bits 26-30,
                     // 20-25, 11-19 and 0-10.
                     uint rc_level_0 =
-                        ((uint)rc & 0x7C000000u);
+                        ((uint)rc & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC);
                     uint rc_level_1 =
-                        ((uint)rc & 0x03F00000u);
+                        ((uint)rc & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC);
                     uint rc_level_2 =
-                        ((uint)rc & 0x000FF800u);
+                        ((uint)rc & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC);
                     uint rc_level_3 =
-                        ((uint)rc & 0x000007FFu);
+                        ((uint)rc & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC);
 
                     // A failed write always marks the part unusable before throwing, since this
                     // branch is reached only inside the job 0/4 block.

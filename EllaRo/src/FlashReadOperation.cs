@@ -76,13 +76,13 @@ namespace EllaRo
             if (rc != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 uint rc_level_0 =
-                    ((uint)rc & 0x7C000000u);
+                    ((uint)rc & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC);
                 uint rc_level_1 =
-                    ((uint)rc & 0x03F00000u);
+                    ((uint)rc & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC);
                 uint rc_level_2 =
-                    ((uint)rc & 0x000FF800u);
+                    ((uint)rc & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC);
                 uint rc_level_3 =
-                    ((uint)rc & 0x000007FFu);
+                    ((uint)rc & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC);
                 throw new ViperException(ErrorCodes.FlashAlgoReadError,
                     $" DUT{_params.DutId} - Read Main Flash Row #: {rowNo}. SysCall error: 0x{retries:X8}, Application level-1 error: {(BriteroPsoc6ErrorCode)rc_level_0}, Application level-2 error: {(BriteroPsoc6ErrorCode)rc_level_1}, Application level-3 error: {(BriteroPsoc6ErrorCode)rc_level_2}, Application level-4 error: {(BriteroPsoc6ErrorCode)rc_level_3}");
 

@@ -123,13 +123,13 @@ namespace EllaRo
                 if (rc != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     uint rc_level_0 =
-                        ((uint)rc & 0x7C000000u);
+                        ((uint)rc & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC);
                     uint rc_level_1 =
-                        ((uint)rc & 0x03F00000u);
+                        ((uint)rc & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC);
                     uint rc_level_2 =
-                        ((uint)rc & 0x000FF800u);
+                        ((uint)rc & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC);
                     uint rc_level_3 =
-                        ((uint)rc & 0x000007FFu);
+                        ((uint)rc & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC);
 
                     _BriteroPsoc6Commands.PutModuleInUnusableState(_params, _BriteroPsoc6Data, _MainFlashSize, _MainFlashRowSize,
                         _MainFlashRowsPerSector, _WorkFlashSize, _WorkFlashRowSize);
