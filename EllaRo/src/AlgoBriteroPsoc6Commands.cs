@@ -75,7 +75,7 @@ namespace EllaRo
 
         public uint WriteIO(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, uint addr32, uint data32, bool debug = false)
         {
-            return SwdBriteroPsoc6Parameters.AlgoSwdDesignJwtPsoc6.SWD_WriteIO_BriteroPSoC6((uint)addr32, (uint)data32, debug);
+            return SwdBriteroPsoc6Parameters.AlgoSwdDesignJwtPsoc6.SWD_WriteIO_BriteroPSoC6(addr32, data32, debug);
         }
 
         public uint ReadIO(SwdBriteroPsoc6Parameters SwdBriteroPsoc6Parameters, uint addr32, out uint data32)
@@ -89,7 +89,7 @@ namespace EllaRo
             do
             {
                 apAddr = 0;
-                retStatus = SwdBriteroPsoc6Parameters.AlgoSwdDesignJwtPsoc6.SWD_ReadIO_BriteroPsoc6((uint)addr32, out apAddr);
+                retStatus = SwdBriteroPsoc6Parameters.AlgoSwdDesignJwtPsoc6.SWD_ReadIO_BriteroPsoc6(addr32, out apAddr);
                 retryCounter++;
                 if(retStatus == (uint)DataIO.Errors.SwdErrorCode.SWD_ACK_PARITY_BIT)
                 {
@@ -143,7 +143,7 @@ namespace EllaRo
 
             // A call succeeded when the top nibble of the returned word is 0xA, whatever the lower
             // 28 bits hold. 0xA0000003 passes and 0xF0000001 fails.
-            if((data32 & 0xF0000000) == 0xA0000000)
+            if((data32 & AlgoBriteroPsoc6Constants.MXS40_SROMAPI_STATUS_MSK) == AlgoBriteroPsoc6Constants.MXS40_SROMAPI_STAT_SUCCESS)
             {
                 status = true;
             }
@@ -165,11 +165,11 @@ namespace EllaRo
             ReadIO(SwdBriteroPsoc6Parameters, 0x402020C4, out data32);
             Console.WriteLine(" CPU Protection State @ 0x402020C4 = {0}", data32);
 
-            ReadIO(SwdBriteroPsoc6Parameters, 0x402C082B, out data32);
+            ReadIO(SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Constants.CPUSS_PROTECTION, out data32);
             Console.WriteLine(" CPU Protection State @ 0x402C082B = {0}", data32);
 
 
-            if(ReadIO(SwdBriteroPsoc6Parameters, 0x402C082B, out data32) != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
+            if(ReadIO(SwdBriteroPsoc6Parameters, AlgoBriteroPsoc6Constants.CPUSS_PROTECTION, out data32) != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
             {
                 status = BriteroPsoc6ErrorCode.ERROR_READING_CPUSS_PROTECTION;
             }
@@ -191,7 +191,7 @@ namespace EllaRo
 
             data32 = 0;
 
-            uint sromApiType0CheckSiliconId = 0x00000001;
+            uint sromApiType0CheckSiliconId = AlgoBriteroPsoc6Constants.MXS40_SROMAPI_SILID_CODE;
             status = CallSromApi(SwdBriteroPsoc6Parameters, sromApiType0CheckSiliconId, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out retData32Type0);
 
             data32 = retData32Type0;
@@ -301,7 +301,7 @@ namespace EllaRo
         {
             BriteroPsoc6ErrorCode status = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
-            uint sromApiVerifyFactoryHash = 0x27000001;
+            uint sromApiVerifyFactoryHash = AlgoBriteroPsoc6Constants.MXS40_SROMAPI_CHECK_FACTORY_HASH_CODE;
             status = CallSromApi(SwdBriteroPsoc6Parameters, sromApiVerifyFactoryHash, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out data32);
 
             if(status != BriteroPsoc6ErrorCode.ERROR_OK)
@@ -351,7 +351,7 @@ namespace EllaRo
                         // are. For workFlashSize 0x8000 and row size 512 this gives 64 slices,
                         // covering 0x14000000 to 0x14007FFF. The first failing slice returns at
                         // once, and the slices already written stay written.
-                        status = ProgramFlash(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (uint)(secureFlashStartAddr + (512 * sliceNumber)), sliceNumber, secureDataAll0, 0x05000100, out data32);
+                        status = ProgramFlash(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, secureFlashStartAddr + (512 * sliceNumber), sliceNumber, secureDataAll0, AlgoBriteroPsoc6Constants.MXS40_SROMAPI_WRITEROW_CODE, out data32);
                         if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                         {
                             status = BriteroPsoc6ErrorCode.ERROR_ERASE_WFLASH | status;
@@ -389,14 +389,14 @@ namespace EllaRo
                 // Both parameter words are written again before every sector's call, so each call
                 // sees the address of its own sector. The first failing sector returns at once,
                 // and the earlier sectors stay erased.
-                retStatus = WriteIO(SwdBriteroPsoc6Parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, 0x14000100, false);
+                retStatus = WriteIO(SwdBriteroPsoc6Parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, AlgoBriteroPsoc6Constants.MXS40_SROMAPI_ERASESECTOR_CODE, false);
                 if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                 {
                     status = BriteroPsoc6ErrorCode.L3_ERROR_ERASE_SECTOR_FLASH_SROM_API | GetLevel1ErrorCode(retStatus);
                     return status;
                 }
 
-                uint sectorAddress = 0x10000000 + (iSector * mainFlashSectorSize);
+                uint sectorAddress = AlgoBriteroPsoc6Constants.MEM_BASE_FLASH + (iSector * mainFlashSectorSize);
                 retStatus = WriteIO(SwdBriteroPsoc6Parameters, (BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 0x04), sectorAddress, false);
                 if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                 {
@@ -609,7 +609,7 @@ namespace EllaRo
 
             // The fuse byte address goes in bits 8 and up. Byte 0x2B gives 0x03002B01. The offsets
             // used in this class are 0..127.
-            sromApiReadEfuseByte = (uint)(0x03000001 + (byteAddr << 8));
+            sromApiReadEfuseByte = AlgoBriteroPsoc6Constants.MXS40_SROMAPI_READ_FUSE_CODE + (byteAddr << 8);
 
             status = CallSromApi(SwdBriteroPsoc6Parameters, sromApiReadEfuseByte, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out retData32Type1);
 
@@ -659,7 +659,7 @@ namespace EllaRo
             // offset 1 and block 2, which gives 0x01000001 | 0x00010000 | 0x00002000 | 0x00000300
             // = 0x01012301. A bitPosition above 7 or a block above 15 loses its high bits to the
             // masks.
-            sromApiBlowEfuseByte = (uint)(0x01000001 | ((0x00FF0000 & (eFuseOffset << 16)) + (0x0000F000 & (SiBlockOffset << 12)) + (0x00000700 & (bitPosition << 8))));
+            sromApiBlowEfuseByte = (AlgoBriteroPsoc6Constants.MXS40_SROMAPI_BLOW_FUSE_CODE | ((0x00FF0000 & (eFuseOffset << 16)) + (0x0000F000 & (SiBlockOffset << 12)) + (0x00000700 & (bitPosition << 8))));
 
             status = CallSromApi(SwdBriteroPsoc6Parameters, sromApiBlowEfuseByte, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out retData32Type1);
 
@@ -752,7 +752,7 @@ namespace EllaRo
             for(byte i = 0; i < 16; i++)
             {
                 // The secure hash occupies fuse bytes 0x14..0x23, which is 20..35.
-                status = ReadFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (uint)0x0014 + i, out DataToBeRead, out data32);
+                status = ReadFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, AlgoBriteroPsoc6Constants.EFUSE_SECURE_HASH_ADDRESS + i, out DataToBeRead, out data32);
 
                 if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
@@ -778,7 +778,7 @@ namespace EllaRo
             data32 = 0;
 
             // Fuse byte 0x26 (38) holds the hash zeros value.
-            status = ReadFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (uint)0x0026, out DataToBeRead, out data32);
+            status = ReadFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, AlgoBriteroPsoc6Constants.EFUSE_HASH_ZEROS_ADDRESS, out DataToBeRead, out data32);
 
             if(status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
@@ -806,7 +806,7 @@ namespace EllaRo
             for(byte i = 0; i < 2; i++)
             {
                 // DAR occupies fuse bytes 0x27..0x28.
-                status = ReadFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (uint)0x0027 + i, out DataToBeRead, out data32);
+                status = ReadFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, AlgoBriteroPsoc6Constants.EFUSE_DAR_ADDRESS + i, out DataToBeRead, out data32);
 
                 if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
@@ -834,7 +834,7 @@ namespace EllaRo
             for(byte i = 0; i < 2; i++)
             {
                 // SAR occupies fuse bytes 0x29..0x2A.
-                status = ReadFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (uint)0x0029 + i, out DataToBeRead, out data32);
+                status = ReadFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, AlgoBriteroPsoc6Constants.EFUSE_SAR_ADDRESS + i, out DataToBeRead, out data32);
 
                 if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
@@ -860,7 +860,7 @@ namespace EllaRo
             data32 = 0;
 
             // The life cycle stage is fuse byte 0x2B (43).
-            status = ReadFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (uint)0x002B, out DataToBeRead, out data32);
+            status = ReadFuseByte(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, AlgoBriteroPsoc6Constants.EFUSE_LIFE_CYCLE_ADDRESS, out DataToBeRead, out data32);
 
             if(status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
@@ -888,7 +888,7 @@ namespace EllaRo
             // Read SecureHash
             for(byte i = 0; i < 16; i++)
             {
-                status = CheckEFuseByteIsEmpty(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (uint)0x14 + i, out IsEmpty, out data32);
+                status = CheckEFuseByteIsEmpty(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, AlgoBriteroPsoc6Constants.EFUSE_SECURE_HASH_ADDRESS + i, out IsEmpty, out data32);
                 if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     status = BriteroPsoc6ErrorCode.ERROR_EFUSE_SECURE_HASH_WHILE_CHECKING_IF_EMPTY | status;
@@ -904,7 +904,7 @@ namespace EllaRo
                 }
             }
 
-            status = CheckEFuseByteIsEmpty(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, 38, out IsEmpty, out data32);
+            status = CheckEFuseByteIsEmpty(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, AlgoBriteroPsoc6Constants.EFUSE_HASH_ZEROS_ADDRESS, out IsEmpty, out data32);
             if(status != BriteroPsoc6ErrorCode.ERROR_OK)
             {
                 status = BriteroPsoc6ErrorCode.ERROR_EFUSE_HASH_ZEROS_WHILE_CHECKING_IF_EMPTY | status;
@@ -919,7 +919,7 @@ namespace EllaRo
                 {
                     for(byte i = 0; i < 2; i++)
                     {
-                        status = CheckEFuseByteIsEmpty(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (uint)0x29 + i, out IsEmpty, out data32);
+                        status = CheckEFuseByteIsEmpty(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, AlgoBriteroPsoc6Constants.EFUSE_SAR_ADDRESS + i, out IsEmpty, out data32);
                         if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                         {
                             status = BriteroPsoc6ErrorCode.ERROR_EFUSE_SECURE_ACCESS_RESTRICT_WHILE_CHECKING_IF_EMPTY | status;
@@ -937,7 +937,7 @@ namespace EllaRo
 
                     for(byte i = 0; i < 2; i++)
                     {
-                        status = CheckEFuseByteIsEmpty(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, (uint)0x27 + i, out IsEmpty, out data32);
+                        status = CheckEFuseByteIsEmpty(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, AlgoBriteroPsoc6Constants.EFUSE_DAR_ADDRESS + i, out IsEmpty, out data32);
                         if(status != BriteroPsoc6ErrorCode.ERROR_OK)
                         {
                             status = BriteroPsoc6ErrorCode.ERROR_EFUSE_DEAD_ACCESS_RESTRICT_WHILE_CHECKING_IF_EMPTY | status;
@@ -1016,14 +1016,14 @@ namespace EllaRo
             data32 = 0;
 
             // The call ID is both written into scratch+0 and passed inline.
-            retStatus = WriteIO(SwdBriteroPsoc6Parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, 0x1E000000, false);
+            retStatus = WriteIO(SwdBriteroPsoc6Parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, AlgoBriteroPsoc6Constants.MXS40_SROMAPI_GENERATE_HASH_CODE, false);
             if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
             {
                 status = BriteroPsoc6ErrorCode.ERROR_GENERATE_HASH_FLASHREGION_WRITEIO | GetLevel1ErrorCode(retStatus);
             }
             else
             {
-                sromApiGenerateHashOfFlashRegion = 0x1E000000;
+                sromApiGenerateHashOfFlashRegion = AlgoBriteroPsoc6Constants.MXS40_SROMAPI_GENERATE_HASH_CODE;
                 status = CallSromApi(SwdBriteroPsoc6Parameters, sromApiGenerateHashOfFlashRegion, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, false, out retData32);
 
                 data32 = retData32;
@@ -1058,7 +1058,7 @@ namespace EllaRo
                     }
 
                     // Only the low byte of the word at scratch+20 is kept as hash zeros.
-                    retReadStatus = ReadIO(SwdBriteroPsoc6Parameters, (uint)(BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 20), out Data);
+                    retReadStatus = ReadIO(SwdBriteroPsoc6Parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 20, out Data);
                     if(retReadStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                     {
                         status = BriteroPsoc6ErrorCode.ERROR_GENERATE_HASH_FLASHREGION_READ_HASHZEROS | GetLevel1ErrorCode(retReadStatus);
@@ -1340,7 +1340,7 @@ namespace EllaRo
             {
                 // Cmd sits in bits 16 and up of the command word. A Cmd of 0 selects the ROT path
                 // throughout this method, and any other value selects the provisioning path.
-                uint sromApiCmd = (uint)(Code | (Cmd << 16));
+                uint sromApiCmd = Code | (Cmd << 16);
 
                 retStatus = WriteIO(SwdBriteroPsoc6Parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress, sromApiCmd, false);
                 if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
@@ -1359,7 +1359,7 @@ namespace EllaRo
                     // The layout in SRAM is: scratch+0 holds the command word, scratch+4 holds a
                     // pointer to scratch+8, scratch+8 holds the payload length plus 4, and the
                     // payload starts at scratch+12.
-                    uint scratch2 = (uint)(BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 8);
+                    uint scratch2 = BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 8;
                     retStatus = WriteIO(SwdBriteroPsoc6Parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 4, scratch2, false);
                     if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                     {
@@ -1378,7 +1378,7 @@ namespace EllaRo
 
                         // The length word counts the payload plus 4 bytes, so a 10-byte payload is
                         // announced as 14.
-                        retStatus = WriteIO(SwdBriteroPsoc6Parameters, scratch2, (uint)(dataLen + 0x04), false);
+                        retStatus = WriteIO(SwdBriteroPsoc6Parameters, scratch2, dataLen + 0x04, false);
 
                         if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                         {
@@ -1579,7 +1579,7 @@ namespace EllaRo
             }
             else
             {
-                uint scratch2 = (uint)(BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 8);
+                uint scratch2 = BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 8;
                 retStatus = WriteIO(SwdBriteroPsoc6Parameters, BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress + 4, scratch2, false);
                 if(retStatus != (uint)DataIO.Errors.SwdErrorCode.SWD_OK)
                 {
@@ -2020,7 +2020,7 @@ namespace EllaRo
                     // command as one whose reply is not read back. For value 2 the word is
                     // 0x3102FF00. A value above 0xFF ORs into the top byte: 0x100 becomes
                     // 0x01000000 and alters 0x31.
-                    uint sromApiCmd = (uint)(0x31000000 | (lastTestStep << 16) | 0xFF00);
+                    uint sromApiCmd = AlgoBriteroPsoc6Constants.REGION_HASH_OPCODE | (lastTestStep << 16) | 0xFF00;
 
                     // Send the region hash command to SROM API
                     status = SendRegionHash(SwdBriteroPsoc6Parameters, BriteroPsoc6Data, gAddress, sromApiCmd, gSize, out gHash, out data32);

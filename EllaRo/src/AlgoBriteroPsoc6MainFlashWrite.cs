@@ -93,10 +93,9 @@ namespace EllaRo
                 for (uint r = 0; r < slice.NumberOfSlices; r++)
                 {
                     // Passes the row index r so ProgramFlash can find the row's data in
-                    // slice.Data; 0x06000100u is a fixed argument whose meaning comes from that
-                    // call.
+                    // slice.Data, with the SROM program-row code.
                     result = _BriteroPsoc6Commands.ProgramFlash(_params, _BriteroPsoc6Data, startAddress + (512 * r), r, slice.Data,
-                        0x06000100u, out sysCallStatus);
+                        AlgoBriteroPsoc6Constants.MXS40_SROMAPI_PROGRAMROW_CODE, out sysCallStatus);
                  
                     if (result != BriteroPsoc6ErrorCode.ERROR_OK)
                     {

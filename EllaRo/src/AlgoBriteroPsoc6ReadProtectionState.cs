@@ -72,7 +72,7 @@ namespace EllaRo
             errorCode = _BriteroPsoc6Commands.ReadProtectionStage(_params, out BriteroPsoc6ProtectionStateValue);
             // The register address printed here is a fixed literal. It is not passed to
             // ReadProtectionStage.
-            Console.WriteLine(" DUT:{0} - Protection State: Register 0x{1:X8} - Value 0x{2:X8}", _params.DutId, 0x402C082Bu, BriteroPsoc6ProtectionStateValue);
+            Console.WriteLine(" DUT:{0} - Protection State: Register 0x{1:X8} - Value 0x{2:X8}", _params.DutId, AlgoBriteroPsoc6Constants.CPUSS_PROTECTION, BriteroPsoc6ProtectionStateValue);
 
             if (errorCode == BriteroPsoc6ErrorCode.ERROR_OK)
             {

@@ -106,7 +106,7 @@ namespace EllaRo
                     // row fails.
                     rc = _BriteroPsoc6Commands.ProgramFlash(_params, _BriteroPsoc6Data, sliceOffset + (uint)512 * rowNo,
                         rowNo,
-                        slice.Data, 0x05000100, out logAddr);
+                        slice.Data, AlgoBriteroPsoc6Constants.MXS40_SROMAPI_WRITEROW_CODE, out logAddr);
 
                     // Stops at the first failing row so rowNo names that row in the error.
                     if (rc != BriteroPsoc6ErrorCode.ERROR_OK)

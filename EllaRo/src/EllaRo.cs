@@ -285,7 +285,7 @@ namespace EllaRo
             PartNames = CreatePartNamesListFromPartNamesString(PartNamesString);
 
             //Main Flash
-            this.MainFlashSize = (uint)(this.NumberOfMainFlashRows * this.MainFlashRowSize);
+            this.MainFlashSize = this.NumberOfMainFlashRows * this.MainFlashRowSize;
 
             #region RoT algorithm
             // Replaced on every Init call. Operations created below hold this instance, so later

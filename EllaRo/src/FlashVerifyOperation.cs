@@ -121,7 +121,7 @@ namespace EllaRo
         public void BeginRange(IMemoryRegion region, long startSliceIndex)
         {
        // Byte offset of the range start, for example index 5 with 512-byte slices gives 2560.
-       _startOffset = (uint)((long)(startSliceIndex * region.SliceSizeBytes));
+       _startOffset = (uint)(startSliceIndex * region.SliceSizeBytes);
         }
 
         /// <summary> Perform actions after the completion of a range of slices. This method is called after any read or write method.  </summary>

@@ -103,7 +103,7 @@ namespace EllaRo
                 MbApiResponse mbResponse = _params.AlgoSwdDesignJwtPsoc6.SWD_WriteBlockBriteroPsoc6Dma(
                     sliceOffset,   // main flash address as start address of data
                     length,            // length
-                    0x06000100,                           // erase and program command
+                    AlgoBriteroPsoc6Constants.MXS40_SROMAPI_PROGRAMROW_CODE,  // erase and program command
                     _BriteroPsoc6Data.BriteroPsoc6EntranceExamSramScratchAddress,  // SRAM scratch address to write data to
                     _BriteroPsoc6Data.AddressMemBaseIpc,                              // IPC elements start address
                     _BriteroPsoc6Data.AddressIpcIntrStruct,                            // IPC interrupt structure address
