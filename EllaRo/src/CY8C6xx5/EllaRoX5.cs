@@ -141,15 +141,15 @@ namespace EllaRo.CY8C6xx5
             Flash = new MainFlashOperation("MAIN FLASH", NumberOfMainFlashRows,
                                             MainFlashRowSize, parameters, FpgaApi, SwdBriteroPsoc6Parameters, BriteroPsoc6Data);
 
-            IDictionary<string, string> parametersa = new Dictionary<string, string>();
+            IDictionary<string, string> dataRegionParameters = new Dictionary<string, string>();
             // The checksum and metadata regions share this one dictionary instance.
-            parametersa.Add("IsDataAlgoBound", "true");
+            dataRegionParameters.Add("IsDataAlgoBound", "true");
             // The row counts 2 here and 12 below match CHECKSUM_NUM_OF_ROWS and
             // METADATA_NUM_OF_ROWS. The cast is needed because the enum is long-backed.
             Checksum = new MemoryRegionV4("CHECKSUM", 2, 1, 0, 0, 1, false, (long)CY_PSOC6_FLASHMEMORY.CHECKSUM_STARTING_ADDRESS,
-                parametersa);
+                dataRegionParameters);
             Metadata = new MemoryRegionV4("METADATA", 12, 1, 0, 0, 1, false, (long)CY_PSOC6_FLASHMEMORY.METADATA_STARTING_ADDRESS,
-                parametersa);
+                dataRegionParameters);
 
             //Pre Region 
             //power up
@@ -273,7 +273,7 @@ namespace EllaRo.CY8C6xx5
             {
                // enabledRegions must be non-null in this branch and the next, since Contains on a
                // null array throws ArgumentNullException.
-               if (jobProcess == 0) //Provisioning
+               if (jobProcess == (int)JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify)
                 {
                     //SetupMb, JtagToSwd, ReadSiliconId
                     operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, PreRegionOperationsSet2[0]));
@@ -293,7 +293,7 @@ namespace EllaRo.CY8C6xx5
                     }
 
                 }
-                else if (jobProcess == 1)
+                else if (jobProcess == (int)JobProgVerifyProcessBriteroPsoc6.VerifyOnly)
                 {
                     //SetupMb, JtagToSwd, ReadSiliconId
                     operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, PreRegionOperationsSet2[0]));
@@ -309,7 +309,7 @@ namespace EllaRo.CY8C6xx5
                     }
 
                 }
-                else if (jobProcess == 10)
+                else if (jobProcess == (int)JobProgVerifyProcessBriteroPsoc6.EraseFlash)
                 {
 
                     // This erases without any region entries and never reads enabledRegions.

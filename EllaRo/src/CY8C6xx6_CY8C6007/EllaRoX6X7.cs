@@ -108,13 +108,13 @@ namespace EllaRo.CY8C6xx6_CY8C6007
 
                 AlgoSwdDesignJwtPsoc6 = new AlgoSwdDesignJwtPsoc6.AlgoSwdDesignJwtPsoc6(FpgaApiMb3),
 
-                MainFlashSize = MainFlashSize,// PARAMS 4
+                MainFlashSize = MainFlashSize,
                 MainFlashRowSize = MainFlashRowSize,
                 MainFlashRowsPerSector = MainFlashRowsPerSector,
 
                 WorkFlashStartAddress = 0x14000000,
                 WorkFlashSize = WorkFlashRowNum * WorkFlashRowSize,
-                WorkFlashRowSize = (uint)WorkFlashRowSize,
+                WorkFlashRowSize = WorkFlashRowSize,
 
                 BriteroPsoc6Commands = BriteroPsoc6Commands
             };
@@ -255,7 +255,7 @@ namespace EllaRo.CY8C6xx6_CY8C6007
             EraseOperation = new AlgoBriteroPsoc6EraseFlash(FpgaApi,
                                                         SwdBriteroPsoc6Parameters,
                                                         BriteroPsoc6Data,
-                                                        MainFlashSize, // PARAMS 4
+                                                        MainFlashSize,
                                                         MainFlashRowSize,
                                                         MainFlashRowsPerSector,
                                                         WorkFlashRowNum,
@@ -275,18 +275,17 @@ namespace EllaRo.CY8C6xx6_CY8C6007
 
             ///////////////////////////////////////////////
 
-            MemoryRegions.Add(Flash as IMemoryRegion);
+            MemoryRegions.Add(Flash);
 
             ///////////////////////////////////////////////
 
             if (WorkFlashRowNum != 0)
             {
-                // Operations are attached only after the region is added. The casts assume
-                // MemoryRegionV4 derives from MemoryRegionV3.
-                MemoryRegions.Add(Wflash as IMemoryRegion);
+                // Operations are attached only after the region is added.
+                MemoryRegions.Add(Wflash);
 
                 // WORK FLASH                
-                (Wflash as MemoryRegionV3).Operations.Add(new AlgoBriteroPsoc6WorkFlashWrite(
+                Wflash.Operations.Add(new AlgoBriteroPsoc6WorkFlashWrite(
                                                             FpgaApiMb3,
                                                             SwdBriteroPsoc6Parameters,
                                                             BriteroPsoc6Data,
@@ -297,12 +296,12 @@ namespace EllaRo.CY8C6xx6_CY8C6007
                                                             WorkFlashRowNum,
                                                             WorkFlashRowSize,
                                                             BriteroPsoc6Commands));
-                (Wflash as MemoryRegionV3).Operations.Add(new AlgoBriteroPsoc6WorkFlashRead(
+                Wflash.Operations.Add(new AlgoBriteroPsoc6WorkFlashRead(
                                                             FpgaApiMb3,
                                                             SwdBriteroPsoc6Parameters,                                                            
                                                             WorkFlashRowSize,
                                                             BriteroPsoc6Commands));
-                (Wflash as MemoryRegionV3).Operations.Add(new AlgoBriteroPsoc6WorkFlashVerify(
+                Wflash.Operations.Add(new AlgoBriteroPsoc6WorkFlashVerify(
                                                             FpgaApiMb3,
                                                             SwdBriteroPsoc6Parameters,
                                                             BriteroPsoc6Data,                                                            
@@ -317,21 +316,21 @@ namespace EllaRo.CY8C6xx6_CY8C6007
 
             ///////////////////////////////////////////////
 
-            MemoryRegions.Add(Checksum as IMemoryRegion);
+            MemoryRegions.Add(Checksum);
             // CHECSUM
-            (Checksum as MemoryRegionV3).Operations.Add(new AlgoBriteroPsoc6ChecksumWrite(
+            Checksum.Operations.Add(new AlgoBriteroPsoc6ChecksumWrite(
                                                             FpgaApiMb3, 
                                                             SwdBriteroPsoc6Parameters, 
                                                             1,
                                                             BriteroPsoc6Commands));
 
-            (Checksum as MemoryRegionV3).Operations.Add(new AlgoBriteroPsoc6ChecksumRead(
+            Checksum.Operations.Add(new AlgoBriteroPsoc6ChecksumRead(
                                                             FpgaApiMb3, 
                                                             SwdBriteroPsoc6Parameters, 
                                                             1,
                                                             BriteroPsoc6Commands));
             
-            (Checksum as MemoryRegionV3).Operations.Add(new AlgoBriteroPsoc6ChecksumVerify(
+            Checksum.Operations.Add(new AlgoBriteroPsoc6ChecksumVerify(
                                                             FpgaApiMb3, 
                                                             SwdBriteroPsoc6Parameters, 
                                                             1, 
@@ -339,23 +338,23 @@ namespace EllaRo.CY8C6xx6_CY8C6007
 
             ///////////////////////////////////////////////
 
-            MemoryRegions.Add(Metadata as IMemoryRegion);
+            MemoryRegions.Add(Metadata);
 
-            (Metadata as MemoryRegionV3).Operations.Add(new AlgoBriteroPsoc6MetadataWrite(
+            Metadata.Operations.Add(new AlgoBriteroPsoc6MetadataWrite(
                                                             FpgaApiMb3, 
                                                             SwdBriteroPsoc6Parameters, 
                                                             1,                                                             
                                                             ChipId,
                                                             BriteroPsoc6Commands));
 
-            (Metadata as MemoryRegionV3).Operations.Add(new AlgoBriteroPsoc6MetadataRead(
+            Metadata.Operations.Add(new AlgoBriteroPsoc6MetadataRead(
                                                             FpgaApiMb3, 
                                                             SwdBriteroPsoc6Parameters, 
                                                             1,                                                             
                                                             ChipId,
                                                             BriteroPsoc6Commands));
 
-            (Metadata as MemoryRegionV3).Operations.Add(new AlgoBriteroPsoc6MetadataVerify(
+            Metadata.Operations.Add(new AlgoBriteroPsoc6MetadataVerify(
                                                             FpgaApiMb3, 
                                                             SwdBriteroPsoc6Parameters, 
                                                             1,                                                            
@@ -368,7 +367,7 @@ namespace EllaRo.CY8C6xx6_CY8C6007
                                             FpgaApi,
                                             SwdBriteroPsoc6Parameters,                                             
                                             BriteroPsoc6Data,
-                                            MainFlashSize, // PARAMS 4
+                                            MainFlashSize,
                                             MainFlashRowSize,
                                             MainFlashRowsPerSector,
                                             WorkFlashRowNum,
@@ -382,7 +381,7 @@ namespace EllaRo.CY8C6xx6_CY8C6007
                                         ChipId,
                                         FamilyId,
                                         BriteroPsoc6Data,
-                                        MainFlashSize, // PARAMS 4
+                                        MainFlashSize,
                                         MainFlashRowSize,
                                         MainFlashRowsPerSector,
                                         WorkFlashRowNum,
@@ -394,7 +393,7 @@ namespace EllaRo.CY8C6xx6_CY8C6007
                                         FpgaApi,
                                         SwdBriteroPsoc6Parameters,                                        
                                         BriteroPsoc6Data,
-                                        MainFlashSize, // PARAMS 4
+                                        MainFlashSize,
                                         MainFlashRowSize,
                                         MainFlashRowsPerSector,
                                         WorkFlashRowNum,
@@ -405,7 +404,7 @@ namespace EllaRo.CY8C6xx6_CY8C6007
                                         FpgaApi,
                                         SwdBriteroPsoc6Parameters,
                                         BriteroPsoc6Data,
-                                        MainFlashSize, // PARAMS 4
+                                        MainFlashSize,
                                         MainFlashRowSize,
                                         MainFlashRowsPerSector,
                                         WorkFlashRowNum,
