@@ -615,7 +615,7 @@ namespace EllaRo
 
         /// <summary>
         /// Builds the ordered steps for one run. Every job opens with SetupMb, JtagToSwd and
-        /// ReadSiliconId. A flow type other than Flow or ProgVerOnly yields an empty queue.
+        /// ReadSiliconId. A flow type other than MainExecution or OtherExecution yields an empty queue.
         /// </summary>
         public virtual Queue<DriverOperation> ConstructOperationQueue(ExecutionFlowType type, int[] enabledRegions)
         {
@@ -623,7 +623,7 @@ namespace EllaRo
             // Reads JobProcessEnum directly rather than SwdBriteroPsoc6Parameters.JobProcess, so
             // Put("algo_read") does not change the job chosen here.
             int jobProc = Convert.ToInt32(JobProcessEnum);
-            if (type == ExecutionFlowType.Flow)
+            if (type == ExecutionFlowType.MainExecution)
             {
                 if (jobProc == Convert.ToInt32(JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify))
                 {
@@ -680,7 +680,7 @@ namespace EllaRo
 
                 }
             }
-            else if (type == ExecutionFlowType.ProgVerOnly)
+            else if (type == ExecutionFlowType.OtherExecution)
             {
                 operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[0], null));
                 operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[1], null));

@@ -76,36 +76,24 @@ namespace DataIO.Viper.DriverInterface.Driver
     {
     }
 
-    /// <summary> The two flows a host can ask for; each driver names them its own way. </summary>
+    /// <summary> The two flows a host can ask for: the driver's main one and its second one. </summary>
     public enum ExecutionFlowType
     {
-        Flow = 0,
-        Standard = 0,
         MainExecution = 0,
-        ProgVerOnly = 1,
-        Special = 1,
         OtherExecution = 1,
     }
 
     /// <summary>
-    /// What a queued step asks of the host. Names that mean the same step share one value: run
-    /// the step's operation, run the erase, write the regions, verify the regions, write the
-    /// regions again without erase or verify, or run the regions' write and verify as one step.
+    /// What a queued step asks of the host: run the step's operation, run the erase, write the
+    /// regions, verify the regions, write the regions again without erase or verify, or run the
+    /// regions' write and verify as one step.
     /// </summary>
     public enum DriverOperationType
     {
         Operation = 0,
-        PreRegion = 0,
-        PerformRunOperation = 0,
         Erase = 1,
-        RunGlobalErase = 1,
         Program = 2,
-        BeforeRegion = 2,
-        RunRegion = 2,
         Verify = 3,
-        AfterRegion = 3,
-        ResetRegion = 3,
-        VerifyRegions = 3,
         ReProgram = 4,
         Special = 5,
     }

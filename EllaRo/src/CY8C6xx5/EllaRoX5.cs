@@ -258,7 +258,7 @@ namespace EllaRo.CY8C6xx5
         /// <summary>
         /// Constructs the operation queue based on execution flow type and enabled regions.
         /// </summary>
-        /// <param name="type">Execution flow type (Standard/Special)</param>
+        /// <param name="type">Execution flow type (MainExecution/OtherExecution)</param>
         /// <param name="enabledRegions">Array contains region indices to execute.</param>
         /// <returns> </returns>
         public override Queue<DriverOperation> ConstructOperationQueue(ExecutionFlowType type, int[] enabledRegions)
@@ -269,16 +269,16 @@ namespace EllaRo.CY8C6xx5
             // Values 0, 1 and 10 get fixed short sequences. Any other value runs the full
             // file-processing flow.
             int jobProcess = Convert.ToInt32(JobProcessEnum);
-            if (type == ExecutionFlowType.Standard)
+            if (type == ExecutionFlowType.MainExecution)
             {
                // enabledRegions must be non-null in this branch and the next, since Contains on a
                // null array throws ArgumentNullException.
                if (jobProcess == (int)JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify)
                 {
                     //SetupMb, JtagToSwd, ReadSiliconId
-                    operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, PreRegionOperationsSet2[0]));
-                    operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, PreRegionOperationsSet2[1]));
-                    operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, PreRegionOperationsSet2[2]));
+                    operations.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[0]));
+                    operations.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[1]));
+                    operations.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[2]));
 
                     //Erase
                     operations.Enqueue(new DriverOperation(DriverOperationType.Erase, EraseOperation));
@@ -288,24 +288,24 @@ namespace EllaRo.CY8C6xx5
                     {
                         //region 0
                         //erase should be as if there is a region
-                        operations.Enqueue(new DriverOperation(DriverOperationType.BeforeRegion, null, new[] { 0 }));
-                        operations.Enqueue(new DriverOperation(DriverOperationType.AfterRegion, null, new[] { 0 }));
+                        operations.Enqueue(new DriverOperation(DriverOperationType.Program, null, new[] { 0 }));
+                        operations.Enqueue(new DriverOperation(DriverOperationType.Verify, null, new[] { 0 }));
                     }
 
                 }
                 else if (jobProcess == (int)JobProgVerifyProcessBriteroPsoc6.VerifyOnly)
                 {
                     //SetupMb, JtagToSwd, ReadSiliconId
-                    operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, PreRegionOperationsSet2[0]));
-                    operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, PreRegionOperationsSet2[1]));
-                    operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, PreRegionOperationsSet2[2]));
+                    operations.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[0]));
+                    operations.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[1]));
+                    operations.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[2]));
 
                     // There is no erase and no BeforeRegion entry here, only the AfterRegion entry
                     // for region 0.
                     if (enabledRegions.Contains(0))
                     {
                         //region 0
-                        operations.Enqueue(new DriverOperation(DriverOperationType.AfterRegion, null, new[] { 0 }));
+                        operations.Enqueue(new DriverOperation(DriverOperationType.Verify, null, new[] { 0 }));
                     }
 
                 }
@@ -313,9 +313,9 @@ namespace EllaRo.CY8C6xx5
                 {
 
                     // This erases without any region entries and never reads enabledRegions.
-                    operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, PreRegionOperationsSet2[0]));
-                    operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, PreRegionOperationsSet2[1]));
-                    operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, PreRegionOperationsSet2[2]));
+                    operations.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[0]));
+                    operations.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[1]));
+                    operations.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[2]));
 
                     //Erase
                     operations.Enqueue(new DriverOperation(DriverOperationType.Erase, EraseOperation));
@@ -326,16 +326,16 @@ namespace EllaRo.CY8C6xx5
                     // entrance-exam processing, region 0, then all post operations.
                     foreach (IRun preOp in PreRegionOperations)
                     {
-                        operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, preOp));
+                        operations.Enqueue(new DriverOperation(DriverOperationType.Operation, preOp));
                     }
                     //SetupMb, JtagToSwd, ReadSiliconId
-                    operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, PreRegionOperationsSet2[0]));
-                    operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, PreRegionOperationsSet2[1]));
-                    operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, PreRegionOperationsSet2[2]));
+                    operations.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[0]));
+                    operations.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[1]));
+                    operations.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[2]));
                     operations.Enqueue(new DriverOperation(DriverOperationType.Erase, EraseOperation));
 
                     //EntranceExamFile
-                    operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, PreRegionOperationsSet2[3]));
+                    operations.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[3]));
 
                     // Null or empty queues no region entries, but the post operations below still
                     // run.
@@ -343,8 +343,8 @@ namespace EllaRo.CY8C6xx5
                     {
                         if (enabledRegions.Contains(0))
                         {
-                            operations.Enqueue(new DriverOperation(DriverOperationType.BeforeRegion, null, new[] { 0 }));
-                            operations.Enqueue(new DriverOperation(DriverOperationType.AfterRegion, null, new[] { 0 }));
+                            operations.Enqueue(new DriverOperation(DriverOperationType.Program, null, new[] { 0 }));
+                            operations.Enqueue(new DriverOperation(DriverOperationType.Verify, null, new[] { 0 }));
                         }
                     }
 
@@ -352,20 +352,20 @@ namespace EllaRo.CY8C6xx5
                     //run it regardless of region setting
                     foreach (IRun postOp in PostRegionOperationsSet2)
                     {
-                        // Post operations are queued with the PreRegion type. No branch queues
+                        // Post operations are queued with the Operation type. No branch queues
                         // PostRegionOperations, only the Set2 list.
-                        operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, postOp));
+                        operations.Enqueue(new DriverOperation(DriverOperationType.Operation, postOp));
                     }
                 }
 
             }
-            else if (type == ExecutionFlowType.Special)
+            else if (type == ExecutionFlowType.OtherExecution)
             {
                 // With null or empty enabledRegions only these three setup steps are queued.
                 // Otherwise all enabled regions go into one Special entry.
-                operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, PreRegionOperationsSet2[0]));
-                operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, PreRegionOperationsSet2[1]));
-                operations.Enqueue(new DriverOperation(DriverOperationType.PreRegion, PreRegionOperationsSet2[2]));
+                operations.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[0]));
+                operations.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[1]));
+                operations.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[2]));
                 if (enabledRegions != null && enabledRegions.Length > 0)
                 {
                     operations.Enqueue(new DriverOperation(DriverOperationType.Special, null, enabledRegions));

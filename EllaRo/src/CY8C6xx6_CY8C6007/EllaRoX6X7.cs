@@ -467,34 +467,34 @@ namespace EllaRo.CY8C6xx6_CY8C6007
                 if (job == (int)JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify)
                 {
                     // OPERATION QUEUE
-                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[0]));    // SETUP FRIENDLY BOARD
-                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[1]));    // ENG JTAG TO SWD
-                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[2]));    // READ SILICON ID
-                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.RunGlobalErase, EraseOperation));
+                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[0]));    // SETUP FRIENDLY BOARD
+                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[1]));    // ENG JTAG TO SWD
+                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[2]));    // READ SILICON ID
+                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.Erase, EraseOperation));
 
                     if (enabledRegions.Contains(0))
                     {
-                        operationQueue.Enqueue(new DriverOperation(DriverOperationType.RunRegion, null, new int[] { 0 }));
-                        operationQueue.Enqueue(new DriverOperation(DriverOperationType.ResetRegion, null, new int[] { 0 }));
+                        operationQueue.Enqueue(new DriverOperation(DriverOperationType.Program, null, new int[] { 0 }));
+                        operationQueue.Enqueue(new DriverOperation(DriverOperationType.Verify, null, new int[] { 0 }));
                     }
                 }
                 else if (job == (int)JobProgVerifyProcessBriteroPsoc6.VerifyOnly)
                 {
-                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[0]));    // SETUP FRIENDLY BOARD
-                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[1]));    // ENG JTAG TO SWD
-                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[2]));    // READ SILICON ID
+                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[0]));    // SETUP FRIENDLY BOARD
+                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[1]));    // ENG JTAG TO SWD
+                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[2]));    // READ SILICON ID
                                         
                     if (enabledRegions.Contains(0))                    
                     {
-                        operationQueue.Enqueue(new DriverOperation(DriverOperationType.ResetRegion, null, new int[] { 0 }));
+                        operationQueue.Enqueue(new DriverOperation(DriverOperationType.Verify, null, new int[] { 0 }));
                     }
                 }
                 else if (job == (int)JobProgVerifyProcessBriteroPsoc6.EraseFlash)
                 {
-                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[0]));    // SETUP FRIENDLY BOARD
-                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[1]));    // ENG JTAG TO SWD
-                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[2]));    // READ SILICON ID
-                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.RunGlobalErase, EraseOperation));
+                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[0]));    // SETUP FRIENDLY BOARD
+                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[1]));    // ENG JTAG TO SWD
+                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[2]));    // READ SILICON ID
+                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.Erase, EraseOperation));
                 }
                 else
                 {                    
@@ -502,39 +502,39 @@ namespace EllaRo.CY8C6xx6_CY8C6007
                     // before the erase.
                     foreach (var preRegionOperation in PreRegionOperations)
                     {
-                        operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, preRegionOperation));
+                        operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, preRegionOperation));
                     }
 
-                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[0]));    // SETUP FRIENDLY BOARD
-                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[1]));    // ENG JTAG TO SWD
-                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[2]));    // READ SILICON ID
+                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[0]));    // SETUP FRIENDLY BOARD
+                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[1]));    // ENG JTAG TO SWD
+                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[2]));    // READ SILICON ID
 
-                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.RunGlobalErase, EraseOperation));
+                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.Erase, EraseOperation));
 
-                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[3]));    // PROCESS ENTRANCE EXAM
+                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[3]));    // PROCESS ENTRANCE EXAM
 
                     // Region 0 is written only after the entrance exam has been processed.
                     if (enabledRegions != null && enabledRegions.Length > 0 && enabledRegions.Contains(0))
                     {
-                        operationQueue.Enqueue(new DriverOperation(DriverOperationType.RunRegion, null, new int[] { 0 }));
-                        operationQueue.Enqueue(new DriverOperation(DriverOperationType.ResetRegion, null, new int[] { 0 }));
+                        operationQueue.Enqueue(new DriverOperation(DriverOperationType.Program, null, new int[] { 0 }));
+                        operationQueue.Enqueue(new DriverOperation(DriverOperationType.Verify, null, new int[] { 0 }));
                     }
 
                     foreach (var postRegionOperation in PostRegionOperationsSet2)
                     {
-                        operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, postRegionOperation));
+                        operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, postRegionOperation));
                     }
                 }
             }
             else if (type == ExecutionFlowType.OtherExecution)                          // Verifying        
             {
-                operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[0]));    // SETUP FRIENDLY BOARD
-                operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[1]));    // ENG JTAG TO SWD
-                operationQueue.Enqueue(new DriverOperation(DriverOperationType.PerformRunOperation, PreRegionOperationsSet2[2]));    // READ SILICON ID
+                operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[0]));    // SETUP FRIENDLY BOARD
+                operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[1]));    // ENG JTAG TO SWD
+                operationQueue.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[2]));    // READ SILICON ID
 
                 if (enabledRegions != null && enabledRegions.Length > 0)
                 {
-                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.VerifyRegions, null, enabledRegions));
+                    operationQueue.Enqueue(new DriverOperation(DriverOperationType.Verify, null, enabledRegions));
                 }
             }
 
