@@ -68,7 +68,7 @@ namespace EllaRo
         {
             // Only JobProcess values 0 and 4 take this branch; the length it reads is not used
             // afterwards.
-            if (_params.JobProcess == 0 || _params.JobProcess == 4)
+            if (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify || _params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify)
             {
                 long dataSizeBytes = slice.Length;
             }

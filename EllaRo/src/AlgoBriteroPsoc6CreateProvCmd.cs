@@ -61,7 +61,7 @@ namespace EllaRo
         /// </summary>
         public void Run()
         {
-            if (_params.JobProcess == 4)
+            if (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify)
             {
                 // Starts as ERROR_UNKNOWN. Each missing input replaces it with its own code and
                 // stops the nesting, so only the first missing input is reported.

@@ -55,7 +55,7 @@ namespace EllaRo
         {
             // Acts only when JobProcess is 4. For any other value Run returns without doing
             // anything.
-            if (_params.JobProcess == 4)
+            if (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify)
             {
                 // Each missing input replaces ERROR_UNKNOWN with its own code, so only the first
                 // missing input is reported.

@@ -45,9 +45,9 @@ namespace EllaRo
 
         public void Run()
         {
-            if ( (_params.JobProcess == 0) ||
-                 (_params.JobProcess == 4) ||
-                 (_params.JobProcess == 10))
+            if ( (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify) ||
+                 (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify) ||
+                 (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.EraseFlash))
             {
                 BriteroPsoc6ErrorCode errorCode = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
                 uint debg = 0;

@@ -45,7 +45,7 @@ namespace EllaRo
 
         public void Run()
         {
-            if (_params.JobProcess == 4)
+            if (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify)
             {
                 BriteroPsoc6ErrorCode errorCode = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
                 SentriXScriptRpcFormatter rpcFormatter = new SentriXScriptRpcFormatter();

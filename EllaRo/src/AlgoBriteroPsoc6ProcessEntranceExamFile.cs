@@ -44,24 +44,24 @@ namespace EllaRo
 
         public void Run()
         {
-            if ((_params.JobProcess == 4))
+            if ((_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify))
             {
-            BriteroPsoc6ErrorCode rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
+            BriteroPsoc6ErrorCode entranceExamErrorCode = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
             uint sysCallData = 0;
 
-              rotAuthetrrorCode = _BriteroPsoc6Commands.GetPartialContentsOfEntranceExam(_params, _BriteroPsoc6Data, _BriteroPsoc6Helper, _BriteroPsoc6Data.BriteroPsoc6EntranceExamPayload);
+              entranceExamErrorCode = _BriteroPsoc6Commands.GetPartialContentsOfEntranceExam(_params, _BriteroPsoc6Data, _BriteroPsoc6Helper, _BriteroPsoc6Data.BriteroPsoc6EntranceExamPayload);
 
-              if (rotAuthetrrorCode == BriteroPsoc6ErrorCode.ERROR_OK){
-                rotAuthetrrorCode = _BriteroPsoc6Commands.ProcessEntranceExam(_params, _BriteroPsoc6Data, _BriteroPsoc6Helper, _BriteroPsoc6Data.BriteroPsoc6EntranceExamPayload, out sysCallData);
-                if (rotAuthetrrorCode == BriteroPsoc6ErrorCode.ERROR_OK){
-                    rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
+              if (entranceExamErrorCode == BriteroPsoc6ErrorCode.ERROR_OK){
+                entranceExamErrorCode = _BriteroPsoc6Commands.ProcessEntranceExam(_params, _BriteroPsoc6Data, _BriteroPsoc6Helper, _BriteroPsoc6Data.BriteroPsoc6EntranceExamPayload, out sysCallData);
+                if (entranceExamErrorCode == BriteroPsoc6ErrorCode.ERROR_OK){
+                    entranceExamErrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                 } 
               }
 
               
-              if (rotAuthetrrorCode != BriteroPsoc6ErrorCode.ERROR_OK)
+              if (entranceExamErrorCode != BriteroPsoc6ErrorCode.ERROR_OK)
             {
-                uint appLevel1_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
+                uint appLevel1_errcode = ((uint)entranceExamErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
                 throw new ViperException(ErrorCodes.VERIFICATION_FAILED, string.Format(" DUT{0} -  Processing Entrance Exam File. SysCall error: {1} - Device might be already provisioned.", _params.DutId, (BriteroPsoc6ErrorCode)appLevel1_errcode));
             }
 

@@ -40,7 +40,7 @@ namespace EllaRo
 
         public void Run()
         {
-            if ((!_BriteroPsoc6Data.BriteroPsoc6ReadingCyAuthInitialized) && (_params.JobProcess == 4))
+            if ((!_BriteroPsoc6Data.BriteroPsoc6ReadingCyAuthInitialized) && (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify))
             {
                 BriteroPsoc6ErrorCode cyAuthErrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                 SentriXScriptRpcFormatter formatter = new SentriXScriptRpcFormatter();

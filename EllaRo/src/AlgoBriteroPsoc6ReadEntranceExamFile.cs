@@ -39,7 +39,7 @@ namespace EllaRo
 
         public void Run()
         {
-            if ((!_BriteroPsoc6Data.BriteroPsoc6ReadingEntranceExamInitialized) && (_params.JobProcess == 4))
+            if ((!_BriteroPsoc6Data.BriteroPsoc6ReadingEntranceExamInitialized) && (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify))
             {
                 BriteroPsoc6ErrorCode entranceExamErrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                 uint rv = 0;

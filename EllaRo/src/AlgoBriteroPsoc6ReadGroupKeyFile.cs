@@ -47,9 +47,9 @@ namespace EllaRo
 
         public void Run()
         {
-            if ((!_BriteroPsoc6Data.BriteroPsoc6ReadingGroupKeyInitialized) && (_params.JobProcess == 4))
+            if ((!_BriteroPsoc6Data.BriteroPsoc6ReadingGroupKeyInitialized) && (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify))
             {
-                BriteroPsoc6ErrorCode rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
+                BriteroPsoc6ErrorCode groupKeyErrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                 SentriXScriptRpcFormatter formatter = new SentriXScriptRpcFormatter();
                 byte[] encodedHeaderJWTDataBytes = Encoding.ASCII.GetBytes(_BriteroPsoc6Data.BriteroPsoc6JwtOemGrpKeys);
                 uint rv = 0;
@@ -73,24 +73,24 @@ namespace EllaRo
 
                 if (!retVal)
                 {
-                    rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_GROUP_KEY_FILE_SIGNATURE_VALIDATION;
+                    groupKeyErrorCode = BriteroPsoc6ErrorCode.ERROR_GROUP_KEY_FILE_SIGNATURE_VALIDATION;
                 }
                 else
                 {
-                    rotAuthetrrorCode = GroupKeyProcessing(decodedGrpPayloadBytes, formatter);
-                    if (rotAuthetrrorCode == BriteroPsoc6ErrorCode.ERROR_OK)
+                    groupKeyErrorCode = GroupKeyProcessing(decodedGrpPayloadBytes, formatter);
+                    if (groupKeyErrorCode == BriteroPsoc6ErrorCode.ERROR_OK)
                     {
-                        rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
+                        groupKeyErrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                         _BriteroPsoc6Data.BriteroPsoc6ReadingGroupKeyInitialized = true;
                     }
                 }
 
-                if (rotAuthetrrorCode != BriteroPsoc6ErrorCode.ERROR_OK)
+                if (groupKeyErrorCode != BriteroPsoc6ErrorCode.ERROR_OK)
                 {                    
-                    uint appLevel1_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;
-                    uint appLevel2_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;
-                    uint appLevel3_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;
-                    uint appLevel4_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
+                    uint appLevel1_errcode = ((uint)groupKeyErrorCode) & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;
+                    uint appLevel2_errcode = ((uint)groupKeyErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;
+                    uint appLevel3_errcode = ((uint)groupKeyErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;
+                    uint appLevel4_errcode = ((uint)groupKeyErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
                     throw new ViperException(ErrorCodes.VERIFICATION_FAILED, string.Format(" DUT{0} -  Read OEM Group Key File. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, rv, (BriteroPsoc6ErrorCode)appLevel1_errcode, (BriteroPsoc6ErrorCode)appLevel2_errcode, (BriteroPsoc6ErrorCode)appLevel3_errcode, (BriteroPsoc6ErrorCode)appLevel4_errcode));
                 }
             }

@@ -47,9 +47,9 @@ namespace EllaRo
 
         public void Run()
         {
-            if ((!_BriteroPsoc6Data.BriteroPsoc6ReadingImageCertInitialized) && (_params.JobProcess == 4))
+            if ((!_BriteroPsoc6Data.BriteroPsoc6ReadingImageCertInitialized) && (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify))
             {
-                BriteroPsoc6ErrorCode rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
+                BriteroPsoc6ErrorCode imageCertErrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                 SentriXScriptRpcFormatter formatter = new SentriXScriptRpcFormatter();
                 uint rv = 0;
                 byte[] encodedHeaderJWTDataBytes = Encoding.ASCII.GetBytes(_BriteroPsoc6Data.BriteroPsoc6JwtImageCert);
@@ -65,9 +65,9 @@ namespace EllaRo
                 byte[] decodeSignValue = _BriteroPsoc6Helper.base64urldecode(encodedTotalSign);
                 _BriteroPsoc6Data.BriteroPsoc6ImageCertPayload = encodedPayload;
                 byte[] payloadDecodedBytes = _BriteroPsoc6Helper.base64urldecode(encodedPayload);
-                rotAuthetrrorCode = ImageCertProcessing(payloadDecodedBytes, formatter);
+                imageCertErrorCode = ImageCertProcessing(payloadDecodedBytes, formatter);
 
-                if (rotAuthetrrorCode == BriteroPsoc6ErrorCode.ERROR_OK)
+                if (imageCertErrorCode == BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     string encodedData = encodedHdr + "." + encodedPayload;
                     byte[] dataBytes = Encoding.ASCII.GetBytes(encodedData);
@@ -81,21 +81,21 @@ namespace EllaRo
 
                     if (!retVal)
                     {
-                        rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_READ_IMAGE_CERT_FILE_SIGNATURE_VALIDATION;
+                        imageCertErrorCode = BriteroPsoc6ErrorCode.ERROR_READ_IMAGE_CERT_FILE_SIGNATURE_VALIDATION;
                     }
                     else
                     {
-                        rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
+                        imageCertErrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                         _BriteroPsoc6Data.BriteroPsoc6ReadingImageCertInitialized = true;
                     }
                 }
 
-                if (rotAuthetrrorCode != BriteroPsoc6ErrorCode.ERROR_OK)
+                if (imageCertErrorCode != BriteroPsoc6ErrorCode.ERROR_OK)
                 {                    
-                    uint appLevel1_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;
-                    uint appLevel2_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;
-                    uint appLevel3_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;
-                    uint appLevel4_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
+                    uint appLevel1_errcode = ((uint)imageCertErrorCode) & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;
+                    uint appLevel2_errcode = ((uint)imageCertErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;
+                    uint appLevel3_errcode = ((uint)imageCertErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;
+                    uint appLevel4_errcode = ((uint)imageCertErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
                     throw new ViperException(ErrorCodes.VERIFICATION_FAILED, string.Format(" DUT{0} -  Read IMAGE_CERT File. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, rv, (BriteroPsoc6ErrorCode)appLevel1_errcode, (BriteroPsoc6ErrorCode)appLevel2_errcode, (BriteroPsoc6ErrorCode)appLevel3_errcode, (BriteroPsoc6ErrorCode)appLevel4_errcode));
                 }
             }

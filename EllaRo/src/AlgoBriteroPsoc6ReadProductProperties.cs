@@ -213,7 +213,7 @@ namespace EllaRo
             // product properties as initialized. Otherwise the step leaves the shared data
             // unchanged. The same JobProcess check gates Validate, so the two always agree on when
             // the settings matter.
-            if (!_BriteroPsoc6Data.BriteroPsoc6ProductPropertiesInitialized && _params.JobProcess == 4)
+            if (!_BriteroPsoc6Data.BriteroPsoc6ProductPropertiesInitialized && _params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify)
             { 
                 SentriXScriptRpcFormatter briteroPsoc6ScriptFormatter = new SentriXScriptRpcFormatter();
 
@@ -346,7 +346,7 @@ namespace EllaRo
 
             Logger.Info("job Process Flag: {0}", _params.JobProcess);
 
-            if (_params.JobProcess == 4)
+            if (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify)
             {
                 // The private keys are checked by DataChecksum, not Value, because a key is
                 // carried by its handle.

@@ -45,7 +45,7 @@ namespace EllaRo
         {
             // Runs only once per data object and only for job process 4; after a successful check
             // the flag makes later runs do nothing.
-            if ((!_BriteroPsoc6Data.BriteroPsoc6ReadingProvReqInitialized) && _params.JobProcess == 4)
+            if ((!_BriteroPsoc6Data.BriteroPsoc6ReadingProvReqInitialized) && _params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify)
             {
                 UInt32 ErrorCode = 0;
                 BriteroPsoc6ErrorCode BriteroPsoc6ErrorPart = BriteroPsoc6ErrorCode.ERROR_OK;

@@ -47,9 +47,9 @@ namespace EllaRo
 
         public void Run()
         {
-            if ((!_BriteroPsoc6Data.BriteroPsoc6ReadingRotAuthInitialized) && (_params.JobProcess == 4))
+            if ((!_BriteroPsoc6Data.BriteroPsoc6ReadingRotAuthInitialized) && (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify))
             {
-                BriteroPsoc6ErrorCode rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
+                BriteroPsoc6ErrorCode rotAuthErrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                 SentriXScriptRpcFormatter formatter = new SentriXScriptRpcFormatter();
                 uint rv = 0;
                 byte[] encodedHeaderJWTDataBytes = Encoding.ASCII.GetBytes(_BriteroPsoc6Data.BriteroPsoc6JwtRotAuth);
@@ -65,9 +65,9 @@ namespace EllaRo
                 byte[] decodeSignValue = _BriteroPsoc6Helper.base64urldecode(encodedTotalSign);
                 byte[] payloadDecodedBytes = _BriteroPsoc6Helper.base64urldecode(encodedPayload);
 
-                rotAuthetrrorCode = RotAuthProcessing(payloadDecodedBytes, formatter);
+                rotAuthErrorCode = RotAuthProcessing(payloadDecodedBytes, formatter);
 
-                if (rotAuthetrrorCode == BriteroPsoc6ErrorCode.ERROR_OK)
+                if (rotAuthErrorCode == BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     string encodedData = encodedHdr + "." + encodedPayload;
                     byte[] dataBytes = Encoding.ASCII.GetBytes(encodedData);
@@ -76,26 +76,26 @@ namespace EllaRo
                     bool retVal = _BriteroPsoc6Data.Ref.HsmCall.Verify("CKM_ECDSA_SHA256", _BriteroPsoc6Data.BriteroPsoc6OemPublicKeyHandle, dataBytes, decodeSignValue);
                     if (!retVal)
                     {
-                        rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_READ_ROT_AUTH_FILE_SIGNATURE_VALIDATION;
+                        rotAuthErrorCode = BriteroPsoc6ErrorCode.ERROR_READ_ROT_AUTH_FILE_SIGNATURE_VALIDATION;
                     }
                     else
                     {
-                        rotAuthetrrorCode = _BriteroPsoc6Commands.ProcessRotAuth(_params, _BriteroPsoc6Data, _BriteroPsoc6Helper, encodedPayload);
+                        rotAuthErrorCode = _BriteroPsoc6Commands.ProcessRotAuth(_params, _BriteroPsoc6Data, _BriteroPsoc6Helper, encodedPayload);
 
-                        if (rotAuthetrrorCode == BriteroPsoc6ErrorCode.ERROR_OK)
+                        if (rotAuthErrorCode == BriteroPsoc6ErrorCode.ERROR_OK)
                         {
-                            rotAuthetrrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
+                            rotAuthErrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                             _BriteroPsoc6Data.BriteroPsoc6ReadingRotAuthInitialized = true;
                         }
                     }
                 }
 
-                if (rotAuthetrrorCode != BriteroPsoc6ErrorCode.ERROR_OK)
+                if (rotAuthErrorCode != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
-                    uint appLevel1_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;
-                    uint appLevel2_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;
-                    uint appLevel3_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;
-                    uint appLevel4_errcode = ((uint)rotAuthetrrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
+                    uint appLevel1_errcode = ((uint)rotAuthErrorCode) & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;
+                    uint appLevel2_errcode = ((uint)rotAuthErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;
+                    uint appLevel3_errcode = ((uint)rotAuthErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;
+                    uint appLevel4_errcode = ((uint)rotAuthErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;
                     throw new ViperException(ErrorCodes.VERIFICATION_FAILED, string.Format(" DUT{0} -  Read ROT_AUTH File. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, rv, (BriteroPsoc6ErrorCode)appLevel1_errcode, (BriteroPsoc6ErrorCode)appLevel2_errcode, (BriteroPsoc6ErrorCode)appLevel3_errcode, (BriteroPsoc6ErrorCode)appLevel4_errcode));
                 }
             }

@@ -40,18 +40,18 @@ namespace EllaRo
         {
             // Expected ID layout: family ID bytes 1 and 0, then chip ID bytes 3 and 2. Example:
             // family 0x0102 and chip 0xE2072100 give 01 02 E2 07.
-            byte[] SilicionIdBytes = new byte[4]; //message is 4bytes long 
+            byte[] SiliconIdBytes = new byte[4]; //message is 4bytes long 
             BriteroPsoc6ErrorCode BriteroPsoc6ErrorPart = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 
             UInt32 ErrorCode = 0;
 
-            SilicionIdBytes[0] = (byte)((_FamilyID & 0xFF00) >> 8);
-            SilicionIdBytes[1] = (byte)((_FamilyID & 0x00FF));
-            SilicionIdBytes[2] = (byte)((_ChipID & 0xFF000000) >> 24);
-            SilicionIdBytes[3] = (byte)((_ChipID & 0x00FF0000) >> 16);
+            SiliconIdBytes[0] = (byte)((_FamilyID & 0xFF00) >> 8);
+            SiliconIdBytes[1] = (byte)((_FamilyID & 0x00FF));
+            SiliconIdBytes[2] = (byte)((_ChipID & 0xFF000000) >> 24);
+            SiliconIdBytes[3] = (byte)((_ChipID & 0x00FF0000) >> 16);
             // ErrorCode is set only by this call, so a failure in ReadUniqueId reports the SysCall
             // part from the silicon ID check.
-            BriteroPsoc6ErrorPart = _BriteroPsoc6Commands.CheckSiliconID(_params, SilicionIdBytes, _BriteroPsoc6Data, out ErrorCode);
+            BriteroPsoc6ErrorPart = _BriteroPsoc6Commands.CheckSiliconID(_params, SiliconIdBytes, _BriteroPsoc6Data, out ErrorCode);
 
             if (BriteroPsoc6ErrorPart == BriteroPsoc6ErrorCode.ERROR_OK)
             {

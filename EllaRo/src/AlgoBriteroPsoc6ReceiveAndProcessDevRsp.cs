@@ -59,7 +59,7 @@ namespace EllaRo
         public void Run()
         {
             // Runs only for job process 4; other processes skip the step without error.
-            if (_params.JobProcess == 4)
+            if (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify)
             {
                 BriteroPsoc6ErrorCode BriteroPsoc6ErrorPart = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
 

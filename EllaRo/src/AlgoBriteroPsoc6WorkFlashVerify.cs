@@ -130,7 +130,7 @@ namespace EllaRo
                 
                 // Only job processes 0 and 4 put the part into the unusable state; other jobs
                 // report the failure without touching the device.
-                if(_params.JobProcess == 0 || _params.JobProcess == 4)
+                if(_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify || _params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify)
                     _BriteroPsoc6Commands.PutModuleInUnusableState(_params, _BriteroPsoc6Data, _MainFlashSize, _MainFlashRowSize,
                         _MainFlashRowsPerSector, _WorkFlashSize, _WorkFlashRowSize);
                 throw new ViperException(ErrorCodes.FlashAlgoVerifyError,

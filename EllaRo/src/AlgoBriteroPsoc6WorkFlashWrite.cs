@@ -91,7 +91,7 @@ namespace EllaRo
         {
             // Programming happens only for job processes 0 and 4; any other job leaves BeginWrite
             // doing nothing and the step still succeeds.
-            if (_params.JobProcess == 0 || _params.JobProcess == 4)
+            if (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify || _params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify)
             {
                 BriteroPsoc6ErrorCode rc = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
                 uint sliceOffset = _startOffset;

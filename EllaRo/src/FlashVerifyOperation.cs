@@ -93,7 +93,7 @@ namespace EllaRo
                     ((uint)rc & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC);
                 uint rc_level_3 =
                     ((uint)rc & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC);
-                if(_params.JobProcess == 0 || _params.JobProcess == 4)
+                if(_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify || _params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify)
                     _BriteroPsoc6Commands.PutModuleInUnusableState(_params, _BriteroPsoc6Data, _MainFlashSize, _MainFlashRowSize,
                         _MainFlashRowsPerSector, _WorkFlashSize, _WorkFlashRowSize);
 

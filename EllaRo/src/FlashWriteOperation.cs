@@ -92,7 +92,7 @@ namespace EllaRo
         {
             // Only job processes 0 and 4 start a write; otherwise no DMA transfer is started and
             // EndWrite still waits on the DMA block.
-            if (_params.JobProcess == 0 || _params.JobProcess == 4)
+            if (_params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify || _params.JobProcess == (int)EllaRo.JobProgVerifyProcessBriteroPsoc6.SecurityProvisioningAndDataProgrammingVerify)
             {
                 BriteroPsoc6ErrorCode rc = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
                 uint sliceOffset = _startOffset;
