@@ -58,7 +58,7 @@ namespace EllaRo
 
                 // Flag 1 means the serial comes from the chip unique ID. Otherwise the next serial
                 // record is taken through the chip-data call.
-                if (_BriteroPsoc6Data.BriteroPsoc6ProductProperties[129] == 1)
+                if (_BriteroPsoc6Data.BriteroPsoc6ProductProperties[(int)BriteroPsoc6ProductPropertiesIndex.USE_DIE_ID_AS_SN] == 1)
                 {
                     if (_BriteroPsoc6Data.chipUniqueID == null)
                     {
@@ -110,7 +110,7 @@ namespace EllaRo
                     // Flag 1 builds the CN from the prefix plus the last N serial bytes as
                     // lowercase hex. For example, N=3 with a serial ending 0A 1B 2C appends
                     // "0a1b2c".
-                    if (_BriteroPsoc6Data.BriteroPsoc6ProductProperties[134] == 1)
+                    if (_BriteroPsoc6Data.BriteroPsoc6ProductProperties[(int)BriteroPsoc6ProductPropertiesIndex.UPDATE_DEV_CERT_CN] == 1)
                     {
                         deviceCertSerNum = _BriteroPsoc6Data.BriteroPsoc6DeviceCertCnUpdatePrefix;
                         if (_BriteroPsoc6Data.BriteroPsoc6SerialNumberDigitsInCn != 0)

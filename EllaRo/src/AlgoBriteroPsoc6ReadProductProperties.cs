@@ -230,12 +230,12 @@ namespace EllaRo
                 Array.Copy((byte[])DeviceCertificateTemplate.Value, _BriteroPsoc6Data.BriteroPsoc6DeviceCertificateTemplate, device_certificate_template_size);
 
                 //OEM Certificates 
-                _BriteroPsoc6Data.BriteroPsoc6ProductProperties[130] = Convert.ToByte(OemCertOneAvailable);
+                _BriteroPsoc6Data.BriteroPsoc6ProductProperties[(int)BriteroPsoc6ProductPropertiesIndex.OEM_CERT_ONE_AVAILABLE] = Convert.ToByte(OemCertOneAvailable);
                 // Byte layout: 129 is the serial number source, 130 OEM cert 1, 131 OEM key, 132
                 // OEM cert 2, 133 HSM cert, 134 CN update. Each flag is written as 1 or 0 by
                 // Convert.ToByte(bool), even when the matching item is absent.
-                _BriteroPsoc6Data.BriteroPsoc6ProductProperties[131] = Convert.ToByte(OemChainOfTrustKeyAvailable);
-                _BriteroPsoc6Data.BriteroPsoc6ProductProperties[132] = Convert.ToByte(OemCertTwoAvailable);
+                _BriteroPsoc6Data.BriteroPsoc6ProductProperties[(int)BriteroPsoc6ProductPropertiesIndex.OEM_COFT_KEY_AVAILABLE] = Convert.ToByte(OemChainOfTrustKeyAvailable);
+                _BriteroPsoc6Data.BriteroPsoc6ProductProperties[(int)BriteroPsoc6ProductPropertiesIndex.OEM_CERT_TWO_AVAILABLE] = Convert.ToByte(OemCertTwoAvailable);
                 if (OemCertOneAvailable)
                 {
                     // Only element 0 of the size array is written. The certificate itself travels
@@ -280,7 +280,7 @@ namespace EllaRo
                 }
 
                 // HSM Certificate
-                _BriteroPsoc6Data.BriteroPsoc6ProductProperties[133] = Convert.ToByte(HsmCertAvailable);
+                _BriteroPsoc6Data.BriteroPsoc6ProductProperties[(int)BriteroPsoc6ProductPropertiesIndex.HSM_CERT_AVAILABLE] = Convert.ToByte(HsmCertAvailable);
                 if (HsmCertAvailable)
                 {
                     // The cast throws if the box is checked but no file was given. Validate
@@ -300,7 +300,7 @@ namespace EllaRo
                 //CN update
                 Console.WriteLine(" CN Field Update Selection:0x{0:X} ", Convert.ToByte(CertCnUpdate));
                 // The flag byte is written whether or not the prefix and digit count are used.
-                _BriteroPsoc6Data.BriteroPsoc6ProductProperties[134] = Convert.ToByte(CertCnUpdate);
+                _BriteroPsoc6Data.BriteroPsoc6ProductProperties[(int)BriteroPsoc6ProductPropertiesIndex.UPDATE_DEV_CERT_CN] = Convert.ToByte(CertCnUpdate);
                 if(CertCnUpdate)
                 {
                     // The digit count is passed through unchanged. Validate has already held it to
@@ -317,7 +317,7 @@ namespace EllaRo
                 //Serial Number source
                 Console.WriteLine(" SerialNumberSourceSelection:0x{0:X} ", Convert.ToByte(SerialNumberSourceSelection));
                 // Convert.ToByte on the enum gives 0 for the CSV file and 1 for the device UUID.
-                _BriteroPsoc6Data.BriteroPsoc6ProductProperties[129] = Convert.ToByte(SerialNumberSourceSelection);
+                _BriteroPsoc6Data.BriteroPsoc6ProductProperties[(int)BriteroPsoc6ProductPropertiesIndex.USE_DIE_ID_AS_SN] = Convert.ToByte(SerialNumberSourceSelection);
                 // JWT files
       
                 _BriteroPsoc6Data.BriteroPsoc6JwtCyAuth = System.Text.Encoding.ASCII.GetString(CyAuth);
