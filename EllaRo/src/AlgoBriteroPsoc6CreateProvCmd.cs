@@ -65,7 +65,7 @@ namespace EllaRo
             {
                 // Starts as ERROR_UNKNOWN. Each missing input replaces it with its own code and
                 // stops the nesting, so only the first missing input is reported.
-                BriteroPsoc6ErrorCode appLevelMask = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
+                BriteroPsoc6ErrorCode appLevelErrorCode = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
                 SentriXScriptRpcFormatter sentriXScriptRpcFormatter = new SentriXScriptRpcFormatter();
                 uint syscallError = 0;
                 var Jsonserializer = new JavaScriptSerializer();                
@@ -82,21 +82,21 @@ namespace EllaRo
                 // Payload processing
                 if (_BriteroPsoc6Data.BriteroPsoc6JwtCyAuth == null)
                 {
-                    appLevelMask = BriteroPsoc6ErrorCode.ERROR_PROV_CMD_CY_AUTH_NULL;
+                    appLevelErrorCode = BriteroPsoc6ErrorCode.ERROR_PROV_CMD_CY_AUTH_NULL;
                 }
                 else
                 {
                     Payload.Add("cy_auth", _BriteroPsoc6Data.BriteroPsoc6JwtCyAuth);
                     if (_BriteroPsoc6Data.BriteroPsoc6JwtProvReq == null)
                     {
-                        appLevelMask = BriteroPsoc6ErrorCode.ERROR_PROV_CMD_PROV_REQ_NULL;
+                        appLevelErrorCode = BriteroPsoc6ErrorCode.ERROR_PROV_CMD_PROV_REQ_NULL;
                     }
                     else
                     {
                         Payload.Add("prov_req", _BriteroPsoc6Data.BriteroPsoc6JwtProvReq);
                         if (_BriteroPsoc6Data.BriteroPsoc6JwtImageCert == null)
                         {
-                            appLevelMask = BriteroPsoc6ErrorCode.ERROR_PROV_CMD_IMAGE_CERT_NULL;
+                            appLevelErrorCode = BriteroPsoc6ErrorCode.ERROR_PROV_CMD_IMAGE_CERT_NULL;
                         }
                         else
                         {
@@ -109,15 +109,15 @@ namespace EllaRo
                             List<String> ChainOfTrust = new List<string> { _BriteroPsoc6Helper.DerToPemCertificate(deviceCert) };
                             // On error the partly built chain is dropped and "chain_of_trust" is
                             // never added to the payload.
-                            appLevelMask = AddOptionalChainOfTrustEntries(ChainOfTrust, sentriXScriptRpcFormatter);
-                            if (appLevelMask == BriteroPsoc6ErrorCode.ERROR_OK)
+                            appLevelErrorCode = AddOptionalChainOfTrustEntries(ChainOfTrust, sentriXScriptRpcFormatter);
+                            if (appLevelErrorCode == BriteroPsoc6ErrorCode.ERROR_OK)
                             {
                                 Payload.Add("chain_of_trust", ChainOfTrust);
                                 // A missing product ID stops the command here, before anything is
                                 // signed.
                                 if (_BriteroPsoc6Data.BriteroPsoc6ProdId == null)
                                 {
-                                    appLevelMask = BriteroPsoc6ErrorCode.ERROR_PROV_CMD_PRODUCT_ID_NULL;
+                                    appLevelErrorCode = BriteroPsoc6ErrorCode.ERROR_PROV_CMD_PRODUCT_ID_NULL;
                                 }
                                 else
                                 {
@@ -143,10 +143,10 @@ namespace EllaRo
                                     // PROV_CMD selects provisioning under the shared opcode.
                                     // syscallError is filled by the call and shown in the
                                     // exception text.
-                                    appLevelMask = _BriteroPsoc6Commands.SendRotCmdOrProvCmd(_params, _BriteroPsoc6Data, System.Text.Encoding.ASCII.GetBytes(_BriteroPsoc6Data.BriteroPsoc6JwtProvCmd), AlgoBriteroPsoc6Constants.ROT_OR_PROV_OPCODE, AlgoBriteroPsoc6Constants.PROV_CMD, out syscallError);
-                                    if (appLevelMask == BriteroPsoc6ErrorCode.ERROR_OK)
+                                    appLevelErrorCode = _BriteroPsoc6Commands.SendRotCmdOrProvCmd(_params, _BriteroPsoc6Data, System.Text.Encoding.ASCII.GetBytes(_BriteroPsoc6Data.BriteroPsoc6JwtProvCmd), AlgoBriteroPsoc6Constants.ROT_OR_PROV_OPCODE, AlgoBriteroPsoc6Constants.PROV_CMD, out syscallError);
+                                    if (appLevelErrorCode == BriteroPsoc6ErrorCode.ERROR_OK)
                                     {
-                                        appLevelMask = BriteroPsoc6ErrorCode.ERROR_OK;
+                                        appLevelErrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                                     }
                                 }
                             }
@@ -155,16 +155,16 @@ namespace EllaRo
                 }
                 // Unlike rot_cmd, this path does not check BriteroPsoc6PutModuleInUnusableState.
                 // Every failure, including a missing input, makes the module unusable.
-                if (appLevelMask != BriteroPsoc6ErrorCode.ERROR_OK)
+                if (appLevelErrorCode != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     // Splits the code into four fields, each kept at its bit position; bit 31 is
                     // in none of them. Example: 0x04100801 gives 0x04000000, 0x00100000,
                     // 0x00000800 and 0x001. Each field is cast back to the enum for the message,
                     // so a value with no named member prints as a number.
-                    UInt32 errorLevel1Code = (UInt32)(appLevelMask) & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;           // Bits 30-26
-                    UInt32 errorLevel2Code = (UInt32)(appLevelMask) & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;            // Bits 25-20
-                    UInt32 errorLevel3Code = (UInt32)(appLevelMask) & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;              // Bits 19-11
-                    UInt32 errorLevel4Code = (UInt32)(appLevelMask) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;                // Bits 10-0
+                    UInt32 errorLevel1Code = (UInt32)(appLevelErrorCode) & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;           // Bits 30-26
+                    UInt32 errorLevel2Code = (UInt32)(appLevelErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;            // Bits 25-20
+                    UInt32 errorLevel3Code = (UInt32)(appLevelErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;              // Bits 19-11
+                    UInt32 errorLevel4Code = (UInt32)(appLevelErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;                // Bits 10-0
                     // Runs before the throw, because the throw ends the step.
                     _BriteroPsoc6Commands.PutModuleInUnusableState(_params, _BriteroPsoc6Data, _MainFlashSize, _MainFlashRowSize, _MainFlashRowsPerSector, _WorkFlashSize, _WorkFlashRowSize);
                     throw new ViperException(ErrorCodes.PSOC6ApplicationError, String.Format(" DUT{0} -  Create prov_cmd. SysCall error: 0x{1:X8}, Application level-1 error: {2}, Application level-2 error: {3}, Application level-3 error: {4}, Application level-4 error: {5}", _params.DutId, syscallError, (BriteroPsoc6ErrorCode)(errorLevel1Code), (BriteroPsoc6ErrorCode)(errorLevel2Code), (BriteroPsoc6ErrorCode)(errorLevel3Code), (BriteroPsoc6ErrorCode)(errorLevel4Code)));

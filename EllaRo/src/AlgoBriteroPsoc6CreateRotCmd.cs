@@ -59,7 +59,7 @@ namespace EllaRo
             {
                 // Each missing input replaces ERROR_UNKNOWN with its own code, so only the first
                 // missing input is reported.
-                BriteroPsoc6ErrorCode appLevelMask = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
+                BriteroPsoc6ErrorCode appLevelErrorCode = BriteroPsoc6ErrorCode.ERROR_UNKNOWN;
                 SentriXScriptRpcFormatter sentriXScriptRpcFormatter = new SentriXScriptRpcFormatter();
                 uint syscallError = 0;
                 var Jsonserializer = new JavaScriptSerializer();                
@@ -74,7 +74,7 @@ namespace EllaRo
                 Payload.Add("create_identity", create_identity);
                 if (_BriteroPsoc6Data.BriteroPsoc6JwtOemGrpKeyPayload == null)
                 {
-                    appLevelMask = BriteroPsoc6ErrorCode.ERROR_GROUP_KEY_NULL;
+                    appLevelErrorCode = BriteroPsoc6ErrorCode.ERROR_GROUP_KEY_NULL;
                 }
                 else
                 {
@@ -84,28 +84,28 @@ namespace EllaRo
                     object decodedGroupKeyPayload;
                     if (!sentriXScriptRpcFormatter.FormatScriptResponseWithoutAddingContext(pyld).TryGetValue("grp_priv_key", out decodedGroupKeyPayload))
                     {
-                        appLevelMask = BriteroPsoc6ErrorCode.ERROR_GROUP_KEY_PROCESSING_GRPPRIVKEY_NAME;
+                        appLevelErrorCode = BriteroPsoc6ErrorCode.ERROR_GROUP_KEY_PROCESSING_GRPPRIVKEY_NAME;
                     }
                     else
                     {
                         Payload.Add("grp_priv_key", decodedGroupKeyPayload);
                         if (_BriteroPsoc6Data.BriteroPsoc6JwtCyAuth == null)
                         {
-                            appLevelMask = BriteroPsoc6ErrorCode.ERROR_ROT_CMD_CY_AUTH_NULL;
+                            appLevelErrorCode = BriteroPsoc6ErrorCode.ERROR_ROT_CMD_CY_AUTH_NULL;
                         }
                         else
                         {
                             Payload.Add("cy_auth", _BriteroPsoc6Data.BriteroPsoc6JwtCyAuth);
                             if (_BriteroPsoc6Data.BriteroPsoc6JwtRotAuth == null)
                             {
-                                appLevelMask = BriteroPsoc6ErrorCode.ERROR_ROT_CMD_ROT_AUTH_NULL;
+                                appLevelErrorCode = BriteroPsoc6ErrorCode.ERROR_ROT_CMD_ROT_AUTH_NULL;
                             }
                             else
                             {
                                 Payload.Add("rot_auth", _BriteroPsoc6Data.BriteroPsoc6JwtRotAuth);
                                 if (_BriteroPsoc6Data.BriteroPsoc6ProdId == null)
                                 {
-                                    appLevelMask = BriteroPsoc6ErrorCode.ERROR_ROT_CMD_PRODUCT_ID_NULL;
+                                    appLevelErrorCode = BriteroPsoc6ErrorCode.ERROR_ROT_CMD_PRODUCT_ID_NULL;
                                 }
                                 else
                                 {
@@ -122,31 +122,31 @@ namespace EllaRo
                                     _BriteroPsoc6Data.BriteroPsoc6JwtRotCmd = combineHeaderAndPayloadForSign + "." + _BriteroPsoc6Helper.base64urlencode(dsSignature);
                                     // ROT_CMD selects root-of-trust under the shared opcode.
                                     // syscallError is filled by the call.
-                                    appLevelMask = _BriteroPsoc6Commands.SendRotCmdOrProvCmd(_params, _BriteroPsoc6Data, System.Text.Encoding.ASCII.GetBytes(_BriteroPsoc6Data.BriteroPsoc6JwtRotCmd), AlgoBriteroPsoc6Constants.ROT_OR_PROV_OPCODE, AlgoBriteroPsoc6Constants.ROT_CMD, out syscallError);
+                                    appLevelErrorCode = _BriteroPsoc6Commands.SendRotCmdOrProvCmd(_params, _BriteroPsoc6Data, System.Text.Encoding.ASCII.GetBytes(_BriteroPsoc6Data.BriteroPsoc6JwtRotCmd), AlgoBriteroPsoc6Constants.ROT_OR_PROV_OPCODE, AlgoBriteroPsoc6Constants.ROT_CMD, out syscallError);
                                     // Only a failed send sets the unusable flag here. A missing
                                     // input only throws and does not set it.
-                                    if (appLevelMask != BriteroPsoc6ErrorCode.ERROR_OK)
+                                    if (appLevelErrorCode != BriteroPsoc6ErrorCode.ERROR_OK)
                                     {
                                         //Since creation of JWT rot_cmd Failed, put Module in Unusable State
                                         _BriteroPsoc6Data.BriteroPsoc6PutModuleInUnusableState = true;
                                     }
                                     else
                                     {
-                                        appLevelMask = BriteroPsoc6ErrorCode.ERROR_OK;
+                                        appLevelErrorCode = BriteroPsoc6ErrorCode.ERROR_OK;
                                     }
                                 }
                             }
                         }
                     }
                 }
-                if (appLevelMask != BriteroPsoc6ErrorCode.ERROR_OK)
+                if (appLevelErrorCode != BriteroPsoc6ErrorCode.ERROR_OK)
                 {
                     // Same four-field split as prov_cmd: bits 30-26, 25-20, 19-11 and 10-0.
                     // Example: 0x04100801 gives 0x04000000, 0x00100000, 0x00000800 and 0x001.
-                    UInt32 errorLevel1Code = (UInt32)(appLevelMask) & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;           // Bits 30-26
-                    UInt32 errorLevel2Code = (UInt32)(appLevelMask) & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;            // Bits 25-20
-                    UInt32 errorLevel3Code = (UInt32)(appLevelMask) & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;              // Bits 19-11
-                    UInt32 errorLevel4Code = (UInt32)(appLevelMask) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;                // Bits 10-0
+                    UInt32 errorLevel1Code = (UInt32)(appLevelErrorCode) & AlgoBriteroPsoc6Data.MASK_TOP_LEVEL_RC;           // Bits 30-26
+                    UInt32 errorLevel2Code = (UInt32)(appLevelErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_2_RC;            // Bits 25-20
+                    UInt32 errorLevel3Code = (UInt32)(appLevelErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_3_RC;              // Bits 19-11
+                    UInt32 errorLevel4Code = (UInt32)(appLevelErrorCode) & AlgoBriteroPsoc6Data.MASK_LEVEL_4_RC;                // Bits 10-0
                     // The flag lives on the shared data object, so a value left true by an earlier
                     // step also triggers this here.
                     if (_BriteroPsoc6Data.BriteroPsoc6PutModuleInUnusableState)

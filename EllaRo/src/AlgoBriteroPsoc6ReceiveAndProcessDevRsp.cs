@@ -87,13 +87,13 @@ namespace EllaRo
 
                     byte[] signatureBytes = sepParts.ElementAt(2);
                     string signature = System.Text.Encoding.ASCII.GetString(signatureBytes);
-                    byte[] Asignature = _BriteroPsoc6Helper.base64urldecode(signature);
+                    byte[] decodedSignature = _BriteroPsoc6Helper.base64urldecode(signature);
 
-                    byte[] PayLoadBytes = _BriteroPsoc6Helper.base64urldecode(payload);
+                    byte[] decodedPayloadBytes = _BriteroPsoc6Helper.base64urldecode(payload);
 
                     // The payload must be processed before the signature check because it supplies
                     // the device public key used to verify it.
-                    BriteroPsoc6ErrorPart = DevRspProcessing(PayLoadBytes, formatter);
+                    BriteroPsoc6ErrorPart = DevRspProcessing(decodedPayloadBytes, formatter);
 
                     if (BriteroPsoc6ErrorPart == BriteroPsoc6ErrorCode.ERROR_OK)
                     {
@@ -111,7 +111,7 @@ namespace EllaRo
                          "CKM_ECDSA_SHA256",
                          _BriteroPsoc6Data.BriteroPsoc6DevicePublicKeyHandle,
                           TobeSignedBytes,
-                          Asignature
+                          decodedSignature
                           );
                         if (bVerifyStatus == false)
                         {
@@ -263,7 +263,7 @@ namespace EllaRo
                 // Lot must be a decimal that fits in UInt32, and the other fields must fit in a
                 // byte (0-255). Otherwise Parse throws and the catch reports die_id.
                 UInt32 Lot = UInt32.Parse(lot, System.Globalization.NumberStyles.Integer);
-                Byte Water = Byte.Parse(waf, System.Globalization.NumberStyles.Integer);
+                Byte Wafer = Byte.Parse(waf, System.Globalization.NumberStyles.Integer);
                 Byte Xpos = Byte.Parse(xpos, System.Globalization.NumberStyles.Integer);
                 Byte Ypos = Byte.Parse(ypos, System.Globalization.NumberStyles.Integer);
                 Byte Day = Byte.Parse(day, System.Globalization.NumberStyles.Integer);
@@ -275,7 +275,7 @@ namespace EllaRo
                 // All four lot bytes are copied, then byte 3 is overwritten by the wafer. Only the
                 // low three lot bytes stay, in BitConverter's little-endian order on x86.
                 Array.Copy(array_Lot, die_id_bytes, array_Lot.Length);
-                die_id_bytes[3] = Water;
+                die_id_bytes[3] = Wafer;
                 die_id_bytes[4] = Xpos;
                 die_id_bytes[5] = Ypos;
                 die_id_bytes[6] = 0;
