@@ -70,8 +70,7 @@ namespace EllaRo
 
             // Read Protection State
             errorCode = _BriteroPsoc6Commands.ReadProtectionStage(_params, out BriteroPsoc6ProtectionStateValue);
-            // The register address printed here is a fixed literal. It is not passed to
-            // ReadProtectionStage.
+            // The register address printed here is the one ReadProtectionStage reads.
             Console.WriteLine(" DUT:{0} - Protection State: Register 0x{1:X8} - Value 0x{2:X8}", _params.DutId, AlgoBriteroPsoc6Constants.CPUSS_PROTECTION, BriteroPsoc6ProtectionStateValue);
 
             if (errorCode == BriteroPsoc6ErrorCode.ERROR_OK)

@@ -69,7 +69,7 @@ namespace EllaRo
                 string signature = System.Text.Encoding.ASCII.GetString(signatureBytes);
                 // Only the signature is base64url-decoded here; header and payload stay in their
                 // encoded text form.
-                byte[] Asignature = _BriteroPsoc6Helper.base64urldecode(signature);
+                byte[] decodedSignature = _BriteroPsoc6Helper.base64urldecode(signature);
 
                 /*------------------------------------*/
                 _BriteroPsoc6Data.BriteroPsoc6ProvReqPayload = payload;
@@ -84,7 +84,7 @@ namespace EllaRo
                     "CKM_ECDSA_SHA256",
                     _BriteroPsoc6Data.BriteroPsoc6OemPublicKeyHandle,
                     TobeSignedBytes,
-                    Asignature
+                    decodedSignature
                 );
                 if (bVerifyStatus == false)
                 {

@@ -96,7 +96,7 @@ namespace EllaRo
             for (rowNo = 0; rowNo < slice.NumberOfSlices; rowNo++)
             {
                 Array.Copy(slice.Data, rowNo * 512, Row_Data, 0, 512);
-                rc = _BriteroPsoc6Commands.VerifyFlash(_params, sliceOffset + (uint)512 * rowNo, Row_Data);
+                rc = _BriteroPsoc6Commands.VerifyFlash(_params, sliceOffset + 512 * rowNo, Row_Data);
 
                 // The first failing row stops the loop, so rowNo keeps the index of that row for
                 // the error text.

@@ -104,7 +104,7 @@ namespace EllaRo
                 {
                     // logAddr is filled by ProgramFlash and is printed as the SysCall value if the
                     // row fails.
-                    rc = _BriteroPsoc6Commands.ProgramFlash(_params, _BriteroPsoc6Data, sliceOffset + (uint)512 * rowNo,
+                    rc = _BriteroPsoc6Commands.ProgramFlash(_params, _BriteroPsoc6Data, sliceOffset + 512 * rowNo,
                         rowNo,
                         slice.Data, AlgoBriteroPsoc6Constants.MXS40_SROMAPI_WRITEROW_CODE, out logAddr);
 
