@@ -175,7 +175,7 @@ namespace EllaRo
 
             // GenCertForDeviceKey reads flags at indexes 129 and 134, so the buffer must be at
             // least 135 bytes long.
-            BriteroPsoc6ProductProperties = new byte[198];
+            BriteroPsoc6ProductProperties = new byte[AlgoBriteroPsoc6Constants.GET_PROPERTIES_SIZE];
             // Fixed at 20 bytes; GenCertForDeviceKey copies a full 20-byte serial here and takes
             // CN digits from its tail.
             BriteroPsoc6DeviceCertSerialNumber = new byte[20];

@@ -147,7 +147,7 @@ namespace EllaRo
 
                     // A merged certificate over 8192 bytes is rejected and goes through the error
                     // path below.
-                    if (mergedSignature.Length > 8192 )
+                    if (mergedSignature.Length > AlgoBriteroPsoc6Constants.CERTIFICATE_SIZE)
                     {
                         errorCode = BriteroPsoc6ErrorCode.ERROR_GEN_CERT_DEVICE_UNSUPPORTED_SIZE;
                     }
