@@ -15,7 +15,7 @@ namespace EllaRo
 
         public EllaRo Ref;
 
-        // The four level masks that split a BriteroPsoc6ErrorCode code, top level first.
+        // The four level masks that split a BriteroPsoc6ErrorCode value, top level first.
         public const uint MASK_TOP_LEVEL_RC = (uint)BriteroPsoc6ErrorCodeLevelMask.L1;
         public const uint MASK_LEVEL_2_RC = (uint)BriteroPsoc6ErrorCodeLevelMask.L2;
         public const uint MASK_LEVEL_3_RC = (uint)BriteroPsoc6ErrorCodeLevelMask.L3;

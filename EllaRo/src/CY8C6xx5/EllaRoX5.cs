@@ -300,7 +300,7 @@ namespace EllaRo.CY8C6xx5
                     operations.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[1]));
                     operations.Enqueue(new DriverOperation(DriverOperationType.Operation, PreRegionOperationsSet2[2]));
 
-                    // There is no erase and no BeforeRegion entry here, only the AfterRegion entry
+                    // There is no erase and no Program entry here, only the Verify entry
                     // for region 0.
                     if (enabledRegions.Contains(0))
                     {

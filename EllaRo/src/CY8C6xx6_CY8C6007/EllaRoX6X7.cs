@@ -462,7 +462,7 @@ namespace EllaRo.CY8C6xx6_CY8C6007
 
             if (type == ExecutionFlowType.MainExecution)
             {
-                // On-board programming erases and then runs and resets region 0 only. The file
+                // On-board programming erases and then programs and verifies region 0 only. The file
                 // reads and post operations are skipped.
                 if (job == (int)JobProgVerifyProcessBriteroPsoc6.DataProgrammingVerify)
                 {
